@@ -1,0 +1,83 @@
+using Velvizo.CommonUI.Reference;
+using Velvizo.Execution.Compiling.Deployment.Expressions;
+using Velvizo.Execution.Compiling.Deployment.Methods;
+using Velvizo.Execution.Compiling.Deployment.Statements;
+using Velvizo.Execution.Compiling.Main;
+using Velvizo.Execution.DataServices;
+using Velvizo.Execution.Sessions;
+using Velvizo.Execution.SyntaxTree.Expressions;
+using Velvizo.Execution.SyntaxTree.Interfaces;
+using Velvizo.Extensibility.Operation;
+
+namespace Velvizo.Execution.Compiling.Compilers
+{
+	/// <summary>
+	/// 	Implements a compiler for internal Add methods bound to a user interface element.
+	/// </summary>
+	internal sealed class AddCellsCompiler : IStatementCompiler, IMethodCompiler
+	{
+		private readonly HtmlElementType _type;
+		private readonly FunctionCompileContext _context;
+		private readonly FunctionCall _call;
+		private readonly ElementIdentifier _member;
+
+		/// <summary>
+		/// 	Creates a new instance of an AddCellsCompiler.
+		/// </summary>
+		/// <param name="context">
+		/// 	The system-wide context for all applications.
+		/// </param>
+		/// <param name="type">
+		/// 	The type of HTML element you are referencing.
+		/// </param>
+		/// <param name="call">
+		/// 	An expression that represents a call to a method.
+		/// </param>
+		/// <param name="member">
+		/// 	The element that is the target of the call to the method.
+		/// </param>
+		public AddCellsCompiler(HtmlElementType type, FunctionCompileContext context, FunctionCall call, ElementIdentifier member)
+		{
+			// All four values are stored unchanged; the element type is only consulted by
+			// AcceptsElementType, which limits this method to grids.
+			_type = type;
+			_context = context;
+			_call = call;
+			_member = member;
+		}
+
+		/// <summary>
+		/// 	Gets the minimum number of arguments that the call must specify.
+		/// </summary>
+		public int MinParameters { get { return 2; } }
+
+		/// <summary>
+		/// 	Gets the maximum number of arguments that the call can specify.
+		/// </summary>
+		public int MaxParameters { get { return 2; } }
+
+		/// <summary>
+		/// 	Determines whether this compiler accepts as target of its methods a given element type.
+		/// </summary>
+		public bool AcceptsElementType { get { return _type == HtmlElementType.Grid; } }
+
+		/// <summary>
+		/// 	Compiles the method into a compiled statement that can be collected and executed by a VirtualMachine when executing an application.
+		/// </summary>
+		/// <returns>
+		/// 	An <see cref="ICompiledStatement">ICompiledStatement</see> that represents the methods performed in the user interface.
+		/// </returns>
+		public ICompiledStatement Compile()
+		{
+			// The call has exactly two arguments (MinParameters and MaxParameters are both 2), so
+			// indexing 0 and 1 needs no count check. Both are compiled as expressions, so the row
+			// index and cell count are evaluated when the statement runs, not at compile time.
+			return new AddCells
+			{
+				ElementId = _member.ElementId,
+				RowIndex = _call.Parameters[0].CompileExpression(_context),
+				Count = _call.Parameters[1].CompileExpression(_context)
+			};
+		}
+	}
+}

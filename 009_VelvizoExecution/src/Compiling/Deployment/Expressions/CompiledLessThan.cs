@@ -1,0 +1,26 @@
+using Velvizo.Execution.Running;
+using Velvizo.Extensibility.Operation;
+using System;
+using System.Threading.Tasks;
+
+namespace Velvizo.Execution.Compiling.Deployment.Expressions
+{
+	[Serializable]
+	sealed class CompiledLessThan : ICompiledExpression
+	{
+		public ICompiledExpression LeftSide { get; set; }
+
+		public ICompiledExpression RightSide { get; set; }
+
+		public async Task<Cell> Execute(IExecutionContext context)
+		{
+			// Only the left operand goes through Cell.NonNull; the right one is used as returned,
+			// and the left side always runs before the right.
+			Cell letfSideResult = Cell.NonNull(await LeftSide.Execute(context));
+
+			Cell rightSideResult = await RightSide.Execute(context);
+
+			return letfSideResult < rightSideResult;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using Velvizo.Execution.Compiling.Deployment.Parameters;
+using Velvizo.Execution.Running;
+using Velvizo.Extensibility;
+using Velvizo.Extensibility.Build;
+using Velvizo.Extensibility.Operation;
+using System;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Velvizo.Execution.Compiling.Deployment.Expressions;
+
+namespace Velvizo.Execution.Compiling.Deployment.Library
+{
+	/// <summary>
+	/// Yields the arc sine, in radians, of one compiled sub-expression. Value must be assigned
+	/// before Execute, since the awaited call on a null operand throws.
+	/// </summary>
+	[Serializable] internal sealed class MathAsin : ICompiledExpression
+	{
+		private ICompiledExpression numeric;
+
+		public ICompiledExpression Value { [MethodImpl (MethodImplOptions.NoInlining)] get { return numeric; } [MethodImpl (MethodImplOptions.NoInlining)] set { numeric = value; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public async Task<Cell> Execute(IExecutionContext context)
+        {
+            // Inputs outside -1 to 1 give NaN rather than an exception; 1 gives about 1.5708.
+            return (Cell)Math.Asin((double)await Value.Execute(context));
+        }
+    }
+	
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Velvizo.Execution.Compiling.Deployment.Expressions;
+using Velvizo.Execution.Running;
+using Velvizo.Extensibility.Operation;
+
+namespace Velvizo.Execution.Compiling.Deployment.Library
+{
+	/// <summary>
+	/// Expression node that removes leading and trailing white space from the text operand's
+	/// result.
+	/// </summary>
+	[Serializable]
+	internal sealed class StringTrim : ICompiledExpression
+	{
+		private ICompiledExpression text;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public async Task<Cell> Execute(IExecutionContext context)
+		{
+			// Trim with no arguments strips every Unicode white-space character, e.g. "  ab  "
+			// becomes "ab".
+			return (Cell)((string)await text.Execute(context)).Trim();
+		}
+
+		public ICompiledExpression Text
+		{ [MethodImpl(MethodImplOptions.NoInlining)] get => text;
+			 [MethodImpl(MethodImplOptions.NoInlining)] set => text = value;
+		}
+	}
+}

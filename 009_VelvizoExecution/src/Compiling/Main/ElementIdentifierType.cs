@@ -1,0 +1,10 @@
+namespace Velvizo.Execution.Compiling.Main
+{
+	public enum ElementIdentifierType
+	{
+		Attribute,
+		Text,
+		ValueKey,
+		Other
+	}
+}

@@ -1,0 +1,7 @@
+namespace Velvizo.Execution.Node
+{
+	public interface IRequestHeaders
+	{
+		string Get(string name);
+	}
+}

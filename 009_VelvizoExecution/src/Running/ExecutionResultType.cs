@@ -1,0 +1,9 @@
+namespace Velvizo.Execution.Running
+{
+	public enum ExecutionResultType
+	{
+		Completed,
+		Aborted,
+		Exception
+	}
+}

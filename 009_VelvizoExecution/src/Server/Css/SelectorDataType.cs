@@ -1,0 +1,10 @@
+namespace Velvizo.Execution.Server.Css
+{
+	public enum SelectorDataType
+	{
+		Empty,
+		Element,
+		Class,
+		Other
+	}
+}

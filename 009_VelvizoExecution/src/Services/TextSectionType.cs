@@ -1,0 +1,10 @@
+namespace Velvizo.Execution.Services
+{
+	public enum TextSectionType
+	{
+		Regular,
+		FreeText,
+		EventElement,
+		EventName
+	}
+}

@@ -1,0 +1,35 @@
+namespace Velvizo.Execution.SyntaxTree.Expressions
+{
+    using Compiling.Deployment.Expressions;
+    using Compiling.Main;
+    using Extensibility.Operation;
+
+    /// <summary>
+    /// Represents a comparison less than expression.
+    /// </summary>
+    public sealed class ComparisonLessThan : BinaryComparison
+    {
+        public override ICompiledExpression CompileExpression(ICompileContext context)
+        {
+            // Builds the run-time node for strict less than from both compiled operands.
+            return new CompiledLessThan
+            {
+                LeftSide = LeftSide.CompileExpression(context),
+                RightSide = RightSide.CompileExpression(context),
+            };
+        }
+
+        /// <summary>
+        /// Compares the left side with the right side.
+        /// </summary>
+        /// <param name="left">The value at the left.</param>
+        /// <param name="right">The value at the right.</param>
+        /// <returns>True or false.</returns>
+        protected override bool Compare(Cell left, Cell right)
+        {
+            // The Cell less-than operator decides the result, including any rule it applies across
+            // mixed value kinds.
+            return (left < right);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Velvizo.Execution.Lexing;
+
+namespace Velvizo.Execution.SyntaxTree.Interfaces
+{
+	public interface INamedElement
+	{
+		string Identifier { get; }
+		IToken FirstToken { get; }
+	}
+}
