@@ -237,6 +237,10 @@ namespace Velvizo.CommonUI.Reference
                 { HtmlAttribute.OnVolumeChange , "OnVolumeChange"  },
                 { HtmlAttribute.OnWaiting      , "OnWaiting"       },
                 { HtmlAttribute.OnWheel        , "OnWheel"         },
+                { HtmlAttribute.AllowFullScreen, "AllowFullScreen" },
+                { HtmlAttribute.FormNoValidate , "FormNoValidate"  },
+                { HtmlAttribute.PlaysInline    , "PlaysInline"     },
+                { HtmlAttribute.On             , "On"              },
             };
         }
     }

@@ -29,12 +29,12 @@ public sealed partial class HtmlReference
     private static void LoadFlagAttributes()
     {
         // Every listed attribute must already be in _attributes or the indexer throws during load;
-        // IsFlagAttribute compares against these exact strings, with default string equality.
-        _flagAttributes = new HashSet<string>
+        // IsFlagAttribute ignores case, as compiled code asks with lower-cased attribute names.
+        _flagAttributes = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
         {
             _attributes[HtmlAttribute.AllowFullScreen],
             _attributes[HtmlAttribute.Async],
-            _attributes[HtmlAttribute.Autofocus],
+            _attributes[HtmlAttribute.AutoFocus],
             _attributes[HtmlAttribute.Autoplay],
             _attributes[HtmlAttribute.Checked],
             _attributes[HtmlAttribute.Controls],
@@ -42,11 +42,11 @@ public sealed partial class HtmlReference
             _attributes[HtmlAttribute.Defer],
             _attributes[HtmlAttribute.Disabled],
             _attributes[HtmlAttribute.FormNoValidate],
-            _attributes[HtmlAttribute.Ismap],
+            _attributes[HtmlAttribute.IsMap],
             _attributes[HtmlAttribute.Loop],
             _attributes[HtmlAttribute.Multiple],
             _attributes[HtmlAttribute.Muted],
-            _attributes[HtmlAttribute.Novalidate],
+            _attributes[HtmlAttribute.NoValidate],
             _attributes[HtmlAttribute.Open],
             _attributes[HtmlAttribute.PlaysInline],
             _attributes[HtmlAttribute.Readonly],
@@ -315,6 +315,12 @@ public sealed partial class HtmlReference
     {
         // No text property and no element-specific attributes; only global properties apply.
         PopulateElement(type, string.Empty, new HashSet<string>());
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    internal static string GetPropertyCode(CssProperty property)
+    {
+        return _properties.TryGetValue(property, out CssPropertyMetadata meta) ? meta.CssCode : null;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -272,13 +272,24 @@ namespace Velvizo.CommonUI.Reference {
     , FontVariationSettings = 245
     , TouchAction = 246
     , Gap = 247
+    // Element properties that the script reads and writes as attributes or text; they have no
+    // CSS metadata, and GetCssCode gives their attribute name.
+    , Abbr = 300, Accept = 301, AccessKey = 302, Alt = 303, Autocomplete = 304, Autofocus = 305, Autoplay = 306, Checked = 307
+    , Class = 308, ColSpan = 309, Cols = 310, Contenteditable = 311, Controls = 312, CrossOrigin = 313, Crossorigin = 314, Decoding = 315
+    , Dir = 316, Dirname = 317, Disabled = 318, Download = 319, Draggable = 320, FetchPriority = 321, Form = 322, FormAction = 323
+    , FormEncType = 324, Headers = 325, Hidden = 326, Href = 327, HrefLanguage = 328, Is = 329, Itemprop = 330, Lang = 331
+    , List = 332, Loop = 333, Max = 334, MaxLength = 335, Media = 336, Min = 337, Multiple = 338, Muted = 339
+    , Name = 340, Nonce = 341, OnEvent = 342, Pattern = 343, Ping = 344, Placeholder = 345, Playsinline = 346, Poster = 347
+    , Preload = 348, Readonly = 349, Rel = 350, Required = 351, ReversedList = 352, RowSpan = 353, Rows = 354, Scope = 355
+    , Size = 356, Span = 357, Spellcheck = 358, Start = 359, Step = 360, Style = 361, Summary = 362, TabIndex = 363
+    , Target = 364, Text = 365, Title = 366, Type = 367, Value = 368, Wrap = 369
   }
   #endregion
   #region enum HtmlAttribute
   /// <summary>
   /// Numbers run from 0 to 167 with no gaps. Every attribute from OnAbort (98) onward is an event
   /// handler, so with this numbering a check of value &gt;= HtmlAttribute.OnAbort picks out exactly
-  /// the events. Adding a non-event attribute after OnWheel would break that check.
+  /// the events up to OnWheel (167); the attributes after it (168 on) are not events.
   /// </summary>
   public enum HtmlAttribute {
     /// <summary>
@@ -319,6 +330,7 @@ namespace Velvizo.CommonUI.Reference {
     , OnVolumeChange = 165
     , OnWaiting = 166
     , OnWheel = 167
+    , AllowFullScreen = 168, FormNoValidate = 169, PlaysInline = 170, On = 171
   }
   #endregion
   #region enum HtmlElementCategory

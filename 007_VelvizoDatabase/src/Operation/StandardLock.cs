@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Velvizo.Database.Common;
 using Velvizo.Database.Interfaces;
 
 namespace Velvizo.Database.Operation

@@ -1,4 +1,3 @@
-using Velvizo.Code;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -42,7 +42,7 @@ namespace Velvizo.Database.Structure
 				errorMessage = string.Format(Resources.MaxLengthNegative_, field.Name);
 				return false;
 			}
-			else if ((field.DataType == DBDataTypes.Float) && (field.MaxLength <= 0))
+			else if ((field.DataType == DBDataTypes.DBTypeNumeric) && (field.MaxLength <= 0))
 			{
 				errorMessage = string.Format(Resources.FloatMaxLenNegative_, field.Name);
 				return false;
@@ -52,7 +52,7 @@ namespace Velvizo.Database.Structure
 				errorMessage = string.Format(Resources.DecimalsNegative_, field.Name);
 				return false;
 			}
-			else if ((field.Decimals > 0) && (field.DataType != DBDataTypes.Float))
+			else if ((field.Decimals > 0) && (field.DataType != DBDataTypes.DBTypeNumeric))
 			{
 				errorMessage = string.Format(Resources.DecimalsNonZErrorMessage_, field.Name);
 				return false;
@@ -62,7 +62,7 @@ namespace Velvizo.Database.Structure
 				errorMessage = string.Format(Resources.DecimalAutoNumberField_, field.Name);
 				return false;
 			}
-			else if ((field.AutoNumber) && (field.DataType != DBDataTypes.Float))
+			else if ((field.AutoNumber) && (field.DataType != DBDataTypes.DBTypeNumeric))
 			{
 				errorMessage = string.Format(Resources.AutoNumNotLongOmitDefault_, field.Name);
 				return false;

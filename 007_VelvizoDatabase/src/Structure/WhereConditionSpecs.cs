@@ -34,7 +34,7 @@ namespace Velvizo.Database.Structure
         /// <summary>
         /// Checks if the condition evaluates a `null` condition.
         /// </summary>
-        public bool IsNullCondition { [MethodImpl(MethodImplOptions.NoInlining)]get { return Operator == CursorConditionOperator.Equal && (Value == null || Value.Type == CellDataTypeEnum.Null); } }
+        public bool IsNullCondition { [MethodImpl(MethodImplOptions.NoInlining)]get { return Operator == CursorConditionOperator.Equal && (Value == null || Value.Type == CellDataTypeEnum.DataTypeNone); } }
         #endregion
     }
 }
