@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Velvizo.CommonUI")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+d0f5345b5ab686c3597bb5583807bd1c96715526")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+58890308c06aca1e394c067e9dcbe56d732b9a63")]
 [assembly: System.Reflection.AssemblyProductAttribute("Velvizo.CommonUI")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Velvizo.CommonUI")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
