@@ -2,6 +2,7 @@ namespace Velvizo.Database.Operation
 {
   /// <summary>
   /// Comparison used in cursor conditions; Different means not equal and Like is pattern match.
+  /// BeginWith, EndWith and Contains match text at the start, at the end or anywhere.
   /// </summary>
   public enum CursorConditionOperator
   {
@@ -11,6 +12,9 @@ namespace Velvizo.Database.Operation
     EqualOrHigher,
     Higher,
     Different,
-    Like
+    Like,
+    BeginWith,
+    EndWith,
+    Contains
   }
 }
