@@ -5,7 +5,7 @@ namespace Velvizo.Database.Structure
     /// </summary>
     internal static class Resources
     {
-        internal const string QuickGuide = "A name starts with a letter and holds only letters, digits and underscores.";
+        internal const string QuickGuide = Identifiers.HelpText;
         internal const string Index = "Index  ";
         internal const string FieldIdMissing_ = "The field {0} has no id.";
         internal const string InvalidFieldName_ = "The field name '{0}' is not valid.";
@@ -16,8 +16,8 @@ namespace Velvizo.Database.Structure
         internal const string DecimalsNonZErrorMessage_ = "The field {0} is not numeric, so it cannot have decimals.";
         internal const string DecimalAutoNumberField_ = "The autonumber field {0} cannot have decimals.";
         internal const string AutoNumNotLongOmitDefault_ = "The autonumber field {0} must be numeric.";
-        internal const string DuplicateGroupname_ = "Duplicate name {0}. ";
-        internal const string NamesCantRepeat = ": names can't repeat.";
+        internal const string DuplicateGroupname_ = "The name {0} is used twice";
+        internal const string NamesCantRepeat = "; names can't repeat.";
         internal const string NoFieldsForeignKey_Name = "The table {0} has a foreign key {1} with no fields.";
         internal const string Forgot0orNegativeId_ForeignKeyTable = "The foreign key {0} of table {1} has no id.";
         internal const string ForeignKeyInvalid_Fmt = "The foreign key name '{0}' of table {1} is not valid.";

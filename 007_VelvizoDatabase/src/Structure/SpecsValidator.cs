@@ -92,7 +92,7 @@ namespace Velvizo.Database.Structure
 				// not clash.
 				if (fullNames.Contains(table.FullName))
 				{
-					errorMessage = Resources.DuplicateGroupname_ + table.FullName + Resources.NamesCantRepeat;
+					errorMessage = string.Format(Resources.DuplicateGroupname_, table.FullName) + Resources.NamesCantRepeat;
 					return false;
 				}
 				fullNames.Add(table.FullName);

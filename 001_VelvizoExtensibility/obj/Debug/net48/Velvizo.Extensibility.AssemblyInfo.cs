@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Velvizo.Extensibility")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+58890308c06aca1e394c067e9dcbe56d732b9a63")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+954fe65d0e6b65f13a04a1d6c96f385b878d984e")]
 [assembly: System.Reflection.AssemblyProductAttribute("Velvizo.Extensibility")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Velvizo.Extensibility")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
