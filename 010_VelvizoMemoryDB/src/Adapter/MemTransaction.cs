@@ -1,7 +1,6 @@
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Structure;
 using Velvizo.MemoryDB.Commands;
-using Velvizo.MemoryDB.Structure;
 using Velvizo.MemoryDB.Storage;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -36,7 +36,7 @@ namespace Velvizo.MemoryDB.Commands
 
             var table = storage.GetTable(TableId);
 
-            return new RollbackDropTable(table.Specs.GetCopy(), table);
+            return new RollbackDropTable(table.Specs, table);
         }
     }
 }

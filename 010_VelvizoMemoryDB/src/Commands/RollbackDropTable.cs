@@ -16,7 +16,8 @@ namespace Velvizo.MemoryDB.Commands
         }
 
         /// <summary>
-        /// A copy taken before the drop, so changes made afterwards do not reach it.
+        /// The specs object the dropped table holds, so the restored table and the database specs
+        /// share one object again.
         /// </summary>
         public ITableSpecs Specs { get; }
 

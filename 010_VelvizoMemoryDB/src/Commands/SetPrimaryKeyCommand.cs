@@ -29,9 +29,8 @@ namespace Velvizo.MemoryDB.Commands
 
         public ICommand GetRollbackCommand(DataStorage storage)
         {
-            // The rollback carries a copy of this command's own Specs, not the key the table had
-            // before, so it reapplies the new key.
-            return new SetPrimaryKeyCommand(TableId, Specs.GetCopy());
+            // The rollback carries a copy of the key the table has before this command runs.
+            return new SetPrimaryKeyCommand(TableId, storage.GetTable(TableId).Specs.PrimaryKey.GetCopy());
         }
     }
 }

@@ -23,12 +23,12 @@ namespace Velvizo.MemoryDB.Retrieval
 			// mixed types follows that type.
 			switch (condition.Operator)
 			{
-				case CursorConditionOperator.NotEqual: return value != condition.Value;
+				case CursorConditionOperator.Different: return value != condition.Value;
 				case CursorConditionOperator.Equal: return value == condition.Value;
-				case CursorConditionOperator.GreaterOrEqual: return value >= condition.Value;
-				case CursorConditionOperator.GreaterThan: return value > condition.Value;
-				case CursorConditionOperator.LesserThan: return value < condition.Value;
-				case CursorConditionOperator.LesserOrEqual: return value <= condition.Value;
+				case CursorConditionOperator.EqualOrHigher: return value >= condition.Value;
+				case CursorConditionOperator.Higher: return value > condition.Value;
+				case CursorConditionOperator.Lower: return value < condition.Value;
+				case CursorConditionOperator.LowerOrEqual: return value <= condition.Value;
 				// The only remaining operator is LIKE.
 				default:
 					// Any operator not listed above must be Like; the check runs before the string

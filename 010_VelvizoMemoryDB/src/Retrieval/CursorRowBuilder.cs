@@ -58,7 +58,7 @@ namespace Velvizo.MemoryDB.Retrieval
 			{
 				// Names are qualified by view, so equal field ids in different views do not
 				// collide; a repeated name would make Add throw.
-				string fqName = view.ViewName + "." + field.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				string fqName = view.ViewName + "_" + field.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				// Each new name takes the current count as its ordinal, so ordinals run from zero
 				// with no gaps.
 				map.Add(fqName, map.Count);

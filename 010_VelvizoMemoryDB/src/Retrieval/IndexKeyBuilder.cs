@@ -111,15 +111,15 @@ sealed class IndexKeyBuilder {
     [MethodImpl(MethodImplOptions.NoInlining)]
     bool ConditionIsLower(CursorCondition condition)
     {
-        return condition.Operator == CursorConditionOperator.LessEqual ||
-            condition.Operator == CursorConditionOperator.Less;
+        return condition.Operator == CursorConditionOperator.LowerOrEqual ||
+            condition.Operator == CursorConditionOperator.Lower;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     bool ConditionIsHigher(CursorCondition condition)
     {
-        return condition.Operator == CursorConditionOperator.GreatEqual ||
-            condition.Operator == CursorConditionOperator.Great;
+        return condition.Operator == CursorConditionOperator.EqualOrHigher ||
+            condition.Operator == CursorConditionOperator.Higher;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -127,11 +127,11 @@ sealed class IndexKeyBuilder {
     {
         switch (oper)
         {
-            case CursorConditionOperator.Less:
-            case CursorConditionOperator.Great:
+            case CursorConditionOperator.Lower:
+            case CursorConditionOperator.Higher:
                 return 1;
-            case CursorConditionOperator.LessEqual:
-            case CursorConditionOperator.GreatEqual:
+            case CursorConditionOperator.LowerOrEqual:
+            case CursorConditionOperator.EqualOrHigher:
                 return 2;
             default:
                 Cell.CheckExpectedValue(CursorConditionOperator.Equal, oper);

@@ -86,17 +86,17 @@ namespace Velvizo.MemoryDB.Storage
 
             switch (specs.DataType)
             {
-                case DBDataTypes.Binary:
+                case DBDataTypes.DBTypeBinary:
                     return (byte[])value;
 
-                case DBDataTypes.Bool:
+                case DBDataTypes.DBTypeBool:
                     return (bool)value;
 
-                case DBDataTypes.DateTime:
-                case DBDataTypes.Timestamp:
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
                     return (DateTime)value;
 
-                case DBDataTypes.Decimal:
+                case DBDataTypes.DBTypeNumeric:
                     // A decimal field with no decimal places is stored as a long, so 3.7 would go
                     // through the Cell conversion to long.
                     if (specs.Decimals > 0)
@@ -108,13 +108,13 @@ namespace Velvizo.MemoryDB.Storage
                         return (long)value;
                     }
 
-                case DBDataTypes.String:
+                case DBDataTypes.DBTypeString:
                     return (string)value;
 
                 default:
                     // Any type not listed above must be Time; the check rejects other types before
                     // the TimeSpan conversion.
-                    Cell.CheckExpectedValue(DBDataTypes.Time, specs.DataType);
+                    Cell.CheckExpectedValue(DBDataTypes.DBTypeTime, specs.DataType);
                     return (TimeSpan)value;
             }
         }
@@ -122,34 +122,34 @@ namespace Velvizo.MemoryDB.Storage
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsCorrectDataType(Cell value, IFieldSpecs specs)
         {
-            if (value is null || value.Type == CellDataTypeEnum.Null)
+            if (value is null || value.Type == CellDataTypeEnum.DataTypeNone)
             {
                 return true;
             }
 
             switch (specs.DataType)
             {
-                case DBDataTypes.Binary:
-                    return value.Type == CellDataTypeEnum.Byte_Array;
+                case DBDataTypes.DBTypeBinary:
+                    return value.Type == CellDataTypeEnum.DataTypeBinary;
 
-                case DBDataTypes.Bool:
-                    return value.Type == CellDataTypeEnum.Boolean;
+                case DBDataTypes.DBTypeBool:
+                    return value.Type == CellDataTypeEnum.DataTypeBool;
 
-                case DBDataTypes.DateTime:
-                case DBDataTypes.Timestamp:
-                    return value.Type == CellDataTypeEnum.DateTime;
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
+                    return value.Type == CellDataTypeEnum.DataTypeDateTime;
 
-                case DBDataTypes.Decimal:
+                case DBDataTypes.DBTypeNumeric:
                     // Any numeric cell counts as correct for Decimal, so integers are not
                     // converted for fields with decimals.
                     return value.IsNumeric;
 
-                case DBDataTypes.String:
-                    return value.Type == CellDataTypeEnum.String;
+                case DBDataTypes.DBTypeString:
+                    return value.Type == CellDataTypeEnum.DataTypeString;
 
                 default:
-                    Cell.CheckExpectedValue(DBDataTypes.Time, specs.DataType);
-                    return value.Type == CellDataTypeEnum.Time_Span;
+                    Cell.CheckExpectedValue(DBDataTypes.DBTypeTime, specs.DataType);
+                    return value.Type == CellDataTypeEnum.DataTypeTimeSpan;
             }
         }
 
@@ -289,26 +289,26 @@ namespace Velvizo.MemoryDB.Storage
         {
             switch (field.DataType)
             {
-                case DBDataTypes.Binary:
+                case DBDataTypes.DBTypeBinary:
                     return new byte[0];
 
-                case DBDataTypes.Bool:
+                case DBDataTypes.DBTypeBool:
                     return false;
 
-                case DBDataTypes.DateTime:
-                case DBDataTypes.Timestamp:
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
                     // Dates default to 1 January 1900 rather than DateTime.MinValue.
                     return new DateTime(1900, 1, 1);
 
-                case DBDataTypes.Decimal:
+                case DBDataTypes.DBTypeNumeric:
                     // Decimal fields default to the integer zero whatever their decimal places.
                     return 0;
 
-                case DBDataTypes.String:
+                case DBDataTypes.DBTypeString:
                     return string.Empty;
 
                 default:
-                    Cell.CheckExpectedValue(DBDataTypes.Time, field.DataType);
+                    Cell.CheckExpectedValue(DBDataTypes.DBTypeTime, field.DataType);
                     return new TimeSpan();
             }
         }
