@@ -57,11 +57,9 @@ namespace Velvizo.Adapters.PostgreSql
 
         public void DropDatabase(string name)
         {
-            // Removes the schema named after the database, along with every object in it, because
-            // of cascade.
-            _builder.Append("drop schema ");
+            _builder.Append("drop database ");
             _builder.Append(name);
-            _builder.AppendLine(" cascade;");
+            _builder.AppendLine(";");
         }
 
         /// <summary>
@@ -137,18 +135,18 @@ namespace Velvizo.Adapters.PostgreSql
         {
             switch (type)
             {
-                case DBDataTypes.Boolean:
+                case DBDataTypes.DBTypeBool:
                     return "false";
-                case DBDataTypes.Integer:
+                case DBDataTypes.DBTypeNumeric:
                     return "0";
-                case DBDataTypes.Date:
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
                     return "'1900-01-01'";
-                case DBDataTypes.String:
+                case DBDataTypes.DBTypeString:
                     return "''";
-                case DBDataTypes.Binary:
+                case DBDataTypes.DBTypeBinary:
                     return @"0x0";
-                case DBDataTypes.Time:
+                case DBDataTypes.DBTypeTime:
                     return "'00:00:00'";
                 default:
                     throw new NotImplementedException("Unsupported data type.");
@@ -424,29 +422,29 @@ namespace Velvizo.Adapters.PostgreSql
         {
             switch (fieldSpecs.DataType)
             {
-                case DBDataTypes.Boolean:
+                case DBDataTypes.DBTypeBool:
                     {
                         typeName = "boolean";
                         return NpgsqlDbType.Boolean;
                     }
-                case DBDataTypes.Date:
+                case DBDataTypes.DBTypeDate:
                     {
                         typeName = "date";
                         return NpgsqlDbType.Date;
                     }
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeInstant:
                     {
                         typeName = "timestamp";
                         return NpgsqlDbType.Timestamp;
                     }
-                case DBDataTypes.Integer:
+                case DBDataTypes.DBTypeNumeric:
                     {
                         return GetNumericType(fieldSpecs.MaxLength,
                             fieldSpecs.Decimals,
                             fieldSpecs.AutoNumber,
                             out typeName);
                     }
-                case DBDataTypes.String:
+                case DBDataTypes.DBTypeString:
                     {
                         // A MaxLength of zero or less gives unbounded TEXT. The reported
                         // NpgsqlDbType is Varchar in both cases.
@@ -458,7 +456,7 @@ namespace Velvizo.Adapters.PostgreSql
                             typeName = "TEXT";
                         return NpgsqlDbType.Varchar;
                     }
-                case DBDataTypes.Time:
+                case DBDataTypes.DBTypeTime:
                     {
                         typeName = "time";
                         return NpgsqlDbType.Time;
@@ -467,7 +465,7 @@ namespace Velvizo.Adapters.PostgreSql
                 // Cell.CheckExpectedValue.
                 default:
                     {
-                        Cell.CheckExpectedValue(DBDataTypes.Binary, fieldSpecs.DataType);
+                        Cell.CheckExpectedValue(DBDataTypes.DBTypeBinary, fieldSpecs.DataType);
                         typeName = "bytea";
                         return NpgsqlDbType.Bytea;
                     }

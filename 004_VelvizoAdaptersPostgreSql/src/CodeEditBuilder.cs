@@ -84,7 +84,7 @@ namespace Velvizo.Adapters.PostgreSql
                 // first condition then gets @p2.
                 int index = cmd.Parameters.Count;
                 string paramName = GetParameterName(index);
-                AppendField(paramName, field, CursorConditionOperator.IsEqualTo);
+                AppendField(paramName, field, CursorConditionOperator.Equal);
                 object value = GetParameterValue(field, kvp.Value);
                 cmd.Parameters.AddWithValue(paramName, value);
             }
@@ -233,17 +233,17 @@ namespace Velvizo.Adapters.PostgreSql
         {
             switch (operation)
             {
-                case CursorConditionOperator.CheckVal:
+                case CursorConditionOperator.Contains:
                     return " @@ ";
-                case CursorConditionOperator.IsEqualTo:
+                case CursorConditionOperator.Equal:
                     return "=";
-                case CursorConditionOperator.IsGreaterThan:
+                case CursorConditionOperator.Higher:
                     return ">";
-                case CursorConditionOperator.IsLessThan:
+                case CursorConditionOperator.Lower:
                     return "<";
-                case CursorConditionOperator.IsGreaterOrEqualTo:
+                case CursorConditionOperator.EqualOrHigher:
                     return ">=";
-                case CursorConditionOperator.IsLessOrEaqualTo:
+                case CursorConditionOperator.LowerOrEqual:
                     return "<=";
                 // Any operator not listed must be Like. CheckExpectedValue is given Like and the
                 // actual operator for anything else.
@@ -261,7 +261,7 @@ namespace Velvizo.Adapters.PostgreSql
         private object GetParameterValue(IFieldSpecs field, Cell value)
         {
             // Both a null cell and a Nil cell become DBNull, so the column is written as SQL NULL.
-            if (value == null || value.Type == CellDataTypeEnum.Nil)
+            if (value == null || value.Type == CellDataTypeEnum.DataTypeNone)
                 return DBNull.Value;
             return ForceDataType(field.DataType, value);
         }
@@ -270,21 +270,21 @@ namespace Velvizo.Adapters.PostgreSql
         {
             switch (type)
             {
-                case DBDataTypes.Binary:
+                case DBDataTypes.DBTypeBinary:
                     return (byte[])value;
-                case DBDataTypes.Boolean:
+                case DBDataTypes.DBTypeBool:
                     return (bool)value;
-                case DBDataTypes.Date:
+                case DBDataTypes.DBTypeDate:
                 // Date and DateTime share one case, so both are sent as DateTime.
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeInstant:
                     return (DateTime)value;
-                case DBDataTypes.Duration:
+                case DBDataTypes.DBTypeTime:
                     return (TimeSpan)value;
-                case DBDataTypes.Decimal:
+                case DBDataTypes.DBTypeNumeric:
                     return (decimal)value;
                 // Any other data type is checked against Text and then sent as a string.
                 default:
-                    Cell.CheckExpectedValue(DBDataTypes.Text, type);
+                    Cell.CheckExpectedValue(DBDataTypes.DBTypeString, type);
                     return (string)value;
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using Velvizo.Adapters.PostgreSql.InformationSchema;
 using Velvizo.Database.Interfaces;
 using Npgsql;
 using System.Collections.Generic;

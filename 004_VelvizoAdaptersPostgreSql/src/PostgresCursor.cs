@@ -327,25 +327,25 @@ namespace Velvizo.Adapters.PostgreSql
 			{
 				// Casts rather than converts, so the column must hold a real bool; a number here
 				// throws.
-				case DBDataTypes.Bool: 
+				case DBDataTypes.DBTypeBool: 
 					return (bool?) content;
 					
-				case DBDataTypes.DateTime:  
-				case DBDataTypes.Date:
+				case DBDataTypes.DBTypeInstant:  
+				case DBDataTypes.DBTypeDate:
 					return Convert.ToDateTime(content);
 
-				case DBDataTypes.Time:
+				case DBDataTypes.DBTypeTime:
 					return (TimeSpan?) content;
 
-				case DBDataTypes.Decimal:
+				case DBDataTypes.DBTypeNumeric:
 					return Convert.ToDecimal(content);
 				
-				case DBDataTypes.String:
+				case DBDataTypes.DBTypeString:
 					return (string) content;
 
 				// Every type not listed above must be Image, checked before the binary cast.
 				default:
-					Cell.CheckExpectedValue(DBDataTypes.Image,dataType);
+					Cell.CheckExpectedValue(DBDataTypes.DBTypeBinary,dataType);
 					return (byte[]) content;
 			}
 		}

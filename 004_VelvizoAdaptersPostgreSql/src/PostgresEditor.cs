@@ -100,7 +100,7 @@ namespace Velvizo.Adapters.PostgreSql
                 conds.Add(new WhereConditionSpecs()
                 {
                     FieldId = idxContent.Key,
-                    Operator = CursorConditionOperator.EqualTo,
+                    Operator = CursorConditionOperator.Equal,
                     Value = idxContent.Value
                 });
             }
@@ -178,7 +178,7 @@ namespace Velvizo.Adapters.PostgreSql
                     conditions.Add(new WhereConditionSpecs()
                     {
                         FieldId = content.Key,
-                        Operator = CursorConditionOperator.EqualTo,
+                        Operator = CursorConditionOperator.Equal,
                         Value = content.Value
                     });
                 }

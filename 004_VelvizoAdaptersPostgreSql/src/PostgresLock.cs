@@ -54,7 +54,7 @@ namespace Velvizo.Adapters.PostgreSql
             // An invalid code throws ArgumentException with the validator's message before any
             // connection is opened.
             string message = null;
-            if (!StandardLocks.ValidLockCode(LockCode, ref message))
+            if (!StandardLocks.ValidLockCode(LockCode, out message))
             {
                 throw new ArgumentException(message);
             }

@@ -91,7 +91,7 @@ internal sealed class PostgresLockTable : ILockTable
         {
             index++;
             var name = "@p" + index.ToString(CultureInfo.InvariantCulture);
-            _ = builder.ReleaseLock(name);
+            builder.ReleaseLock(name);
             parameters.Add(name, l);
         }
     }
@@ -141,7 +141,7 @@ internal sealed class PostgresLockTable : ILockTable
     NpgsqlCommand CreateReadLockCommand()
 	{
 		var builder = new CodeBuilder();
-		_ = builder.GetLockDetails();
+		builder.GetLockDetails();
 		// Iniciar la query con los parámetros de búsqueda y el recurso
 		return new NpgsqlCommand(builder.ToString(), _db.GetConnection(), _db.GetSQLTransaction());
 	}

@@ -42,7 +42,7 @@ internal sealed class PostgresTable : ITable
         // The builder is shared by every change on this table, so it is cleared first to avoid
         // running text from the previous change again.
         _builder.Clear();
-        _ = _builder.CreateIndex(TableSpecs, specs);
+        _builder.CreateIndex(TableSpecs, specs);
 		FlushCommand();
         TableSpecs.AddIndexSpecs(specs);
 	}
@@ -51,7 +51,7 @@ internal sealed class PostgresTable : ITable
     public void CreateForeignKey(IForeignKeySpecs specs, ITableSpecs foreignTableSpecs)
 	{
         _builder.Clear();
-        _ = _builder.CreateForeignKey(TableSpecs, specs, foreignTableSpecs);
+        _builder.CreateForeignKey(TableSpecs, specs, foreignTableSpecs);
         FlushCommand();
         TableSpecs.AddForeignKeySpecs(specs);
 	}
@@ -60,7 +60,7 @@ internal sealed class PostgresTable : ITable
     public void CreateField(IFieldSpecs specs)
     {
         _builder.Clear();
-        _ = _builder.CreateField(TableSpecs, specs);
+        _builder.CreateField(TableSpecs, specs);
         FlushCommand();
         TableSpecs.AddFieldSpecs(specs);
     }
@@ -69,7 +69,7 @@ internal sealed class PostgresTable : ITable
     public void CreatePrimaryKey(IPrimaryKeySpecs specs)
 	{
         _builder.Clear();
-        _ = _builder.CreatePrimaryKey(TableSpecs, specs);
+        _builder.CreatePrimaryKey(TableSpecs, specs);
         FlushCommand();
 		TableSpecs.PrimaryKey = specs;
 	}
@@ -78,7 +78,7 @@ internal sealed class PostgresTable : ITable
     public void DropPrimaryKey()
 	{
         _builder.Clear();
-        _ = _builder.DropPrimaryKey(TableSpecs);
+        _builder.DropPrimaryKey(TableSpecs);
         FlushCommand();
         TableSpecs.PrimaryKey = null;
 	}
@@ -91,7 +91,7 @@ internal sealed class PostgresTable : ITable
     public void DropIndex(int id)
 	{
         _builder.Clear();
-        _ = _builder.DropIndex(
+        _builder.DropIndex(
 			TableSpecs.Id, id,
 			TableSpecs.Indexes[id].Name
 		);
@@ -103,7 +103,7 @@ internal sealed class PostgresTable : ITable
     public void DropForeignKey(int id)
 	{
         _builder.Clear();
-        _ = _builder.DropForeignKey(
+        _builder.DropForeignKey(
             TableSpecs.Id, id, TableSpecs.FullName,
             TableSpecs.ForeignKeys[id].Name
         );
@@ -115,7 +115,7 @@ internal sealed class PostgresTable : ITable
     public void DropField(int id)
 	{
         _builder.Clear();
-        _ = _builder.DropField(
+        _builder.DropField(
 			TableSpecs.Id, id, TableSpecs.FullName,
 			TableSpecs.Fields[id].Name
 		);
@@ -127,7 +127,7 @@ internal sealed class PostgresTable : ITable
     public void RenameIndex(int id, string newName)
 	{
         _builder.Clear();
-        _ = _builder.RenameIndex(
+        _builder.RenameIndex(
 			TableSpecs.Id, id, TableSpecs.Indexes[id].Name, newName
 		);
         FlushCommand();
@@ -138,7 +138,7 @@ internal sealed class PostgresTable : ITable
     public void RenameForeignKey(int id, string newConstraint)
     {
         _builder.Clear();
-        _ = _builder.RenameForeignKey(
+        _builder.RenameForeignKey(
             TableSpecs.Id, TableSpecs.FullName,
             TableSpecs.ForeignKeys[id].Name,
             newConstraint
@@ -156,7 +156,7 @@ internal sealed class PostgresTable : ITable
 	{
         _builder.Clear();
         var oldSpecs = TableSpecs.Fields[fieldSpecs.Id];
-        _ = _builder.ModifyField(TableSpecs.Id, TableSpecs.FullName, fieldSpecs, oldSpecs);
+        _builder.ModifyField(TableSpecs.Id, TableSpecs.FullName, fieldSpecs, oldSpecs);
         FlushCommand();
         TableSpecs.RemoveFieldSpecs(fieldSpecs.Id);
         TableSpecs.AddFieldSpecs(fieldSpecs);
@@ -173,7 +173,7 @@ internal sealed class PostgresTable : ITable
     void FlushCommand()
 	{
 		using var cmd = GetCommand();
-		_ = PostgresDebug.ExecuteNonQuery(cmd);
+		PostgresDebug.ExecuteNonQuery(cmd);
 		Transaction.SignalStructureChanges();
 	}
 

@@ -40,11 +40,9 @@ internal sealed class PostgresTools
 	{
 		var sb = new System.Text.StringBuilder();
 		_ = sb.Append("SELECT ");
-		_ = sb.Append("VSESSION.sid ");
-		_ = sb.Append("FROM sys.dm_exec_sessions VSESSION ");
-		_ = sb.Append("INNER JOIN sys.databases VDATABASES ");
-		_ = sb.Append("ON VSESSION.database_id = VDATABASES.database_id ");
-		_ = sb.Append("WHERE VDATABASES.name = @name ");
+		_ = sb.Append("VSESSION.pid ");
+		_ = sb.Append("FROM pg_stat_activity VSESSION ");
+		_ = sb.Append("WHERE VSESSION.datname = @name ");
 		using var cmd = new NpgsqlCommand(sb.ToString(), cnx);
 		_ = cmd.Parameters.AddWithValue("@name", dbName);
         using var reader = cmd.ExecuteReader();
@@ -65,9 +63,9 @@ internal sealed class PostgresTools
 	{
 		using var cmd = new NpgsqlCommand(
             string.Format(System.Globalization.CultureInfo.InvariantCulture,
-            "ALTER DATABASE {0} MODIFY NAME = {1}", QuoteIdentifier(name), QuoteIdentifier(newName)), cnx
+            "ALTER DATABASE {0} RENAME TO {1}", QuoteIdentifier(name), QuoteIdentifier(newName)), cnx
         );
-        _ = PostgresDebug.ExecuteNonQuery(cmd);
+        PostgresDebug.ExecuteNonQuery(cmd);
 	}
 
     /// <summary>

@@ -62,7 +62,7 @@ internal sealed class PostgresTransaction : ITransaction
     void Execute(string cmdTxt)
 	{
 		using var cmd = new NpgsqlCommand(cmdTxt, _parent.GetConnection(), _transaction);
-        _ = PostgresDebug.ExecuteNonQuery(cmd);
+        PostgresDebug.ExecuteNonQuery(cmd);
 	}
 
     /// <summary>
@@ -152,7 +152,7 @@ internal sealed class PostgresTransaction : ITransaction
     void CreatePhysicalTable(IDatabaseSpecs dbSpecs, long tableId, bool includeFKs)
 	{
 		var builder = new CodeBuilder();
-		_ = builder.CreateTable(dbSpecs, tableId, includeFKs);
+		builder.CreateTable(dbSpecs, tableId, includeFKs);
 		Execute(builder, true);
 	}
 	//--------------- 
@@ -162,7 +162,7 @@ internal sealed class PostgresTransaction : ITransaction
     public void DropTable(long tableId)
 	{
 		var builder = new CodeBuilder();
-		_ = builder.DropTable(tableId, _tablesInfo.GetTableFullName(tableId));
+		builder.DropTable(tableId, _tablesInfo.GetTableFullName(tableId));
 		Execute(builder, true);
 		_tablesInfo.DropTable(tableId);
 	}
@@ -173,7 +173,7 @@ internal sealed class PostgresTransaction : ITransaction
     public void MoveTable(long tableId, long newPackageId)
     {
         var builder = new CodeBuilder();
-        _ = builder.MoveTable(tableId, newPackageId);
+        builder.MoveTable(tableId, newPackageId);
         Execute(builder, true);
         _tablesInfo.MoveTable(tableId, newPackageId);
     }
@@ -188,7 +188,7 @@ internal sealed class PostgresTransaction : ITransaction
         var package = _tablesInfo.PackageNames[p.PackageId];
         var oldClass = package + '@' + p.Name;
 
-        _ = builder.RenameTable(tableId, oldClass, newName, package);
+        builder.RenameTable(tableId, oldClass, newName, package);
         Execute(builder, true);
         _tablesInfo.RenameTable(tableId, newName);
     }
@@ -220,7 +220,7 @@ internal sealed class PostgresTransaction : ITransaction
     {
         var builder = new CodeBuilder();
         var packageName = dbSpecs.Packages[packageId].PackageName;
-        _ = builder.CreatePackageRecord(packageId, packageName);
+        builder.CreatePackageRecord(packageId, packageName);
         Execute(builder, true);
         _tablesInfo.PackageNames.Add(packageId, packageName);
     }
@@ -231,7 +231,7 @@ internal sealed class PostgresTransaction : ITransaction
     public void DropPackage(long packageId)
     {
         var builder = new CodeBuilder();
-        _ = builder.DropPackageRecord(packageId);
+        builder.DropPackageRecord(packageId);
         Execute(builder, true);
         _tablesInfo.DropPackage(packageId);
     }
@@ -244,12 +244,12 @@ internal sealed class PostgresTransaction : ITransaction
         var builder = new CodeBuilder();
         var package = _tablesInfo.PackageNames[packageId];
 
-        _ = builder.RenamePackageRecord(packageId, newName);
+        builder.RenamePackageRecord(packageId, newName);
 
         foreach (var p in _tablesInfo.TablesPreview)
         {
             var oldClass = package + '@' + p.Value.Name;
-            _ = builder.RenameTable(p.Key, oldClass, p.Value.Name, newName);
+            builder.RenameTable(p.Key, oldClass, p.Value.Name, newName);
         }
 
         // The cached names change only after the command succeeds, and the old package name was
@@ -264,14 +264,14 @@ internal sealed class PostgresTransaction : ITransaction
     public void CopyCompiled(BinarySpecs specs)
     {
         var builder = new CodeBuilder();
-        _ = builder.CopyBinaries();
+        builder.CopyBinaries();
         using var cmd = new NpgsqlCommand(builder.ToString(), _parent.GetConnection(), _transaction);
         _ = cmd.Parameters.AddWithValue("@Compiled_Id", specs.CompiledId);
         _ = cmd.Parameters.AddWithValue("@Compile_Type", specs.CompileType);
         _ = cmd.Parameters.AddWithValue("@Package_Id", specs.PackageId);
         _ = cmd.Parameters.AddWithValue("@Compiled_Name", specs.CompiledName);
         _ = cmd.Parameters.AddWithValue("@Data", specs.Bytecode);
-        _ = PostgresDebug.ExecuteNonQuery(cmd);
+        PostgresDebug.ExecuteNonQuery(cmd);
     }
     //--------------- 
 
@@ -280,9 +280,9 @@ internal sealed class PostgresTransaction : ITransaction
     public void DeleteCompiled(long compileId)
     {
         var builder = new CodeBuilder();
-        _ = builder.DeleteBinaries();
+        builder.DeleteBinaries();
         using var cmd = new NpgsqlCommand(builder.ToString(), _parent.GetConnection(), _transaction);
         _ = cmd.Parameters.AddWithValue("@Compiled_Id", compileId);
-        _ = PostgresDebug.ExecuteNonQuery(cmd);
+        PostgresDebug.ExecuteNonQuery(cmd);
     }
 }
