@@ -110,20 +110,20 @@ namespace Velvizo.Adapters.SqlServer {
 		/// </summary>
 		public static string DataTypeDefault(DBDataTypes type) {
 			switch(type) {
-			case DBDataTypes.Boolean:
-			case DBDataTypes.Numeric:
+			case DBDataTypes.DBTypeBool:
+			case DBDataTypes.DBTypeNumeric:
 				return "0";
-			case DBDataTypes.Date:
-			case DBDataTypes.DateTime:
+			case DBDataTypes.DBTypeDate:
+			case DBDataTypes.DBTypeInstant:
 				// Style 101 is mm/dd/yyyy, so this yields the lowest datetime2 value, January 1 of
 				// year 1.
 				return "CONVERT(datetime2, '01/01/0001', 101)";
-			case DBDataTypes.Text:
+			case DBDataTypes.DBTypeString:
 				return "''";
-			case DBDataTypes.Binary:
+			case DBDataTypes.DBTypeBinary:
 				return "0";
 			default:
-				CheckExpectedValue(DBDataTypes.Time, type);
+				CheckExpectedValue(DBDataTypes.DBTypeTime, type);
 				return "CONVERT(time, '00:00:00.0000000', 8)";
 			}
 		}
@@ -135,9 +135,8 @@ namespace Velvizo.Adapters.SqlServer {
 
 		private void AddPrimaryKey(ITableSpecs tableSpecs, IPrimaryKeySpecs pkSpecs) {
 			bool first = true;
-			// The name is "PK_" plus PrimaryKeyName, giving for table 42 the name PK_pk_42, while
-			// DropPrimaryKey drops pk_42 with no prefix.
-			_builder.Append("PK_").Append(PrimaryKeyName(tableSpecs.Id)); 
+			// The name is PrimaryKeyName, pk_42 for table 42, the name DropPrimaryKey drops.
+			_builder.Append(PrimaryKeyName(tableSpecs.Id)); 
 			_builder.Append(" PRIMARY KEY CLUSTERED (");
 			for(int i = 0; i < pkSpecs.Positions.Count; i++) {
 				IIndexPositionSpecs itemSpecs = pkSpecs.Positions[i];
@@ -193,9 +192,9 @@ namespace Velvizo.Adapters.SqlServer {
 		private void AddForeignKey(
 				ITableSpecs specs, IForeignKeySpecs foreignSpecs, ITableSpecs tableToSpecs) {
 			var tableToName = tableToSpecs.FullName;
-			// The emitted name is "FK_" plus ForeignKeyName, e.g. FK_fk_42_Owner for table 42,
-			// while DropForeignKey and RenameForeignKey use fk_42_Owner without the prefix.
-			_builder.Append("FK_").Append(
+			// The emitted name is ForeignKeyName, e.g. fk_42_Owner for table 42, the name
+			// DropForeignKey and RenameForeignKey use.
+			_builder.Append(
 				ForeignKeyName(specs.Id, foreignSpecs.Name)
 				).Append(" FOREIGN KEY (");
 			AddForeignKeyFieldsFrom(specs, foreignSpecs);
@@ -312,19 +311,19 @@ namespace Velvizo.Adapters.SqlServer {
 
 		public static SqlDbType GetSQLServerType(IFieldSpecs fieldSpecs, out string typeName) {
 			switch(fieldSpecs.DataType) {
-			case DBDataTypes.Boolean:
+			case DBDataTypes.DBTypeBool:
 				typeName = "BIT";
 				return SqlDbType.Bit;
-			case DBDataTypes.Date:
+			case DBDataTypes.DBTypeDate:
 				typeName = "date";
 				return SqlDbType.Date;
-			case DBDataTypes.DateTime:
+			case DBDataTypes.DBTypeInstant:
 				typeName = "datetime2";
 				return SqlDbType.DateTime2;
-			case DBDataTypes.Numeric:
+			case DBDataTypes.DBTypeNumeric:
 				return GetNumericType(fieldSpecs.MaxLength, fieldSpecs.Decimals, 
 					out typeName);
-			case DBDataTypes.Text: {
+			case DBDataTypes.DBTypeString: {
 				// A MaxLength of zero or less means unbounded and yields VARCHAR (max).
 				if(fieldSpecs.MaxLength > 0) {
 					typeName = "VARCHAR (" + fieldSpecs.MaxLength.ToString(
@@ -335,13 +334,13 @@ namespace Velvizo.Adapters.SqlServer {
 				}
 				return SqlDbType.VarChar;
 			}
-			case DBDataTypes.Time: 
+			case DBDataTypes.DBTypeTime: 
 				typeName = "time";
 				return SqlDbType.Time;
 			default:
 				// Any type not listed above must be Binary, otherwise CheckExpectedValue is
 				// raised.
-				CheckExpectedValue(DBDataTypes.Binary, fieldSpecs.DataType);
+				CheckExpectedValue(DBDataTypes.DBTypeBinary, fieldSpecs.DataType);
 				if(fieldSpecs.MaxLength > 0) {
 					typeName = "VARBINARY (" + fieldSpecs.MaxLength.ToString(
 						CultureInfo.InvariantCulture) + ")";
@@ -733,11 +732,11 @@ namespace Velvizo.Adapters.SqlServer {
 			_builder.Append(server);
 			_builder.Append(";");
 			_builder.Append(@"Connection Timeout=");
-			// Integrated security writes Connection Timeout=-1 before Trusted_Connection, while
-			// SQL logins write Connection Timeout=0 before the user and password. The values are
-			// appended as given, so a value holding ';' changes the connection string.
+			// Connection Timeout=0 (wait without limit) comes before Trusted_Connection, or before
+			// the user and password for SQL logins. The values are appended as given, so a value
+			// holding ';' changes the connection string.
 			if (integrated) {
-				_builder.Append(@"-1;Trusted_Connection=True;");
+				_builder.Append(@"0;Trusted_Connection=True;");
 			}
 			else {
 				_builder.Append(@"0;User Id=");

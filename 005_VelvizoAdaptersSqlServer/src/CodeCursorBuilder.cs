@@ -108,6 +108,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append(fieldName);
             _builder.Append("] AS [");
             _builder.Append(GetColumnName(view.ViewName, fieldId));
+            _builder.Append(']');
             return hasFirst;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -124,12 +125,14 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("FROM ");
             ITableSpecs specs = _db.GetTableSpecs(_specs.TableId);
             _builder.Append(specs.FullName);
-            _builder.AppendLine(" [");
+            _builder.Append(" [");
+            _builder.Append(_specs.BaseView.ViewName);
+            _builder.AppendLine("]");
             foreach (KeyValuePair<int, CursorView> child in _specs.BaseView.ForeignKeys)
             {
-                // "_BASE_" is the alias of the root table. ORDER BY also refers to it, so the two
-                // must stay the same.
-                FromClauseChild(specs, "_BASE_", child.Key, child.Value);
+                // The base view's name is the alias of the root table. The columns, WHERE and
+                // ORDER BY also refer to it, so they must stay the same.
+                FromClauseChild(specs, _specs.BaseView.ViewName, child.Key, child.Value);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -246,7 +249,7 @@ namespace Velvizo.Adapters.SqlServer
             // true. These operators become IS NULL and IS NOT NULL instead.
             if (condition.Value == null)
             {
-                if (condition.Operator == CursorConditionOperator.Equals)
+                if (condition.Operator == CursorConditionOperator.Equal)
                 {
                     _builder.Append(" IS NULL");
                     return;
@@ -308,17 +311,17 @@ namespace Velvizo.Adapters.SqlServer
         {
             switch (oper)
             {
-                case CursorConditionOperator.LessThan: return "<";
-                case CursorConditionOperator.LessOrEqual: return "<=";
-                case CursorConditionOperator.Equals: return "="; 
-                case CursorConditionOperator.GreaterOrEqual: return ">=";
-                case CursorConditionOperator.GreaterThan: return ">"; 
+                case CursorConditionOperator.Lower: return "<";
+                case CursorConditionOperator.LowerOrEqual: return "<=";
+                case CursorConditionOperator.Equal: return "="; 
+                case CursorConditionOperator.EqualOrHigher: return ">=";
+                case CursorConditionOperator.Higher: return ">"; 
                 case CursorConditionOperator.Different: return "<>";
             }
             // Every operator other than the six comparisons is expected to be Like, and the check
             // enforces this before "LIKE" is returned.
             Cell.CheckExpectedValue(CursorConditionOperator.Like, oper);
-            return "LIKE"; 
+            return "LIKE "; 
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -348,9 +351,10 @@ namespace Velvizo.Adapters.SqlServer
             }
             int fieldId = pos.FieldId;
             string idx_1 = ((IDatabaseMember)table.Fields[fieldId]).Name;
-            _builder.Append("_BASE_");
+            _builder.Append(_specs.BaseView.ViewName);
             _builder.Append("].[");
             _builder.Append(idx_1);
+            _builder.Append(']');
             // Index positions marked descending keep their direction in the sort.
             if (pos.Descending)
             {
@@ -382,7 +386,7 @@ namespace Velvizo.Adapters.SqlServer
                 _builder.AppendLine();
                 _builder.Append("FETCH NEXT ");
                 _builder.Append(_specs.Limit.ToString(CultureInfo.InvariantCulture));
-                _builder.Append(" ROWS");
+                _builder.Append(" ROWS ONLY");
             }
         }
 

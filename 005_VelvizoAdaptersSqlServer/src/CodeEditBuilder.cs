@@ -53,9 +53,9 @@ namespace Velvizo.Adapters.SqlServer
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AppendDeleteHeader(ITable table)
         {
-            _builder.Append("delete \"");
+            _builder.Append("delete ");
             _builder.Append(table.TableSpecs.FullName);
-            _builder.AppendLine("\"");
+            _builder.AppendLine();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -75,9 +75,9 @@ namespace Velvizo.Adapters.SqlServer
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AppendUpdateHeader(ITable table)
         {
-            _builder.Append("update \"");
+            _builder.Append("update ");
             _builder.Append(table.TableSpecs.FullName);
-            _builder.AppendLine("\"");
+            _builder.AppendLine();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -142,15 +142,14 @@ namespace Velvizo.Adapters.SqlServer
                 return;
             }
             AppendInsertReturnClause(table);
-            _builder.Append("default values");
+            _builder.Append(" default values");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AppendInsertHeader(ITable table)
         {
-            _builder.Append("insert into \"");
+            _builder.Append("insert into ");
             _builder.Append(table.TableSpecs.FullName);
-            _builder.Append("\" (");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -161,7 +160,7 @@ namespace Velvizo.Adapters.SqlServer
             string text = GetAutonumberFieldName(table.TableSpecs);
             if (!string.IsNullOrEmpty(text))
             {
-                _builder.Append(") output inserted.\"");
+                _builder.Append(" output inserted.\"");
                 _builder.Append(text);
                 _builder.Append("\"");
             }
@@ -176,7 +175,7 @@ namespace Velvizo.Adapters.SqlServer
             foreach (int fieldId in values.Keys)
             {
                 IFieldSpecs fieldSpecs = table.TableSpecs.Fields[fieldId];
-                AppendConditional(ref hasFirst, "", ", ");
+                AppendConditional(ref hasFirst, " (", ", ");
                 _builder.Append("\"");
                 _builder.Append(fieldSpecs.Name);
                 _builder.Append("\"");
@@ -263,13 +262,13 @@ namespace Velvizo.Adapters.SqlServer
                     return " <> ";
                 case CursorConditionOperator.Equal:
                     return " = ";
-                case CursorConditionOperator.Greater:
+                case CursorConditionOperator.Higher:
                     return " > ";
-                case CursorConditionOperator.Less:
+                case CursorConditionOperator.Lower:
                     return " < ";
-                case CursorConditionOperator.GreaterOrEqual:
+                case CursorConditionOperator.EqualOrHigher:
                     return " >= ";
-                case CursorConditionOperator.LessOrEqual:
+                case CursorConditionOperator.LowerOrEqual:
                     return " <= ";
             }
             Cell.CheckExpectedValue(CursorConditionOperator.Like, operation);
@@ -289,7 +288,7 @@ namespace Velvizo.Adapters.SqlServer
         {
             // A null cell, or a cell typed Null, is sent as DBNull.Value. A plain null parameter
             // value would be treated as not supplied instead of as SQL NULL.
-            if (value == null || value.Type == CellDataTypeEnum.Null)
+            if (value == null || value.Type == CellDataTypeEnum.DataTypeNone)
             {
                 return DBNull.Value;
             }
@@ -301,20 +300,20 @@ namespace Velvizo.Adapters.SqlServer
         {
             switch (type)
             {
-                case DBDataTypes.BinaryData:
+                case DBDataTypes.DBTypeBinary:
                     return (byte[])value;
-                case DBDataTypes.Boolean:
+                case DBDataTypes.DBTypeBool:
                     return (bool)value;
-                case DBDataTypes.DateTime:
-                case DBDataTypes.Timestamp:
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
                     return (DateTime)value;
-                case DBDataTypes.Interval:
+                case DBDataTypes.DBTypeTime:
                     return (TimeSpan)value;
-                case DBDataTypes.Money:
+                case DBDataTypes.DBTypeNumeric:
                     return (decimal)value;
             }
             // Every type not handled above must be Text and is sent as a string.
-            Cell.CheckExpectedValue(DBDataTypes.Text, type);
+            Cell.CheckExpectedValue(DBDataTypes.DBTypeString, type);
             return (string)value;
         }
     }

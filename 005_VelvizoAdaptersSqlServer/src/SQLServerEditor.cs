@@ -111,7 +111,7 @@ namespace Velvizo.Adapters.SqlServer
             foreach (var k in primarykeyValues)
             {
 
-                conditions.Add(new WhereConditionSpecs() { FieldId = k.Key, Operator = CursorConditionOperator.EqualTo, Value = k.Value });
+                conditions.Add(new WhereConditionSpecs() { FieldId = k.Key, Operator = CursorConditionOperator.Equal, Value = k.Value });
 
             }
 
@@ -202,7 +202,7 @@ namespace Velvizo.Adapters.SqlServer
                 if (keyFields.Contains(k.Key))
                 {
 
-                    conditions.Add(new WhereConditionSpecs() { FieldId = k.Key, Operator = CursorConditionOperator.EqualTo, Value = k.Value });
+                    conditions.Add(new WhereConditionSpecs() { FieldId = k.Key, Operator = CursorConditionOperator.Equal, Value = k.Value });
 
                 }
                 else

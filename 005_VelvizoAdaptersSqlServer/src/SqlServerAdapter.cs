@@ -208,7 +208,7 @@ namespace Velvizo.Adapters.SqlServer
 
     private void LoadFromRegistry(List<string> list)
       {
-      string[] values = _node.GetRegistryValueNames("SQL Server");
+      IEnumerable<string> values = _node.GetRegistryValueNames("SQL Server");
 
       foreach (string v in values)
         {

@@ -50,7 +50,7 @@ namespace Velvizo.Adapters.SqlServer
             {
                 // Null-typed parameters are left out of the command, so the generated text must
                 // not reference them; CreateParameter's Null case is never reached from here.
-                if (param.Value.Type != CellDataTypeEnum.Null)
+                if (param.Value.Type != CellDataTypeEnum.DataTypeNone)
                 {
                     var parameter = CreateParameter(param.Key, param.Value);
                     cmd.Parameters.Add(parameter);
@@ -68,9 +68,9 @@ namespace Velvizo.Adapters.SqlServer
             var name = CodeCursorBuilder.ParameterName(paramNbr);
             switch (value.Type)
             {
-                case CellDataTypeEnum.Null:
+                case CellDataTypeEnum.DataTypeNone:
                     return new SqlParameter(name, System.DBNull.Value);
-                case CellDataTypeEnum.Boolean:
+                case CellDataTypeEnum.DataTypeBool:
                     // Booleans are sent as 1 or 0, not as bool values.
                     if ((bool)value == true) return new SqlParameter(name, 1);
                     else return new SqlParameter(name, 0);
@@ -251,23 +251,23 @@ namespace Velvizo.Adapters.SqlServer
             if (val == null || val == DBNull.Value) return null;
             switch (dataType)
             {
-                case DBDataTypes.Boolean:
+                case DBDataTypes.DBTypeBool:
                     // Booleans are unboxed strictly, so the column must come back as bit.
                     return (Cell)(bool?)(bool)val;
-                case DBDataTypes.Date:
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeDate:
+                case DBDataTypes.DBTypeInstant:
                     return (Cell)(DateTime?)Convert.ToDateTime(val);
-                case DBDataTypes.Time:
+                case DBDataTypes.DBTypeTime:
                     return (Cell)(TimeSpan?)(TimeSpan)val;
-                case DBDataTypes.Decimal:
+                case DBDataTypes.DBTypeNumeric:
                     // The column is read a second time here; the result matches val.
                     return (Cell)(decimal?)Convert.ToDecimal(_reader[columnIndex]);
-                case DBDataTypes.String:
+                case DBDataTypes.DBTypeString:
                     return (Cell)(string)val;
                 default:
                     // Every type not listed above must be Binary, and CheckExpectedValue is the
                     // guard against anything else.
-                    Cell.CheckExpectedValue(DBDataTypes.Binary, dataType);
+                    Cell.CheckExpectedValue(DBDataTypes.DBTypeBinary, dataType);
                     return (Cell)(byte[])val;
             }
         }
