@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
-using Velvizo.Execution.SyntaxTree.ValueObjects;
 using Velvizo.Extensibility.Operation;
 using Velvizo.Execution.SyntaxTree.Intermediate;
 

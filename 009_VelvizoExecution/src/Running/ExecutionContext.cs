@@ -5,17 +5,13 @@ using System.Threading.Tasks;
 using Velvizo.Database.Interfaces;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Compiling.Deployment.Library;
-using Velvizo.Execution.Entity;
 using Velvizo.Execution.Node;
 using Velvizo.Execution.Server.Delta;
 using Velvizo.Execution.Server.Front;
-using Velvizo.Execution.Server.Integration.Bruma;
 using Velvizo.Execution.Server.VirtualDom;
 using Velvizo.Execution.Services;
-using Velvizo.Extensibility.Exceptions;
 using Velvizo.Extensibility.Interfaces;
 using Velvizo.Extensibility.Operation;
-using Velvizo.Extensibility.Support;
 
 namespace Velvizo.Execution.Running
 {

@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Velvizo;
-using Velvizo.Execution.Types;
-using Velvizo.Execution.Exceptions;
-using Velvizo.Execution.Debugging;
 using Velvizo.Execution.Compiling;
-using Velvizo.Execution.Compiling.Code;
-using Velvizo.Execution.Compiling.Document;
 using Velvizo.Execution.Compiling.Deployment;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
-using Velvizo.Execution.Compiling.Parsing;
 
 using Velvizo.Execution.Node;
 

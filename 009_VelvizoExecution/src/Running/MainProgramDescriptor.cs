@@ -1,7 +1,4 @@
-using Velvizo.Execution.Types;
 using Velvizo.Execution.Compiling;
-using Velvizo.Execution.Compiling.Document;
-using Velvizo.Execution.Compiling.Code;
 using Velvizo.Execution.Compiling.Deployment;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 	

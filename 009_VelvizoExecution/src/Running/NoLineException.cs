@@ -1,14 +1,8 @@
 using System;
 
-using Velvizo.Execution.Types;
-using Velvizo.Execution.Exceptions;
-using Velvizo.Execution.Debugging;
 using Velvizo.Execution.Compiling;
-using Velvizo.Execution.Compiling.Code;
-using Velvizo.Execution.Compiling.Document;
 using Velvizo.Execution.Compiling.Deployment;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
-using Velvizo.Execution.Compiling.Parsing;
 
 namespace Velvizo.Execution.Running
 	{

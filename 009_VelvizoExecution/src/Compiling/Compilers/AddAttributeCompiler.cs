@@ -1,6 +1,5 @@
 using Velvizo.Execution.Compiling.Deployment.Methods;
 using Velvizo.Execution.Compiling.Deployment.Statements;
-using Velvizo.Execution.SyntaxTree.Base;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using System;
 using System.Runtime.CompilerServices;

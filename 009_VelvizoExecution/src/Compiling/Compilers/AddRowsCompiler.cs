@@ -3,8 +3,6 @@ using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Methods;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.DataServices;
-using Velvizo.Execution.Sessions;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Extensibility.Operation;

@@ -1,10 +1,8 @@
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.Compiling.ObjectRunning;
 using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Execution.SyntaxTree.Statements;
-using Velvizo.Execution.Types;
 using Velvizo.Extensibility.Operation;
 
 namespace Velvizo.Execution.Compiling.Compilers

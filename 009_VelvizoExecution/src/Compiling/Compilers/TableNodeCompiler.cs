@@ -1,7 +1,6 @@
 using Velvizo.Database.Structure;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.Compiling.ObjectRunning;
 using Velvizo.Execution.SyntaxTree.Statements;
 
 namespace Velvizo.Execution.Compiling.Compilers

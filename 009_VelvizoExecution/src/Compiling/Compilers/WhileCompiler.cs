@@ -1,6 +1,5 @@
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.Compiling.ObjectRunning;
 using Velvizo.Execution.SyntaxTree.Statements;
 
 namespace Velvizo.Execution.Compiling.Compilers

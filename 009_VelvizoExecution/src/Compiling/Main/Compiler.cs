@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Velvizo.CommonUI.JSon;
 using Velvizo.CommonUI.Reference;
 using Velvizo.Extensibility;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
-using Velvizo.Execution.Compiling.Deployment.References;
-using Velvizo.Execution.Errors;
 using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Blocks;
 using Velvizo.Execution.SyntaxTree.Interfaces;
@@ -95,7 +92,7 @@ namespace Velvizo.Execution.Compiling.Main
 		/// Both operands are always compiled, even if the left fails, so errors from both sides are
 		/// reported.
 		/// </summary>
-		public static bool CompileOperands(ICompileContext context, IExpression leftSide, IExpression rightSide, out Operation.Cell left, out Operation.Cell right)
+		public static bool CompileOperands(ICompileContext context, IExpression leftSide, IExpression rightSide, out Extensibility.Operation.Cell left, out Extensibility.Operation.Cell right)
 		{
 			var leftOk = leftSide.CompileValue(context, out left); 
 			var rightOk = rightSide.CompileValue(context, out right);

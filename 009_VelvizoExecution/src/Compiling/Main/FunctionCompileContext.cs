@@ -5,7 +5,6 @@ using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Server;
 using Velvizo.Execution.SyntaxTree.Assistance;
 using Velvizo.Execution.SyntaxTree.Blocks;
-using Velvizo.Execution.SyntaxTree.Common;
 using Velvizo.Extensibility.Operation;
 using Velvizo.Execution.Lexing;
 using Velvizo.CommonUI.Reference;

@@ -4,7 +4,6 @@ using Velvizo.Execution.Running;
 using Velvizo.Execution.Server.Delta;
 using Velvizo.Execution.Server.VirtualDom;
 using Velvizo.Extensibility.Operation;
-using Velvizo.Execution.Server.Front.Built_in_Components.Edit;
 using System;
 using System.Net;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@ using Velvizo.Execution.Node;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Compiling.Deployment.Common;
-using Velvizo.Execution.Compiling.Deployment.Compiled;
 
 namespace Velvizo.Execution.Server.Front
 {

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Velvizo.Execution.Server.VirtualDom;
-using Velvizo.Execution.Server.VirtualDom.DocumentScripts;
+using static Velvizo.Execution.Server.VirtualDom.DocumentScripts;
 using static System.String;
 
 namespace Velvizo.Execution.Server.Front {

@@ -1,5 +1,4 @@
 using Velvizo.Execution.Lexing;
-using Velvizo.SourceExpressions;
 using System.Collections.Generic;
 using System.Globalization;
 

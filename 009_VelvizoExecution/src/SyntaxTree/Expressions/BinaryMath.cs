@@ -7,9 +7,7 @@ namespace Velvizo.Execution.SyntaxTree.Expressions
     using Compiling.Main;
     using Extensibility.Operation;
     using Interfaces;
-    using Language;
     using Lexing;
-    using Miscellaneous;
 
     /// <summary>
     /// Represents a binary operation.

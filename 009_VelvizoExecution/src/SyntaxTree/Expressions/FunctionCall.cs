@@ -7,7 +7,6 @@ using Velvizo.Execution.Compiling.Main;
 
 namespace Velvizo.Execution.SyntaxTree.Expressions
 {
-    using Compiling.Deployment.Functions;
     using Interfaces;
     using Lexing;
 

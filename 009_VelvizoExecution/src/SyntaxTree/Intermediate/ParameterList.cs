@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Velvizo.Execution.Compiling.Intermediate;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.Compiling.Deployment.Expressions;

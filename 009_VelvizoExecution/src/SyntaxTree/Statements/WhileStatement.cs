@@ -2,8 +2,6 @@ using Velvizo.Database.Operation;
 using Velvizo.Execution.Compiling.Compilers;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Statements;
-using Velvizo.Execution.Compiling.Intermediate.Conditionals;
-using Velvizo.Execution.Compiling.Intermediate.Operators.Relational;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.Lexing;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Velvizo.Execution.Compiling.Compilers.Common;
 using Velvizo.Execution.Running;
-using Velvizo.Extensibility.Features;
 using Velvizo.Extensibility.Operation;
 
 namespace Velvizo.Execution.Compiling.Deployment.Blocks {

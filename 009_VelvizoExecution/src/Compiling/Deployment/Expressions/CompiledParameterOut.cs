@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Velvizo.Execution.Compiling.Expressions;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Extensibility.Operation;

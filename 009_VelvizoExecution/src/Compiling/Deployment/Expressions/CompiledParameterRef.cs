@@ -1,11 +1,9 @@
-using Velvizo.Execution.Compiling.Expressions;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using System;
 using System.Threading.Tasks;
 using Velvizo.Extensibility.Operation;
-using Velvizo.Execution.Compiling.Statements;
 
 namespace Velvizo.Execution.Compiling.Deployment.Expressions
 {

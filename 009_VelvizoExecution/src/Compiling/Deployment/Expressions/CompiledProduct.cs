@@ -1,5 +1,4 @@
 using System;
-using Velvizo.Execution.Compiling.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Execution.Compiling;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using Velvizo.Execution.Compiling.Deployment.Expressions;
-using Velvizo.Execution.Compiling.Deployment.Members;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
 using System;

@@ -1,7 +1,5 @@
-using Velvizo.Execution.Compiling.Deployment.Parameters;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility;
-using Velvizo.Extensibility.Build;
 using Velvizo.Extensibility.Operation;
 using System;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
-using Velvizo.Execution.Library;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
 

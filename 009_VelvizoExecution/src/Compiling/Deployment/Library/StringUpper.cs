@@ -1,6 +1,5 @@
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Running;
-using Velvizo.Extensibility.Metadata;
 using Velvizo.Extensibility.Operation;
 using System;
 using System.Runtime.CompilerServices;

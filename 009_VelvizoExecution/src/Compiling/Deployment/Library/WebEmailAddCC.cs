@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Running;
-using EmailBridge;
+using static Velvizo.Execution.Compiling.Deployment.Library.EmailBridge;
 
 namespace Velvizo.Execution.Compiling.Deployment.Library {
   [Serializable]

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Velvizo.DatabaseInterfaces;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Running;

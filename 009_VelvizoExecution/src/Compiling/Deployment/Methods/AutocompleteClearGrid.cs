@@ -6,7 +6,6 @@ using System.Data.Common;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Running;
-using Velvizo.DatabaseInterfaces;
 using Velvizo.Execution.Server.Delta;
 
 namespace Velvizo.Execution.Compiling.Deployment.Methods

@@ -1,4 +1,3 @@
-using Velvizo.DatabaseInterfaces;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Server;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Running;
-using Velvizo.Execution.Diagnostics;
 using Velvizo.Extensibility.Operation;
 
 namespace Velvizo.Execution.Compiling.Deployment.Methods

@@ -1,5 +1,4 @@
 using System;
-using Velvizo.Execution.Diagnostics;
 using Velvizo.Execution.Globalization;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;

@@ -1,6 +1,6 @@
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
-using Velvizo.Execution.Compiling.Deployment.Library.EmailBridge;
+using static Velvizo.Execution.Compiling.Deployment.Library.EmailBridge;
 using Velvizo.Execution.Running;
 using System;
 using System.Collections.Generic;

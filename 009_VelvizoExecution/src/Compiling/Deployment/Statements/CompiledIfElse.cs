@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Velvizo.Execution.Running;
-using Velvizo.Extensibility.Identifiers;
-using Velvizo.Extensibility.Meins;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using System.Collections.Generic;
 

@@ -1,12 +1,9 @@
 using Velvizo.Database.Interfaces;
 using Velvizo.Execution.Compiling.Deployment.Common;
 using Velvizo.Extensibility;
-using Velvizo.Extensibility.Identifiers;
 using Velvizo.Extensibility.Interfaces;
-using Velvizo.Extensibility.Meins;
 using Velvizo.Extensibility.Operation;
 using Velvizo.Execution.Running;
-using Velvizo.Extensibility.Objects;
 using System;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,7 @@
 namespace Velvizo.Execution.Compiling.Deployment.Statements
 {
-    using Database.Interfaces;
-    using Database.Structure;
+    using Velvizo.Database.Interfaces;
+    using Velvizo.Database.Structure;
     using Velvizo.Execution.Compiling.Deployment.Common;
     using Velvizo.Execution.Compiling.Deployment.Expressions;
     using Velvizo.Execution.Running;
