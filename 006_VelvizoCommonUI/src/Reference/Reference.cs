@@ -367,6 +367,7 @@ namespace Velvizo.CommonUI.Reference {
     , Details = 104, Dialog = 105, Menu = 106, Menuitem = 107, Summary = 108
     , Svg = 109
     , Component = 110
+    , Element = 111
   }
   #endregion
 }

@@ -52,7 +52,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		{
 			// Any type other than Grid takes the input path; AcceptsElementType limits the types
 			// to Input and Grid.
-			return _type == HtmlElementType.Grid ? CompileGrid() : CompileInput();
+			return _type == HtmlElementType.Table ? CompileGrid() : CompileInput();
 		}
 
 		/// <summary>
@@ -68,7 +68,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// <summary>
 		/// 	Determines whether this compiler accepts as target of its methods a given element type.
 		/// </summary>
-		public bool AcceptsElementType { get {  return _type == HtmlElementType.Input || _type == HtmlElementType.Grid; } }
+		public bool AcceptsElementType { get {  return _type == HtmlElementType.Input || _type == HtmlElementType.Table; } }
 
 		private ICompiledStatement CompileInput()
 		{

@@ -70,7 +70,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// </summary>
 		public bool AcceptsElementType
 		{
-			get { return _type == HtmlElementType.Input || _type == HtmlElementType.Grid; }
+			get { return _type == HtmlElementType.Input || _type == HtmlElementType.Table; }
 		}
 
 		private ICompiledStatement CompileInput()

@@ -44,7 +44,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// <summary>
 		/// 	Determines whether this compiler accepts as target of its methods a given element type.
 		/// </summary>
-		public bool AcceptsElementType { get { return _type == HtmlElementType.Input || _type == HtmlElementType.Grid; } }
+		public bool AcceptsElementType { get { return _type == HtmlElementType.Input || _type == HtmlElementType.Table; } }
 
 		/// <summary>
 		/// 	Compiles the method into a compiled statement that can be collected and executed by a VirtualMachine when executing an application.

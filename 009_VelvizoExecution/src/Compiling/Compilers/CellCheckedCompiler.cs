@@ -19,7 +19,7 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class CellChec
    /// <summary>
    /// Only grids have cells, so any other element type is refused before Compile runs.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Table; }
    public int MinParameters {
       [MethodImpl(NoInlining)]
       get => 2;

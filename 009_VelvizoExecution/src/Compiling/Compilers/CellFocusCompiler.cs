@@ -22,7 +22,7 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class CellFocu
    /// <summary>
    /// Focus is limited to grid cells, so other element types are refused.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Table; }
    public int MinParameters {
       [MethodImpl(NoInlining)]
       get => 2;

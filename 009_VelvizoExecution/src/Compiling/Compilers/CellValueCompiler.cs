@@ -20,7 +20,7 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class CellValu
    /// <summary>
    /// Only a grid has addressable cells, so any other element type is refused.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Table; }
    public int MinParameters {
       [MethodImpl(NoInlining)]
       get => 2;

@@ -31,7 +31,7 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class CellValu
    /// The check is restricted to grids, because the row and column parameters only have meaning
    /// there.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Table; }
 
    /// <summary>
    /// Parameter 0 is the row and parameter 1 is the column. The fixed count of 2 guarantees both

@@ -31,7 +31,7 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class ClearCel
    /// <summary>
    /// Only grids are accepted, since the two parameters address a cell.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Table; }
 
    /// <summary>
    /// Parameters 0 and 1 are the row and column. Both are present because the minimum and maximum

@@ -18,13 +18,13 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class ComboAdd
    /// Serves both a standalone combo and a combo inside a grid cell. The parameter layout depends
    /// on which one it is.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Combo || _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Select || _type == HtmlElementType.Table; }
 
    [MethodImpl(NoInlining)]
    public ICompiledStatement Compile() {
       // Anything other than Combo is taken to be a grid, because AcceptsElementType only admits
       // these two types.
-      if (_type == HtmlElementType.Combo) { return CompilePlain(); }
+      if (_type == HtmlElementType.Select) { return CompilePlain(); }
       return CompileGrid();
    }
 

@@ -35,11 +35,11 @@ namespace Velvizo.Execution.Compiling.Compilers { internal sealed class ComboCle
    /// <summary>
    /// Only combos and grids are accepted, so the else branch in Compile always handles a grid.
    /// </summary>
-   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Combo || _type == HtmlElementType.Grid; }
+   public bool AcceptsElementType { [MethodImpl(NoInlining)] get => _type == HtmlElementType.Select || _type == HtmlElementType.Table; }
 
    [MethodImpl(NoInlining)]
    public ICompiledStatement Compile() {
-      if (_type == HtmlElementType.Combo) { return CompilePlain(); }
+      if (_type == HtmlElementType.Select) { return CompilePlain(); }
       return CompileGrid();
    }
 

@@ -65,9 +65,9 @@ internal sealed class ComponentLoadCompiler : IStatementCompiler, IMethodCompile
 			// Grid loads target a table cell, every other load targets a component container.
 			if (_loadType == ComponentLoadType.Grid)
 			{
-				return _type == HtmlElementType.ControlTable;
+				return _type == HtmlElementType.Table;
 			}
-			return _type == HtmlElementType.ControlComponent;
+			return _type == HtmlElementType.Component;
 		}
 	}
 	public Int32 MinParameters

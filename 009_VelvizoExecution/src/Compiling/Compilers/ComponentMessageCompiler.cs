@@ -36,7 +36,7 @@ internal sealed class ComponentMessageCompiler : IStatementCompiler, IMethodComp
 
 		get
 		{
-			if (_type == HtmlElementType.ControlTable)
+			if (_type == HtmlElementType.Table)
 			{
 				return 3;
 			}
@@ -58,14 +58,14 @@ internal sealed class ComponentMessageCompiler : IStatementCompiler, IMethodComp
 
 		get
 		{
-			return _type == HtmlElementType.ControlTable || _type == HtmlElementType.ControlComponent;
+			return _type == HtmlElementType.Table || _type == HtmlElementType.Component;
 		}
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
 
 	public ICompiledStatement Compile()
 	{
-		if (_type == HtmlElementType.ControlTable)
+		if (_type == HtmlElementType.Table)
 		{
 			return CompileTable();
 		}

@@ -48,7 +48,7 @@ internal sealed class DeleteRowCompiler : IStatementCompiler, IMethodCompiler
 
 		get
 		{
-			return _type == HtmlElementType.ControlTable;
+			return _type == HtmlElementType.Table;
 		}
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]

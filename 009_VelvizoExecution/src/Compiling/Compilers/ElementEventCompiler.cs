@@ -140,7 +140,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 
 		private void ValidateCompileSearch(HtmlElementType type)
 		{
-			if(type == HtmlElementType.Tabular) ValidateSignature();
+			if(type == HtmlElementType.Table) ValidateSignature();
 			else if(type == HtmlElementType.Element)
 				_context.Errors.Add(_event.FunctionBody.TokenName, "Element requires an additional element event parameter");
 			else _context.Errors.Add(_event.FunctionBody.TokenName, 

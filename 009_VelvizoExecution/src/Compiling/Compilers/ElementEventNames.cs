@@ -34,11 +34,11 @@ public static class ElementEventNames
 			events.Add(EventFocus);
 			events.Add(EventBlur);
 		}
-		if (type == HtmlElementType.ControlSelect)
+		if (type == HtmlElementType.Select)
 		{
 			events.Add(EventSearch);
 		}
-		else if (type == HtmlElementType.ControlTable)
+		else if (type == HtmlElementType.Table)
 		{
 			events.Add(EventMessage);
 			events.Add(EventCellFocus);
@@ -46,7 +46,7 @@ public static class ElementEventNames
 			events.Add(EventCellSearch);
 			events.Add(EventCellClick);
 		}
-		else if (type == HtmlElementType.ControlComponent)
+		else if (type == HtmlElementType.Component)
 		{
 			// Components get a cell message event, while tables use the plain message event.
 			events.Add(EventCellMessage);
@@ -59,12 +59,12 @@ public static class ElementEventNames
 	{
 		switch (type)
 		{
-			case HtmlElementType.ControlEdit:
-			case HtmlElementType.ControlSelect:
+			case HtmlElementType.Input:
+			case HtmlElementType.Select:
 				return true;
 			default:
 				// Only edit, select and file elements take focus.
-				return type == HtmlElementType.ControlFile;
+				return type == HtmlElementType.Input;
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace Velvizo.Execution.Compiling.Compilers
         public bool AcceptsElementType
         {
             // Only table elements accept this method. Other element types are rejected.
-            get { return _type == HtmlElementType.TableElement; }
+            get { return _type == HtmlElementType.Table; }
         }
         /// <summary>
         /// Assumes the caller has already checked the parameter count against the exact value 3, so

@@ -2240,7 +2240,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		ICompiledStatement CompileWebReplace()
 		{
-			ComponentLoadCompiler cc = new ComponentLoadCompiler(HtmlElementType.WebRuntime, _context, _call, _call.Identifier, ComponentLoadType.Replace);
+			ComponentLoadCompiler cc = new ComponentLoadCompiler(HtmlElementType.Body, _context, _call, _call.Identifier, ComponentLoadType.Replace);
 			return cc.Compile();
 		}
 

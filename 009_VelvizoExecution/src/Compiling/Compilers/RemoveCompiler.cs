@@ -45,7 +45,7 @@ namespace Velvizo.Execution.Compiling.Compilers
     public bool AcceptsElementType
     {
       [MethodImpl(MethodImplOptions.NoInlining)]
-      get { return _type == HtmlElementType.HtmlSelect; }
+      get { return _type == HtmlElementType.Select; }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -45,7 +45,7 @@ namespace Velvizo.Execution.Compiling.Compilers
     public bool AcceptsElementType
     {
       [MethodImpl(MethodImplOptions.NoInlining)]
-      get { return _type == HtmlElementType.HtmlTable; }
+      get { return _type == HtmlElementType.Table; }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

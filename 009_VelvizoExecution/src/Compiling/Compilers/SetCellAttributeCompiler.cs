@@ -48,7 +48,7 @@ namespace Velvizo.Execution.Compiling.Compilers
     public bool AcceptsElementType
     {
       [MethodImpl(MethodImplOptions.NoInlining)]
-      get { return _type == HtmlElementType.HtmlTable; }
+      get { return _type == HtmlElementType.Table; }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -39,7 +39,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// <summary>
 		/// Indica si se acepta un determinado tipo de elemento HTML.
 		/// </summary>
-		public bool AcceptsElementType => _type == HtmlElementType.DataGridView;
+		public bool AcceptsElementType => _type == HtmlElementType.Table;
 
 		/// <summary>
 		/// Compila la instrucción. 

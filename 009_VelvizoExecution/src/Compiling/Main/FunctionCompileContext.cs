@@ -139,7 +139,7 @@ namespace Velvizo.Execution.Compiling.Main
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TypeAcceptsValueKey(HtmlElementType type)
         {
-            return type == HtmlElementType.SelectList || type == HtmlElementType.Text;
+            return type == HtmlElementType.Select || type == HtmlElementType.Input;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ParseElementProperty(string identifier, out string elementId, out string propertyName)
