@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Velvizo.Execution;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Delegate | AttributeTargets.Enum | AttributeTargets.Event | AttributeTargets.Field | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Struct, AllowMultiple = true, Inherited = false)]
 public sealed class ObfuscationAttribute : Attribute

@@ -15,6 +15,7 @@ namespace Velvizo.Extensibility.Operation
         DataTypeTimeSpan,
         DataTypeDouble,
         DataTypeString,
-        DataTypeBinary
+        DataTypeBinary,
+        DataTypeError
     }
 }

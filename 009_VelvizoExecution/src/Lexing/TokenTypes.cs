@@ -122,6 +122,8 @@ namespace Velvizo.Execution.Lexing
 		TokenLimit,
 		TokenLink,
 		TokenNavigate,
-		TokenWebservice
+		TokenWebservice,
+		TokenNewLine,
+		TokenComment
 	}
 }

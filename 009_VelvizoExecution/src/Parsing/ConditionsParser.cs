@@ -83,10 +83,10 @@ namespace Velvizo.Execution.Parsing
             {
                 case Velvizo.Execution.Lexing.TokenTypes.TokenLessThan:
                     _reader.Advance();
-                    return CursorConditionOperator.LessThan;
+                    return CursorConditionOperator.Lower;
                 case Velvizo.Execution.Lexing.TokenTypes.TokenLessEqual:
                     _reader.Advance();
-                    return CursorConditionOperator.LessThanEqual;
+                    return CursorConditionOperator.LowerOrEqual;
                 case Velvizo.Execution.Lexing.TokenTypes.TokenEqualTo:
                 // Both '==' and a single '=' are accepted as equality inside a condition.
                 case Velvizo.Execution.Lexing.TokenTypes.TokenAssign:
@@ -94,10 +94,10 @@ namespace Velvizo.Execution.Parsing
                     return CursorConditionOperator.Equal;
                 case Velvizo.Execution.Lexing.TokenTypes.TokenMoreEqual:
                     _reader.Advance();
-                    return CursorConditionOperator.MoreThanEqual;
+                    return CursorConditionOperator.EqualOrHigher;
                 case Velvizo.Execution.Lexing.TokenTypes.TokenMoreThan:
                     _reader.Advance();
-                    return CursorConditionOperator.MoreThan;
+                    return CursorConditionOperator.Higher;
                 case Velvizo.Execution.Lexing.TokenTypes.TokenDifferent:
                     _reader.Advance();
                     return CursorConditionOperator.Different;

@@ -68,12 +68,12 @@ namespace Velvizo.Execution.Parsing
                 // A number with no decimal point is stored as an Integer, for example "42", while
                 // "4.2" becomes a Decimal; any non-number token is stored as a String.
                 if (token.Text.IndexOf('.') == -1)
-                    return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.Integer, token.Text);
+                    return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.DataTypeInt, token.Text);
                 else
-                    return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.Decimal, token.Text);
+                    return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.DataTypeDecimal, token.Text);
             }
             else
-                return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.String, token.Text);
+                return Velvizo.Extensibility.Operation.Cell.FromStoredString(Velvizo.Extensibility.Operation.CellDataTypeEnum.DataTypeString, token.Text);
         }
     }
 }

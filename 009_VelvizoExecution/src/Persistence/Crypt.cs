@@ -15,7 +15,7 @@ namespace Velvizo.Execution.Persistence
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static DataProtectionScope GetScope(CryptScope scope)
         {
-            if (scope == CryptScope.CurrentUser)
+            if (scope == CryptScope.User)
                 return DataProtectionScope.CurrentUser;
             return DataProtectionScope.LocalMachine;
         }

@@ -2,6 +2,7 @@ using Velvizo.Execution.Compiling.Deployment;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using System;
 using s = Velvizo.Execution.Server.Css.CssStyle;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers
 {

@@ -4,6 +4,7 @@ using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Execution.SyntaxTree.Statements;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers
 {

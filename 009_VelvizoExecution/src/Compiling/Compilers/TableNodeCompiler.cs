@@ -2,6 +2,7 @@ using Velvizo.Database.Structure;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.SyntaxTree.Statements;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers
 {
@@ -81,7 +82,7 @@ namespace Velvizo.Execution.Compiling.Compilers
         {
             string name = _node.CursorToken.Text;
             string invalid = null;
-            if (!Identifiers.Validate(name, ref invalid))
+            if (!Identifiers.Validate(name, out invalid))
             {
                 _context.Errors.Add(_node.CursorToken, invalid);
             }

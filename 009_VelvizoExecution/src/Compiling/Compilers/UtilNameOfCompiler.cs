@@ -3,6 +3,7 @@ using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers
 {

@@ -66,7 +66,7 @@ namespace Velvizo.Execution.Server.Delta
             // ToArray copies the deltas in queue order without dequeuing them, so the queue itself
             // is left unchanged.
             IDelta[] complete = queue.ToArray();
-            if (type == DeltaFlushType.Complete)
+            if (type == DeltaFlushType.All)
             {
                 List = complete;
             }

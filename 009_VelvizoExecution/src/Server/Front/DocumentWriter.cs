@@ -8,6 +8,7 @@ using System.Web;
 
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Server.VirtualDom;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Server.Front
 {

@@ -144,7 +144,7 @@ namespace Velvizo.Execution.Server.Front
             long moduleId = 0;
             // moduleId starts at 0 and is filled in by FindCompiled only when a compiled entry for
             // this package and name exists; on false it is ignored.
-            if (_db.FindCompiled(packageId, moduleName, ref moduleId))
+            if (_db.FindCompiled(packageId, moduleName, out moduleId))
             {
                 // The id found in the database is treated as the compile id that the package's
                 // module table is keyed by after loading.

@@ -1,6 +1,7 @@
 using Velvizo.Execution.Lexing;
 using System.Collections.Generic;
 using System.Globalization;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.SyntaxTree.Assistance
   {

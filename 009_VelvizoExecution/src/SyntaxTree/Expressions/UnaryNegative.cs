@@ -39,11 +39,11 @@ public sealed class UnaryNegative : IExpression {
         // The result keeps the operand's numeric type, so -5 as Integer stays Integer and -5 as
         // Long stays Long.
         switch (inner.Type) {
-            case CellDataTypeEnum.Boolean: return CalculateBool(inner);
-            case CellDataTypeEnum.Real: return (Cell)(-((decimal)inner));
+            case CellDataTypeEnum.DataTypeBool: return CalculateBool(inner);
+            case CellDataTypeEnum.DataTypeDouble: return (Cell)(-((decimal)inner));
             // Negating int.MinValue wraps back to itself unless the build checks overflow.
-            case CellDataTypeEnum.Integer: return (Cell)(-((int)inner));
-            case CellDataTypeEnum.Long: return (Cell)(-((long)inner));
+            case CellDataTypeEnum.DataTypeInt: return (Cell)(-((int)inner));
+            case CellDataTypeEnum.DataTypeLong: return (Cell)(-((long)inner));
         }
         // Any type not listed, including strings, is cast to double before negating.
         return (Cell)(-((double)inner));

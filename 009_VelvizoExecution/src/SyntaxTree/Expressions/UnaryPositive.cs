@@ -38,10 +38,10 @@ internal sealed class UnaryPositive : IExpression {
     [MethodImpl(MethodImplOptions.NoInlining)] internal static Cell Calculate(Cell inner) {
         // Unary plus only normalises the type: numbers come back unchanged in their own type.
         switch (inner.Type) {
-            case CellDataTypeEnum.Boolean: return CalculateBool(inner);
-            case CellDataTypeEnum.Real: return (Cell)((decimal)inner);
-            case CellDataTypeEnum.Long: return (Cell)((long)inner);
-            case CellDataTypeEnum.Integer: return (Cell)((int)inner);
+            case CellDataTypeEnum.DataTypeBool: return CalculateBool(inner);
+            case CellDataTypeEnum.DataTypeDouble: return (Cell)((decimal)inner);
+            case CellDataTypeEnum.DataTypeLong: return (Cell)((long)inner);
+            case CellDataTypeEnum.DataTypeInt: return (Cell)((int)inner);
         }
         // Any other type is cast to double, so a non-numeric cell becomes a number.
         return (Cell)((double)inner);

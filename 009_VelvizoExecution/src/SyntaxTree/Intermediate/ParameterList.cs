@@ -29,7 +29,7 @@ namespace Velvizo.Execution.SyntaxTree.Intermediate
 
 		public ICompiledExpression CompileExpression(ICompileContext context)
 		{
-			context.Errors.Add(FirstToken, 150);
+			context.Errors.Add(FirstToken, MYcw9uffxdYPAXmUtn.pyM1eVFCveMv9BuGJ6(150));
 			// Returns a literal zero after the error so compiling can carry on and report further
 			// errors.
 			return new CompiledLiteral((Cell)(int?)0);
@@ -38,7 +38,7 @@ namespace Velvizo.Execution.SyntaxTree.Intermediate
 
 		public bool CompileValue(ICompileContext context, out Cell value)
 		{
-			context.Errors.Add(FirstToken, 150);
+			context.Errors.Add(FirstToken, MYcw9uffxdYPAXmUtn.pyM1eVFCveMv9BuGJ6(150));
 			// Value is left as an empty cell, and false tells the caller there is no constant.
 			value = new Cell();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers.Common
 {

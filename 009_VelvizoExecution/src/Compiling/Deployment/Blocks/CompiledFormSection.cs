@@ -12,6 +12,10 @@ namespace Velvizo.Execution.Compiling.Deployment.Blocks {
     [Serializable]
     public sealed class CompiledFormSection {
         /// <summary>
+        /// The name of the form event run after the page loads.
+        /// </summary>
+        public const string AfterLoadEvent = "AfterLoad";
+        /// <summary>
         /// Gets or sets the static HTML that does not to be compiled.
         /// </summary>
         /// <value>The static HTML.</value>

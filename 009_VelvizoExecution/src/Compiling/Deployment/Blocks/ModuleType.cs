@@ -6,6 +6,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Blocks
 	public enum ModuleType
 	{
 		Module,
-		Form
+		Form,
+		WebService
 	}
 }

@@ -17,6 +17,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Common
 		public const string Param_Value = "value";
 		public const string GtInstancePrefix = "gt";
 		public const string ObfuscationFeature = "all";
+		public const string StyleAttribute = "1";
 
 		public const string Errors_BadHandlerSignature = "The handler must take two ref parameters and return no value.";
 		public const string Errors_ComponentCannotBeEvaluated = "The component cannot be evaluated at compile time.";

@@ -337,7 +337,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Expressions
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Threading.Tasks.Task<Operation.Cell> Execute(IExecutionContext context)
         {
-            Database.Interfaces.ICursor cursor = context.GetCursor(this.CursorName);
+            Velvizo.Database.Interfaces.ICursor cursor = context.GetCursor(this.CursorName);
             // The column ordinal is looked up by name on every execution rather than cached.
             int ordinal = cursor.GetValueOrdinal(this.ColumnName);
             Operation.Cell value = cursor.Value(ordinal, this.DataType);

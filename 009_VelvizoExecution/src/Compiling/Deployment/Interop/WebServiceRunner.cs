@@ -51,7 +51,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Interop
 		/// </summary>
 		private void PopulateExchangeRecord()
 		{
-			string data = _context.Listener.Request.GetRequestPostData();
+			string data = GTArrow.GetRequestPostData(_context.Listener.Request);
 			TreeArray tree = new TreeArray();
 			var reader = new JsonToTreeReader(data, tree);
 			reader.Read();

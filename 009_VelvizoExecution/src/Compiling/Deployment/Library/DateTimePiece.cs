@@ -26,7 +26,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             {
                 return new Cell();
             }
-            else if (cell.Type == CellDataTypeEnum.Error)
+            else if (cell.Type == CellDataTypeEnum.DataTypeError)
             {
                 // Error cells pass through unchanged so the original failure reaches the caller.
                 return cell;

@@ -47,7 +47,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library {
       if (date == null) return new Cell(); if (time == null) return date;
       // The time may come as a full DateTime or as a TimeSpan. Only its clock part is used, and
       // the date part always comes from the date term.
-      if (time.Type == CellDataTypeEnum.DateTime) {
+      if (time.Type == CellDataTypeEnum.DataTypeDateTime) {
         var d = (DateTime)date; var t = (DateTime)time;
         return (Cell)(DateTime?)new DateTime(d.Year,d.Month,d.Day,t.Hour,t.Minute,t.Second,t.Millisecond); }
       var d2 = (DateTime)date; var t2 = (TimeSpan)time;

@@ -163,17 +163,17 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
     {
       switch (value.Type)
       {
-        case CellDataTypeEnum.String:
+        case CellDataTypeEnum.DataTypeString:
           return JsonConvert.ToString((string)value);
-        case CellDataTypeEnum.Boolean:
+        case CellDataTypeEnum.DataTypeBool:
           return (bool)value ? "true" : "false";
-        case CellDataTypeEnum.DateTime:
+        case CellDataTypeEnum.DataTypeDateTime:
           // Fractional seconds and any time zone are not written, for example
           // "2024-01-31T13:05:09".
           return ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss");
-        case CellDataTypeEnum.Null:
+        case CellDataTypeEnum.DataTypeNone:
           return "null";
-        case CellDataTypeEnum.Duration:
+        case CellDataTypeEnum.DataTypeTimeSpan:
           return GetDurationJSON((TimeSpan)value);
         // Other types are written as their plain text without quotes, which is how numbers come
         // out as JSON numbers.

@@ -25,6 +25,11 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             return Task.FromResult(v is null ? Exception<Cell>(12010) : GetTreeJson(v));
         }
 
+        /// <summary>
+        /// Throws the runtime error whose hidden text has the given number.
+        /// </summary>
+        private static T Exception<T>(int id) => throw new InvalidOperationException(MYcw9uffxdYPAXmUtn.pyM1eVFCveMv9BuGJ6(id));
+
         private static Cell GetTreeJson(ITreeArray tree)
         {
             var builder = new StringBuilder();

@@ -8,6 +8,8 @@ using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Server.Delta;
 using Velvizo.Execution.Server.VirtualDom;
+using Velvizo.Execution.Compiling.Deployment.Common;
+using Velvizo.Execution.Globalization;
 
 namespace Velvizo.Execution.Compiling.Deployment.Methods
 {

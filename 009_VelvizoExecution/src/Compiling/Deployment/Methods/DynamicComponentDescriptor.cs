@@ -6,6 +6,7 @@ using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Deployment.Methods
 {

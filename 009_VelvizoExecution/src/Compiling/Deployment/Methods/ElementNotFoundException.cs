@@ -12,6 +12,9 @@ namespace Velvizo.Execution.Compiling.Deployment.Methods
     public sealed class
     ElementNotFoundException : ArgumentException
     {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public ElementNotFoundException(string elementDescription) : base(GetMessage(elementDescription)) { }
+
         /// <summary>
         /// Fills the localized template with the element description, giving the exception text.
         /// </summary>

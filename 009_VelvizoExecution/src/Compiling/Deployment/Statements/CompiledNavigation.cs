@@ -23,7 +23,7 @@ internal sealed class CompiledNavigation : ICompiledStatement {
 	public async Task<StatementExecutionResult> Execute(IExecutionContext context) {
 		// The document check runs before the link is evaluated, so a context without a document
 		// fails without running the link expression.
-		context.VerifyHasDocument(50);
+		context.VerifyHasDocument(MYcw9uffxdYPAXmUtn.pyM1eVFCveMv9BuGJ6(50));
 	
 		var nid = await _link.Execute(context);
 		context.RedirectAddress = (string) nid;
