@@ -44,8 +44,8 @@ namespace Velvizo.Execution
 	/// </summary>
 	internal static class ScopeNames
 	{
-		public const string User = "user";
-		public const string Machine = "machine";
+		public const string User = "USER";
+		public const string Machine = "MACHINE";
 	}
 
 	internal static class StringReference

@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Velvizo.Execution.Compiling.Deployment.Expressions;
+using Velvizo.Execution.Running;
+using Velvizo.Extensibility.Operation;
+
+namespace Velvizo.Execution.Compiling.Deployment.Library
+{
+	/// <summary>
+	/// Yields the tangent of one compiled sub-expression, taken in radians.
+	/// </summary>
+	[Serializable] internal sealed class MathTan : ICompiledExpression
+	{
+		private ICompiledExpression numeric;
+
+		public ICompiledExpression Value { [MethodImpl (MethodImplOptions.NoInlining)] get { return numeric; } [MethodImpl (MethodImplOptions.NoInlining)] set { numeric = value; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public async Task<Cell> Execute(IExecutionContext context)
+        {
+            return (Cell)Math.Tan((double)await Value.Execute(context));
+        }
+    }
+}
