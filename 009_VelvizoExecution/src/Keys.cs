@@ -65,21 +65,4 @@ namespace Velvizo.Execution
 	{
 		public const string ApplicationJson = "application/json; charset=utf-8";
 	}
-
-	/// <summary>
-	/// Does nothing; its call sites are kept as the first commit writes them.
-	/// </summary>
-	internal static class Activation
-	{
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public static void Trace() { }
-	}
-
-	/// <summary>
-	/// Thrown by $panic; stops the script with the given text.
-	/// </summary>
-	public sealed class PanicException : System.Exception
-	{
-		public PanicException(string message) : base(message) { }
-	}
 }
