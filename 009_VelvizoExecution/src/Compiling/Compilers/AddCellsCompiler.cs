@@ -3,8 +3,6 @@ using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Methods;
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.DataServices;
-using Velvizo.Execution.Sessions;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Extensibility.Operation;
@@ -59,7 +57,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// <summary>
 		/// 	Determines whether this compiler accepts as target of its methods a given element type.
 		/// </summary>
-		public bool AcceptsElementType { get { return _type == HtmlElementType.Grid; } }
+		public bool AcceptsElementType { get { return _type == HtmlElementType.Table; } }
 
 		/// <summary>
 		/// 	Compiles the method into a compiled statement that can be collected and executed by a VirtualMachine when executing an application.

@@ -1,11 +1,10 @@
 using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
-using Velvizo.Execution.Compiling.ObjectRunning;
 using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using Velvizo.Execution.SyntaxTree.Statements;
-using Velvizo.Execution.Types;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Compilers
 {

@@ -5,7 +5,6 @@ using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Server;
 using Velvizo.Execution.SyntaxTree.Assistance;
 using Velvizo.Execution.SyntaxTree.Blocks;
-using Velvizo.Execution.SyntaxTree.Common;
 using Velvizo.Extensibility.Operation;
 using Velvizo.Execution.Lexing;
 using Velvizo.CommonUI.Reference;
@@ -140,7 +139,7 @@ namespace Velvizo.Execution.Compiling.Main
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TypeAcceptsValueKey(HtmlElementType type)
         {
-            return type == HtmlElementType.SelectList || type == HtmlElementType.Text;
+            return type == HtmlElementType.Select || type == HtmlElementType.Input;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ParseElementProperty(string identifier, out string elementId, out string propertyName)

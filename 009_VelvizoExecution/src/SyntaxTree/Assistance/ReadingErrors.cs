@@ -1,7 +1,7 @@
 using Velvizo.Execution.Lexing;
-using Velvizo.SourceExpressions;
 using System.Collections.Generic;
 using System.Globalization;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.SyntaxTree.Assistance
   {

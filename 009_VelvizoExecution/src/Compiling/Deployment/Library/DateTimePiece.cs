@@ -1,5 +1,4 @@
 using Velvizo.Execution.Compiling.Deployment.Expressions;
-using Velvizo.Execution.Compiling.Deployment.Members;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
 using System;
@@ -27,7 +26,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             {
                 return new Cell();
             }
-            else if (cell.Type == CellDataTypeEnum.Error)
+            else if (cell.Type == CellDataTypeEnum.DataTypeError)
             {
                 // Error cells pass through unchanged so the original failure reaches the caller.
                 return cell;

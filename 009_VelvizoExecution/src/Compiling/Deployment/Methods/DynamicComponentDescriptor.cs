@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using Velvizo.Execution.Compiling.Deployment.Expressions;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Running;
-using Velvizo.Execution.Diagnostics;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Execution.Compiling.Deployment.Common;
 
 namespace Velvizo.Execution.Compiling.Deployment.Methods
 {

@@ -1,5 +1,4 @@
 using System;
-using Velvizo.Execution.Diagnostics;
 using Velvizo.Execution.Globalization;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
@@ -13,6 +12,9 @@ namespace Velvizo.Execution.Compiling.Deployment.Methods
     public sealed class
     ElementNotFoundException : ArgumentException
     {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public ElementNotFoundException(string elementDescription) : base(GetMessage(elementDescription)) { }
+
         /// <summary>
         /// Fills the localized template with the element description, giving the exception text.
         /// </summary>
