@@ -42,6 +42,11 @@ namespace Velvizo.Execution.Compiling.Compilers
 			return false;
 		}
 
+		/// <summary>
+		/// The name after the library prefix: "$Core.substring" gives "substring".
+		/// </summary>
+		string FunctionName => _call.Identifier.Substring(_call.Identifier.IndexOf('.') + 1);
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public LibraryCallCompiler(FunctionCompileContext context, FunctionCall call)
 		{
@@ -91,7 +96,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		public ICompiledExpression CompileExpression()
 		{
 			// Compile us a nice big hash table IL
-			switch (_call.Identifier)
+			switch (FunctionName)
 			{
 				case "substring": return CompileSubstring();
 				case "len": return CompileLen();
@@ -216,7 +221,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		public ICompiledStatement CompileStatement()
 		{
 			// Compile us a nice big hash table IL
-			switch (_call.Identifier)
+			switch (FunctionName)
 			{
 				case "split": return CompileSplit();
 				case "randomseed": return CompileRandomSeed();
