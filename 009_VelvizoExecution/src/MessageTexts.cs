@@ -18,7 +18,7 @@ namespace Velvizo.Execution
 	/// </summary>
 	internal static class Resources
 	{
-		public const string BaseView = "BaseView";
+		public const string BaseView = "BASE";
 		public const string CannotSetValueKeyFromInstruction = "The value key cannot be set by an instruction.";
 		public const string CannotSubscript = "This expression cannot be subscripted.";
 		public const string ErrorDuplicateMemberName = "A member with this name is already declared.";

@@ -34,11 +34,6 @@ namespace Velvizo.Execution.Running
 			public string ObjectName {get; set;}
 			
 			public string BaseURL{get; set;}
-			/// <summary>
-			/// BaseUrl is handed to ExecutionContext for unit tests, while BaseURL is what
-			/// GetAddress builds on; the two are set separately.
-			/// </summary>
-			public string BaseUrl {get; set;}
 			public bool DebugMode {get; set;}
 			
 			public Parameters()
@@ -87,7 +82,7 @@ namespace Velvizo.Execution.Running
 				Cache = _cache,
 				})
 				{
-				ExecutionContext eco = new ExecutionContext(rc, _param.BaseUrl);
+				ExecutionContext eco = new ExecutionContext(rc, _param.BaseURL);
 				await _param.System.Run(eco, package, module);
 				}
 			}

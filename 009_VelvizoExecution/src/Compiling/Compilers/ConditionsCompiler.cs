@@ -28,7 +28,7 @@ internal sealed class ConditionsCompiler
 		_table = _context.System.GetTable(tableId);
 		_compiling = new CompiledConditions();
 		Boolean error = false;
-		String match = cursorName + "~";
+		String match = cursorName + ".";
 		foreach (WhereEntry condition in _conditions.Entries)
 		{
 			// The error flag is passed in and returned so that one failing condition keeps the

@@ -79,7 +79,14 @@ namespace Velvizo.Execution.Compiling.Compilers
 				// These two events return early and never check the element type.
 				case "OnTextChanged": ValidateSignature(); return;
 				case OnMessage: ValidateSignature(ParameterSense.ParameterIn, ParameterSense.ParameterRef);
-					ValidateType(HtmlElementType.Select, type, "{0} may only be added to Select elements"); break;
+					ValidateType(HtmlElementType.Component, type, "{0} may only be added to Component elements"); break;
+				case ElementEventNames.EventCellMessage: ValidateSignature(ParameterSense.ParameterIn, ParameterSense.ParameterIn, ParameterSense.ParameterRef);
+					ValidateType(HtmlElementType.Table, type, "{0} may only be added to Table elements"); break;
+				case ElementEventNames.EventCellClick:
+				case ElementEventNames.EventCellFocus:
+				case ElementEventNames.EventCellBlur:
+				case ElementEventNames.EventCellSearch: ValidateSignature(ParameterSense.ParameterIn, ParameterSense.ParameterIn);
+					ValidateType(HtmlElementType.Table, type, "{0} may only be added to Table elements"); break;
 				case "OnBlur":
 				case "OnFocus": ValidateCompileFocusBlur(type); break;
 				case "OnSearch": ValidateCompileSearch(type); break;
@@ -119,10 +126,11 @@ namespace Velvizo.Execution.Compiling.Compilers
 
 		private void ValidateType(HtmlElementType expected, HtmlElementType actual, string template)
 		{
-			if(expected != actual)
+			// Element stands for any element.
+			if(expected != actual && expected != HtmlElementType.Element)
 			{
 				// The template's {0} receives the event name, for example "OnMessage may only be
-				// added to Select elements".
+				// added to Component elements".
 				string message = string.Format(template, _eventName);
 				_context.Errors.Add(_event.FunctionBody.TokenName, message);
 			}

@@ -11,7 +11,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 public static class ElementEventNames
 {
 	public const String EventClick =       "OnClick";
-	public const String EventDblClick =    "OnDblClick";
+	public const String EventDblClick =    "OnDoubleClick";
 	public const String EventFocus =       "OnFocus";
 	public const String EventBlur =        "OnBlur";
 	public const String EventSearch =      "OnSearch";
@@ -40,7 +40,7 @@ public static class ElementEventNames
 		}
 		else if (type == HtmlElementType.Table)
 		{
-			events.Add(EventMessage);
+			events.Add(EventCellMessage);
 			events.Add(EventCellFocus);
 			events.Add(EventCellBlur);
 			events.Add(EventCellSearch);
@@ -48,8 +48,8 @@ public static class ElementEventNames
 		}
 		else if (type == HtmlElementType.Component)
 		{
-			// Components get a cell message event, while tables use the plain message event.
-			events.Add(EventCellMessage);
+			// Tables get a cell message event (row, column, value), components the plain one.
+			events.Add(EventMessage);
 		}
 		return events;
 	}

@@ -144,7 +144,7 @@ namespace Velvizo.Execution.Server.Front
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private async Task RunDocumentOnAfterLoad(int prefix,VirtualDocument child)
         {
-            if(TryGetForm(child,out var form)&&form.Form.Events.TryGetValue("AfterLoad",out var afterLoad))
+            if(TryGetForm(child,out var form)&&form.Form.Events.TryGetValue(CompiledFormSection.AfterLoadEvent,out var afterLoad))
                 await ExecuteEvent(prefix,afterLoad);
             // Cleared even when no AfterLoad handler exists or the form cannot be found, so the
             // document is not revisited on later posts.

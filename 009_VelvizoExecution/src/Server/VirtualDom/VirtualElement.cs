@@ -292,13 +292,13 @@ namespace Velvizo.Execution.Server.VirtualDom
 		public bool TryGetElementType(out HtmlElementType type)
         {
             string typeAttr;
-            // A type attribute takes precedence over the tag name, so INPUT type="date" resolves
-            // by "DATE".
-            if (_attributes.TryGetValue("type", out typeAttr))
+            // A type attribute naming a known type takes precedence over the tag name; otherwise
+            // the tag decides, so INPUT type="text" is Input.
+            if (_attributes.TryGetValue("type", out typeAttr) && HtmlReference.GetTagElementType(typeAttr.ToUpperInvariant(), out type))
             {
-                return HtmlReference.GetTagElementType(typeAttr.ToUpperInvariant(), out type);
+                return true;
             }
-            return HtmlReference.GetTagElementType(TagName, out type);
+            return HtmlReference.GetTagElementType(TagName.ToUpperInvariant(), out type);
         }
 
 		/// <summary>

@@ -14,7 +14,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Blocks {
         /// <summary>
         /// The name of the form event run after the page loads.
         /// </summary>
-        public const string AfterLoadEvent = "AfterLoad";
+        public const string AfterLoadEvent = "onLoad";
         /// <summary>
         /// Gets or sets the static HTML that does not to be compiled.
         /// </summary>

@@ -33,7 +33,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             }
             else
             {
-                return (TimeSpan?)(TimeSpan)cell;
+                return (TimeSpan?)((DateTime)cell).TimeOfDay;
             }
 		}
     }

@@ -119,9 +119,6 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
 
       foreach (var item in tree)
       {
-        // Key 0 is never written. It only decides, in PrintTree, that this tree is an array.
-        if (item.Key == 0) continue;
-
         PrintSeparator(ref started, ", ");
         PrintTree(item.Value);
       }

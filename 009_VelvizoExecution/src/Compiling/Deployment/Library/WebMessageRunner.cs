@@ -59,15 +59,15 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
 		}
 
 		/// <summary>
-		/// The suffix differs for tables and other elements, so one parent element maps to exactly
-		/// one handler name.
+		/// The handler's name as ElementEventCompiler stores it: "id.OnCellMessage" for tables,
+		/// "id.OnMessage" for other elements.
 		/// </summary>
 		internal static string GetEventName(VirtualElement element)
 		{
 			return
 				element.IsTable
-					? element.ElementId  + "_)(*&%$#@!Table"
-					: element.ElementId + "_)(*&%$#@!Body";
+					? element.ElementId + "." + Compilers.ElementEventNames.EventCellMessage
+					: element.ElementId + "." + Compilers.ElementEventNames.EventMessage;
 		}
 
 		private async Task RunEvent()

@@ -53,10 +53,8 @@ namespace Velvizo.Execution.Compiling.Deployment.Methods
             if (!controller.TryGetChildDocument(_prefix, out _childDocument))
                 return false;
             CompiledModule module;
-            // The event key is matched exactly, newlines included, so a handler registered under
-            // any other key is not found.
             return _context.TryGetModule(_childDocument.PackageId, _childDocument.FormId, out module) &&
-                   module.Form.Events.TryGetValue("message\nreceived\necho", out handler);
+                   module.Form.Events.TryGetValue("onParentNext", out handler);
         }
 
         private static bool TryGetPrefix(VirtualElement element, out int prefix)
