@@ -483,7 +483,7 @@ namespace Velvizo.Execution.Running
         }
 
         /// <summary>
-        /// Creates the mutex already owned by the calling thread. Returns true when it did so,
+        /// Creates the mutex already held by the caller. Returns true when it did so,
         /// telling the caller that ownership is already held and no wait is needed.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -491,7 +491,7 @@ namespace Velvizo.Execution.Running
         {
             if (_request.Mutex == null)
             {
-                var mutex = new global::System.Threading.Mutex(true);
+                var mutex = new global::System.Threading.Semaphore(0, 1);
                 _request.Mutex = mutex;
                 return true;
             }
@@ -501,8 +501,7 @@ namespace Velvizo.Execution.Running
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AcquireMutex()
         {
-            // Only a caller that did not just create the mutex waits. The mutex is thread-affine,
-            // so ReleaseMutex must run on the thread that acquired it.
+            // Only a caller that did not just create the mutex waits.
             if (!CreateMutexIfNeeded())
                 _request.Mutex.WaitOne();
         }
@@ -510,7 +509,7 @@ namespace Velvizo.Execution.Running
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReleaseMutex()
         {
-            _request.Mutex.ReleaseMutex();
+            _request.Mutex.Release();
         }
 
         #endregion

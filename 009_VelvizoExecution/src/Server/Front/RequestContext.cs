@@ -32,7 +32,7 @@ namespace Velvizo.Execution.Server.Front
 		/// this same set rather than assigning a new one.
 		/// </summary>
 		private readonly HashSet<Task> _tasks;
-		private Mutex _mutex;
+		private Semaphore _mutex;
 		private bool _disposed;
 		public ServerCache Cache
 		{
@@ -172,7 +172,7 @@ namespace Velvizo.Execution.Server.Front
 				return _tasks;
 			}
 		}
-		public Mutex Mutex
+		public Semaphore Mutex
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
@@ -199,14 +199,13 @@ namespace Velvizo.Execution.Server.Front
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Unwind()
 		{
-			// ReleaseMutex must be called on the thread that owns the mutex, so Dispose has to run
-			// on the thread that acquired it.
-			Mutex mutex = Mutex;
+			// A semaphore of one, not a Mutex: the request's awaits may end on another thread.
+			Semaphore mutex = Mutex;
 			if(mutex != null)
 			{
 				// The mutex is released before the tasks are awaited, so other requests waiting on
 				// it can go ahead while this one drains its tasks.
-				mutex.ReleaseMutex();
+				mutex.Release();
 			}
 			// Each Wait blocks until its task ends and rethrows a fault as an AggregateException,
 			// which stops the loop before the remaining tasks are awaited.
