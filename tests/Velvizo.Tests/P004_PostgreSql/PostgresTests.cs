@@ -22,7 +22,7 @@ namespace Velvizo.Tests.P004_PostgreSql
         static readonly string Password = ConfigurationManager.AppSettings["PostgresPassword"];
 
         /// <summary>The platform's node, which no part implements yet; the adapter only asks for the registry.</summary>
-        sealed class TestNode : ICommonNode
+        internal sealed class TestNode : ICommonNode
         {
             public bool HasRegistry => false;
             public void GrantFileAccess(string user, string path) => throw new NotSupportedException();

@@ -59,7 +59,7 @@ public sealed class ImpactSequencer
     }
 
     /// <summary>
-    /// A dropped package gets a name like "_DrOp_42", built from its identifier with the invariant
+    /// A dropped package gets a name like "DrOp_42", built from its identifier with the invariant
     /// culture so the name is the same on every machine.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -67,7 +67,7 @@ public sealed class ImpactSequencer
     {
         foreach (var id in _impact.DropPackages)
         {
-            var name = "_DrOp_" + id.ToString(CultureInfo.InvariantCulture);
+            var name = "DrOp_" + id.ToString(CultureInfo.InvariantCulture);
             var step = new RenamePackage(id, name);
             _seq.AddStep(step);
         }
@@ -144,13 +144,13 @@ public sealed class ImpactSequencer
     }
 
     /// <summary>
-    /// Produces names like "_TmP_7". It is used for both tables and packages, and the identifier
+    /// Produces names like "TmP_7". It is used for both tables and packages, and the identifier
     /// keeps each name unique within its kind.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static string GetTempName(long tableId)
     {
-        return "_TmP_" + tableId.ToString(CultureInfo.InvariantCulture);
+        return "TmP_" + tableId.ToString(CultureInfo.InvariantCulture);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -316,6 +316,7 @@ public sealed class ImpactSequencer
         CollectElements(tableImpact.DropIndexes.Keys, set);
         CollectElements(tableImpact.ModifyIndexes.Keys, set);
         CollectElements(tableImpact.RebuildIndexes.Keys, set);
+        set.ExceptWith(tableImpact.NewIndexes.Keys);
         var tableId = tableImpact.TableId;
         foreach (var ixId in set)
         {
@@ -409,7 +410,8 @@ public sealed class ImpactSequencer
         }
         foreach (var x in tableImpact.RebuildIndexes)
         {
-            CreateIndex(tableId, x.Value);
+            if (!tableImpact.ModifyIndexes.ContainsKey(x.Key) && !tableImpact.NewIndexes.ContainsKey(x.Key))
+                CreateIndex(tableId, x.Value);
         }
     }
 
