@@ -1,13 +1,8 @@
 using Velvizo;
-using Velvizo.Desktop;
 using Velvizo.Extensibility;
 using Velvizo.ModelerEngine.Solution;
 using Velvizo.ModelerEngine.Tables;
 using Velvizo.Execution.Lexing;
-using Velvizo.Execution.Elements.Core;
-using Velvizo.Execution.Elements.Parameters;
-using Velvizo.Extensibility.Execution.Elements;
-using Velvizo.Extensibility.Execution.Space;
 
 namespace Velvizo.ModelerEngine.Code {
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Drawing;
 
 using Velvizo;
-using Velvizo.Desktop;
 using Velvizo.Execution.Lexing;
 
 namespace Velvizo.ModelerEngine.Code {

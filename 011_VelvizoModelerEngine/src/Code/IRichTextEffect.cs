@@ -1,7 +1,6 @@
 using System.Text;
 
 using Velvizo;
-using Velvizo.Desktop;
 
 namespace Velvizo.ModelerEngine.Code {
     /// <summary>

@@ -1,5 +1,4 @@
 using Velvizo.Execution.Server.Front;
-using Velvizo.Execution.Server.Front.Argument;
 using Velvizo.ModelerEngine.Transport;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;

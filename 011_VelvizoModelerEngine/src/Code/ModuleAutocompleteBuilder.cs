@@ -48,8 +48,8 @@ namespace Velvizo.ModelerEngine.Code {
       // A fresh set per parse keeps names sorted and unique for this module only; entries already
       // in the results list are not checked against it.
       _set = new SortedDictionary<string, AutocompleteEntryType>();
-      Execution.SyntaxTree.Blocks.Module module;
-      var parser = (new Execution.Parsing.Parser(packageId, packageName, moduleId, moduleName, new Execution.Parsing.Language()));
+      Velvizo.Execution.SyntaxTree.Blocks.Module module;
+      var parser = (new Velvizo.Execution.Parsing.Parser(packageId, packageName, moduleId, moduleName, new Velvizo.Execution.Parsing.Language()));
       parser.ParseModule(source, out module);
       // Constants go in first, so when a constant and a function share a name the constant wins
       // and the function is skipped.
@@ -59,7 +59,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private void AddFunctions(Execution.SyntaxTree.Blocks.Module module) {
+    private void AddFunctions(Velvizo.Execution.SyntaxTree.Blocks.Module module) {
       foreach (var function in module.Functions.Values) {
         if (function.Public)
           if (!_set.ContainsKey(function.Identifier))
@@ -68,7 +68,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private void AddConstants(Execution.SyntaxTree.Blocks.Module module) {
+    private void AddConstants(Velvizo.Execution.SyntaxTree.Blocks.Module module) {
       foreach (var constant in module.Constants.Values) {
         if (constant.Public)
           if (!_set.ContainsKey(constant.Identifier))
@@ -77,7 +77,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public static bool TryGetTableId(Front.Service service, long currentPackageId, Execution.Compiling.Deployment.Common.Descriptor descriptor, out long tableId) {
+    public static bool TryGetTableId(Front.Service service, long currentPackageId, Velvizo.Execution.Compiling.Deployment.Common.Descriptor descriptor, out long tableId) {
       if (string.IsNullOrEmpty(descriptor.PackageName))
         return TryGetTableId(service, currentPackageId, descriptor.ModuleName, out tableId);
       long packageId;
@@ -89,11 +89,11 @@ namespace Velvizo.ModelerEngine.Code {
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static bool TryGetTableId(Front.Service service, long packageId, string tableName, out long tableId) {
-      Execution.Server.Front.UserObjectType type;
+      Velvizo.Execution.Server.Front.UserObjectType type;
       // True only when the object exists and is a relational table; an existing object of another
       // type still returns false, though tableId is set.
       return (ObjectAutocompleteBuilder.TryGetObjectId(service, packageId, tableName, out tableId, out type))
-          && type == Execution.Server.Front.UserObjectType.RelationalTable;
+          && type == Velvizo.Execution.Server.Front.UserObjectType.RelationalTable;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -3,7 +3,7 @@ namespace Velvizo.ModelerEngine.Code {
   using System;
   using System.Collections.Generic;
   using Database.Interfaces;
-  using Execution.Server.Front;
+  using Velvizo.Execution.Server.Front;
   using Forms;
 
   /// <summary>
@@ -24,7 +24,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Build(IConnection db, Execution.Compiling.Deployment.Common.Descriptor descriptor, long packageId) {
+    public void Build(IConnection db, Velvizo.Execution.Compiling.Deployment.Common.Descriptor descriptor, long packageId) {
       // The module being edited is matched by name first, so its unsaved source is used even if a
       // stored object has the same name.
       if (descriptor.ModuleName == _request.ModuleName)
@@ -44,7 +44,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private void LoadStandardLibraryFunctions(Execution.Compiling.Deployment.Common.Descriptor descriptor) {
+    private void LoadStandardLibraryFunctions(Velvizo.Execution.Compiling.Deployment.Common.Descriptor descriptor) {
       var builder = (new StandardLibraryBuilder(descriptor));
       builder.Build(_response.List);
     }

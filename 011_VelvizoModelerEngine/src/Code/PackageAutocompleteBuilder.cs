@@ -51,7 +51,7 @@ namespace Velvizo.ModelerEngine.Code {
     private void PopulateRow(string prefix, Database.Interfaces.ICursor cursor) {
       int type;
       cursor.Read(Transport.SolutionDbBuilder.ObjectFields.Type, out type);
-      var entryType = BuildAutocompleteList.GetEntryType((Execution.Server.Front.UserObjectType)type);
+      var entryType = BuildAutocompleteList.GetEntryType((Velvizo.Execution.Server.Front.UserObjectType)type);
       if (entryType != AutocompleteEntryType.None)
       {
         string name;

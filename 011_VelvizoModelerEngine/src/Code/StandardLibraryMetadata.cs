@@ -54,24 +54,24 @@ namespace Velvizo.ModelerEngine.Code
 			_palette = new Dictionary<Velvizo.Execution.Lexing.TokenColorType, System.Drawing.Color>();
 			// Only these seven token types get an entry, so any other type added to the enum has
 			// no color until it is listed here.
-			_palette[Execution.Lexing.TokenColorType.Comment] = SolarizedColors.Base1;
-			_palette[Execution.Lexing.TokenColorType.StringLiteral] = SolarizedColors.Blue;
-			_palette[Execution.Lexing.TokenColorType.StringLiteral2] = SolarizedColors.Orange;
-			_palette[Execution.Lexing.TokenColorType.Keyword] = SolarizedColors.Magenta;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Comment] = SolarizedColors.Base1;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.StringLiteral] = SolarizedColors.Blue;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.StringLiteral2] = SolarizedColors.Orange;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Keyword] = SolarizedColors.Magenta;
 			// Default, Mask and Error all share the same base color, so they look alike in the
 			// editor.
-			_palette[Execution.Lexing.TokenColorType.Default] = SolarizedColors.Base00;
-			_palette[Execution.Lexing.TokenColorType.Mask] = SolarizedColors.Base00;
-			_palette[Execution.Lexing.TokenColorType.Error] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Default] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Mask] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Error] = SolarizedColors.Base00;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public System.Drawing.Color GetColor(Execution.Lexing.TokenColorType type)
+		public System.Drawing.Color GetColor(Velvizo.Execution.Lexing.TokenColorType type)
 		{
 			// Throws KeyNotFoundException for a token type that has no entry in the palette.
 			return _palette[type];
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public IReadOnlyDictionary<Execution.Lexing.TokenColorType, System.Drawing.Color> GetReadonlyDictionary()
+		public IReadOnlyDictionary<Velvizo.Execution.Lexing.TokenColorType, System.Drawing.Color> GetReadonlyDictionary()
 		{
 			// Returns the palette dictionary itself, so callers see the same entries this class
 			// uses.

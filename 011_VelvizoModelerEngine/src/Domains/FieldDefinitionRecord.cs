@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Velvizo.Database.Interfaces;
-using Velvizo.Execution.Server.Utils;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Transport;

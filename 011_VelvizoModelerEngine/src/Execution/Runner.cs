@@ -4,7 +4,6 @@ using Velvizo.Database.Interfaces;
 using Velvizo.Database.Manager;
 using Velvizo.Execution.Compiling;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
-using Velvizo.Execution.Compiling.Elements;
 using Velvizo.Execution.Node;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Server.Front;

@@ -522,7 +522,7 @@ namespace Velvizo.ModelerEngine.Front
 			Commands.Master.Install cmd = new Commands.Master.Install(_node);
 			// The request gets its own copy of the caller's setup info, so later changes the
 			// caller makes to that object do not reach the running install command.
-			cmd.Request.Info = Execution.Persistence.ObjectSerializer.Clone(info);
+			cmd.Request.Info = Velvizo.Execution.Persistence.ObjectSerializer.Clone(info);
 			// The flag picks between creating a new database setup and connecting to one that
 			// already exists. Both paths use the same install command and the same cloned info.
 			if (newInstance)

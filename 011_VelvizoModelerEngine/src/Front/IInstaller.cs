@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using Velvizo.Standalone;
-using Velvizo.Standalone.Services;
-using Velvizo.Standalone.Storage;
 using Velvizo.Database;
 using Velvizo.Database.Structure;
 using Velvizo.ModelerEngine.Transport;

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Velvizo.Database.Interfaces;
 using Velvizo.ModelerEngine.Commands.Master;
-using Velvizo.ModelerEngine.Commands.Parcel;
 using Velvizo.ModelerEngine.Node;
 using Velvizo.ModelerEngine.Solution;
 using Velvizo.ModelerEngine.Transport;

@@ -99,7 +99,7 @@ namespace Velvizo.ModelerEngine.Modules
     /// <summary>
     /// DB Entry saving for Module compilation with Errors
     /// </summary>
-    public static void SaveCompiledWithErrors(ITransaction tx, Execution.SyntaxTree.Blocks.Module module)
+    public static void SaveCompiledWithErrors(ITransaction tx, Velvizo.Execution.SyntaxTree.Blocks.Module module)
       {
       // Only fields 1, 4 and 5 are set, so the stored timestamp and binary are left as they were
       // and the error flag is raised. This assumes the Compiled row for the module already exists.

@@ -11,7 +11,6 @@ using Velvizo.Execution.Compiling.Deployment.Common;
 using Velvizo.Execution.Compiling.Deployment.Database;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.Parsing;
-using Velvizo.Execution.Parsing.Exceptions;
 using Velvizo.Execution.Persistence;
 using Velvizo.Execution.Server.Front;
 using Velvizo.Execution.SyntaxTree.Blocks;

@@ -1,4 +1,3 @@
-using Velvizo.ModelerEngine.Labs;
 using Velvizo.ModelerEngine.Transport;
 using Velvizo.ModelerEngine.Solution;
 using Velvizo.Standalone.Settings;

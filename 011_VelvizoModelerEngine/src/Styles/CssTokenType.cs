@@ -5,12 +5,8 @@ using Velvizo;
 using Velvizo.Extensibility;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Solution;
-using Velvizo.Device.Interfaces;
-using Velvizo.Execution.Elements.Core;
-using Velvizo.Execution.Elements.Parameters;
 
 using Newtonsoft.Json;
-using Env = Velvizo.Environment;
 
 namespace Velvizo.ModelerEngine.Styles {
     /// <summary>

@@ -1,14 +1,9 @@
 using Velvizo.Database.Impact;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;
-using Velvizo.Database.Project;
-using Velvizo.Database.Relational;
-using Velvizo.Database.Types;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Common;
-using Velvizo.ModelerEngine.MasterData;
 using Velvizo.ModelerEngine.Node;
-using Velvizo.ModelerEngine.Project;
 using System;
 
 namespace Velvizo.ModelerEngine.Transport

@@ -1,6 +1,5 @@
 using Velvizo.Database.Impact;
 using Velvizo.Database.Structure;
-using Velvizo.ModelerEngine.Impact;
 
 namespace Velvizo.ModelerEngine.Transport
 {

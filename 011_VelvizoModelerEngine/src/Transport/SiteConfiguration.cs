@@ -1,15 +1,11 @@
 using Velvizo.Database.Manager;
 using Velvizo.Database.Interfaces;
 using Velvizo.ModelerEngine.Common;
-using Velvizo.ModelerEngine.MasterData;
 using System;
 using Velvizo.Database.Operation;
 using Velvizo.ModelerEngine.Node;
-using Velvizo.Database.Common;
-using Velvizo.Database.Project;
 using Velvizo.Execution.Services;
 using Velvizo.Execution.Persistence;
-using Velvizo.Database.Types;
 
 namespace Velvizo.ModelerEngine.Transport
 {

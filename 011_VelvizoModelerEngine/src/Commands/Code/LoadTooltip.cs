@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Velvizo.CommonUI.Reference;
 using Velvizo.Database.Interfaces;
-using Velvizo.Execution.Common.Helpers;
 using Velvizo.Execution.Compiling.Deployment;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
 using Velvizo.Execution.Compiling.Deployment.Common;

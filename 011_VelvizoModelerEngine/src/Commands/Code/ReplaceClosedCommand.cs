@@ -131,7 +131,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Execute(IConnection db, ListCodeObjects.DocumentPreview preview)
         {
-            if (preview.Type == Execution.Server.Front.UserObjectType.Form) ExecuteForm(db, preview.Id);
+            if (preview.Type == Velvizo.Execution.Server.Front.UserObjectType.Form) ExecuteForm(db, preview.Id);
             else ExecuteModule(db, preview.Id);
             // This counts every listed document, including those that failed to load or had no
             // matches. Progress reports show documents visited so far, not documents changed, and

@@ -6,9 +6,7 @@ using Velvizo.Database.Impact;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Commands.Solution;
 using Velvizo.ModelerEngine.Commands.Forms;
-using Velvizo.ModelerEngine.Dao;
 using Velvizo.ModelerEngine.Front;
-using Velvizo.ModelerEngine.Migration;
 using Velvizo.ModelerEngine.Transport;
 
 namespace Velvizo.ModelerEngine.Commands.Master

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Structure;
 using Velvizo.ModelerEngine.Transport;
-using Velvizo.ModelerEngine.Dao;
 using Velvizo.Database.Manager;
 using Velvizo.ModelerEngine.Front;
 
@@ -41,7 +40,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
                 using (ITransaction tx = master.BeginTransaction())
                 {
                     EnvironmentRecord envRecord = 
-                        Transport.EnvironmentRecord.ReadFromMaster(master, Request.EnvironmentId);
+                        ModelerEngine.Transport.EnvironmentRecord.ReadFromMaster(master, Request.EnvironmentId);
                     DropPhysicalDatabase(envRecord);
                     DropEnvironmentRecord(tx, envRecord.Id);
 

@@ -5,7 +5,6 @@ using Velvizo.Database.Structure;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Transport;
 using System.Collections.Generic;
-using Node = Velvizo.ModelerEngine.Node.IPlatformNode;
 using IResponse = Velvizo.ModelerEngine.Front.IResponse;
 using System.Runtime.CompilerServices;
 
@@ -51,7 +50,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 
     private readonly RequestInfo _request;
     private ResponseInfo _response;
-    private readonly Node _node;
+    private readonly Node.IPlatformNode _node;
     
     public Install.RequestInfo Request
     {
@@ -69,7 +68,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Install(Node node)
+    public Install(Node.IPlatformNode node)
     {
       _request = new Install.RequestInfo();      
       _node = node;
@@ -272,7 +271,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static string GetAdapterName(Node node, DatabaseAdapterType adapterId)
+    internal static string GetAdapterName(Node.IPlatformNode node, DatabaseAdapterType adapterId)
     {
       return DatabaseManager.GetAdapterName(node, adapterId);
     }

@@ -1,8 +1,6 @@
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Manager;
 using Velvizo.Database.Structure;
-using Velvizo.Execution.Deployment.Master;
-using Velvizo.Execution.Server.Servers.Master;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Node;
@@ -55,7 +53,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 		/// Record stays null when the name is rejected, so callers must not use it unless this
 		/// returns true.
 		/// </summary>
-		private bool ValidateRequest(ITransaction tx, out Transport.EnvironmentRecord record, out IAdapter adapter, out string errorMessage)
+		private bool ValidateRequest(ITransaction tx, out ModelerEngine.Transport.EnvironmentRecord record, out IAdapter adapter, out string errorMessage)
 		{
 			adapter = null;
 
@@ -65,7 +63,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 				return false;
 			}
 
-			record = Transport.EnvironmentRecord.ReadFromMaster(tx.Parent, Request.EnvironmentId);
+			record = ModelerEngine.Transport.EnvironmentRecord.ReadFromMaster(tx.Parent, Request.EnvironmentId);
 			adapter = GetAdapter(record);
 
 			// Keeping the current name skips both duplicate checks, so a rename to the same name
@@ -88,7 +86,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 			return true;
 		}
 
-		private IAdapter GetAdapter(Transport.EnvironmentRecord record)
+		private IAdapter GetAdapter(ModelerEngine.Transport.EnvironmentRecord record)
 		{
 			return DatabaseManager.CreateAdapter(_service.Node, record.AdapterType, record.Server, record.Integrated, record.User, record.Password);
 		}
@@ -97,19 +95,19 @@ namespace Velvizo.ModelerEngine.Commands.Master
 		/// The database is renamed before the master record; the rename is not part of the
 		/// transaction, so a later failure leaves it renamed.
 		/// </summary>
-		private void ExecuteValidated(ITransaction tx, Transport.EnvironmentRecord record, IAdapter adapter)
+		private void ExecuteValidated(ITransaction tx, ModelerEngine.Transport.EnvironmentRecord record, IAdapter adapter)
 		{
 			RenameDatabaseIfNeeded(record, adapter);
 			UpdateRecord(tx);
 		}
 
-		private void RenameDatabaseIfNeeded(Transport.EnvironmentRecord record, IAdapter adapter)
+		private void RenameDatabaseIfNeeded(ModelerEngine.Transport.EnvironmentRecord record, IAdapter adapter)
 		{
 			if (record.Name != Request.Name)
 				RenameDatabase(record, adapter);
 		}
 
-		private void RenameDatabase(Transport.EnvironmentRecord record, IAdapter adapter)
+		private void RenameDatabase(ModelerEngine.Transport.EnvironmentRecord record, IAdapter adapter)
 		{
 			adapter.RenameDatabase(record.Name, Request.Name);
 		}
@@ -124,7 +122,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 				[2] = Request.Name
 			};
 
-			var tableId = Transport.MasterDbBuilder.GetTableId(Transport.MasterDbBuilder.TablesEnum.Environment);
+			var tableId = ModelerEngine.Transport.MasterDbBuilder.GetTableId(ModelerEngine.Transport.MasterDbBuilder.TablesEnum.Environment);
 			var table = tx.GetTable(tableId);
 
 			table.Editor.Update(cells);

@@ -1,5 +1,4 @@
 using Velvizo.Database.Manager;
-using Velvizo.Execution.Server.Servers.Master;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Node;
 
@@ -10,7 +9,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 	/// </summary>
 	public sealed class Uninstall : ICommand
 	{
-		private Transport.SetupInfo _setup;
+		private ModelerEngine.Transport.SetupInfo _setup;
 		public ResponseInfo Response { get; } = new ResponseInfo();
 		private readonly IPlatformNode _node;
 
@@ -42,7 +41,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 		private bool IsInstalled()
 		{
 			// Caches the settings for DropMasterDb, which must run only after this returned true.
-			_setup = Transport.Settings.GetInfo();
+			_setup = ModelerEngine.Transport.Settings.GetInfo();
 			return _setup != null;
 		}
 
@@ -55,7 +54,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 
 		private void BlankSettings()
 		{
-			Transport.Settings.Clear();
+			ModelerEngine.Transport.Settings.Clear();
 		}
 
 		public IResponse GetResponse()

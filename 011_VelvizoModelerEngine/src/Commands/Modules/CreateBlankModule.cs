@@ -59,7 +59,7 @@ public sealed class CreateBlankModule : ICommand {
     }
 
     private long CreateObjectRecord(ITransaction tx) {
-        return Request.ObjectInfo.SaveAsNewRecord(tx, Execution.Server.Front.UserObjectType.Module);
+        return Request.ObjectInfo.SaveAsNewRecord(tx, Velvizo.Execution.Server.Front.UserObjectType.Module);
     }
 
     private void CreateModuleRecord(ITransaction tx, long objectId) {
@@ -74,7 +74,7 @@ public sealed class CreateBlankModule : ICommand {
     }
 
     public class RequestInfo {
-        public Solution.CreateObjectRequest ObjectInfo { get; private set; }
+        public ModelerEngine.Solution.CreateObjectRequest ObjectInfo { get; private set; }
 
         public RequestInfo() {
             ObjectInfo = new CreateObjectRequest();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Velvizo.Database.Interfaces;
 using Velvizo.Execution.Server.Front;
-using Velvizo.ModelerEngine.Back;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Solution;

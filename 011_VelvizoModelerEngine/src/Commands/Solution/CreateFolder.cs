@@ -1,6 +1,5 @@
 using Velvizo.Database.Interfaces;
 using Velvizo.Execution.Server.Front;
-using Velvizo.ModelerEngine.Extensions;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Solution;
 using Velvizo.ModelerEngine.Transport;

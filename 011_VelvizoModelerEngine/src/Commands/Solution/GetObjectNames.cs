@@ -79,8 +79,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                                    out string packageName,
                                    out string description)
         {
-            var objId = Transport.SolutionDbBuilder.GetTableId(
-                           Transport.SolutionDbBuilder.TablesEnum.Object);
+            var objId = ModelerEngine.Transport.SolutionDbBuilder.GetTableId(
+                           ModelerEngine.Transport.SolutionDbBuilder.TablesEnum.Object);
             // The cursor's second and third arguments differ from the listing cursor, which passes
             // 3 and 0.
             using (Database.Interfaces.ICursor cursor =

@@ -5,16 +5,8 @@ using System.Drawing.Imaging;
 using Velvizo;
 using Velvizo.Execution.Lexing;
 using Velvizo.Extensibility;
-using Velvizo.Extensibility.Execution.Space;
-using Velvizo.Execution.Elements.Core;
-using Velvizo.Execution.Elements.Parameters;
 using Velvizo.Standalone;
-using Velvizo.Standalone.Services;
-using Velvizo.Standalone.Storage;
-using Velvizo.Database.Structure.Diff;
 using Velvizo.Database.Structure;
-using Velvizo.DatabaseManager;
-using Velvizo.DatabaseInterfaces;
 using Velvizo.ModelerEngine.Common;
 
 using SD = System.Drawing;
@@ -22,8 +14,6 @@ using SC = System.ComponentModel;
 using Db = Velvizo.Database.Interfaces;
 
 namespace Velvizo.ModelerEngine.Commands.Solution {
-    using Actions;
-    using Controls.Common;
     using Front;
 
     /// <summary>

@@ -181,7 +181,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 return new SearchByName.ResultRow
                 {
                     ObjectId = objectId,
-                    ObjectType = (Execution.Server.Front.UserObjectType)objectType,
+                    ObjectType = (Velvizo.Execution.Server.Front.UserObjectType)objectType,
                     PackageName = packageName,
                     ObjectName = objectName,
                     Description = description

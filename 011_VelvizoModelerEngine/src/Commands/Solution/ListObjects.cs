@@ -67,8 +67,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
         void Execute(Database.Interfaces.IConnection db)
         {
             Response.Results=new List<ResponseRow>();
-            var objId = Transport.SolutionDbBuilder.GetTableId(
-                                Transport.SolutionDbBuilder.TablesEnum.Object);
+            var objId = ModelerEngine.Transport.SolutionDbBuilder.GetTableId(
+                                ModelerEngine.Transport.SolutionDbBuilder.TablesEnum.Object);
             using (Database.Interfaces.ICursor cursor =
                         db.CreateCursor(objId, 3, 0))
             {

@@ -100,7 +100,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
             Response.Rows.Add(new SearchByName.ResultRow
             {
                 ObjectId = objectId,
-                ObjectType = (Execution.Server.Front.UserObjectType)objectType,
+                ObjectType = (Velvizo.Execution.Server.Front.UserObjectType)objectType,
                 PackageName = _package.Name,
                 ObjectName = objectName,
                 Description = description

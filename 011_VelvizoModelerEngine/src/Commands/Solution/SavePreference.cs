@@ -66,7 +66,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
     {
       // The preference is built from the request as it stands, so a null Value is passed through
       // to SaveToSolution unchanged.
-      var pref = new Transport.UserPreference
+      var pref = new ModelerEngine.Transport.UserPreference
         { Type = Request.PreferenceType, Value = Request.Value };
       pref.SaveToSolution(_service.Node, tx);
     }//ExecuteValidated
@@ -79,7 +79,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
     public class RequestInfo
     {
       /// <summary>Preference type.</summary>
-      public Transport.UserPreferenceType PreferenceType { get; set; }
+      public ModelerEngine.Transport.UserPreferenceType PreferenceType { get; set; }
 
       /// <summary>Preference value.</summary>
       public string Value { get; set; }

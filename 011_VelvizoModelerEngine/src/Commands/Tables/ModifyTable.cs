@@ -1,6 +1,5 @@
 namespace Velvizo.ModelerEngine.Commands.Tables
 {
-using Velvizo.Common;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Structure;
 using Velvizo.Execution;
@@ -11,8 +10,6 @@ using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Transport;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Localization;
-using static ErrorMessages;
 
   // This command allows the front program to modify the name of a modeled table,
   // modify the name and properties of its fields, and modify its primary key, indexes and foreign keys.
@@ -162,7 +159,7 @@ using static ErrorMessages;
       // Compilation runs inside the same transaction, after every record is written, so it sees
       // the final table definition and its work is rolled back with the rest if anything throws
       // before the commit.
-      Modules.CompilerBridge.CompileSingleObject(tx, modelTableId);
+      ModelerEngine.Modules.CompilerBridge.CompileSingleObject(tx, modelTableId);
       CreateTable.SaveDependencies(tx, modelTableId, Request.TableInfo);
     }
 

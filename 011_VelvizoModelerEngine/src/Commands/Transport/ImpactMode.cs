@@ -5,16 +5,8 @@ using System.Drawing.Imaging;
 using Velvizo;
 using Velvizo.Extensibility;
 using Velvizo.Execution.Lexing;
-using Velvizo.Execution.Elements.Core;
-using Velvizo.Execution.Elements.Parameters;
 using Velvizo.Database.Structure;
-using Velvizo.Database.Structure.Diff;
 using Velvizo.Standalone;
-using Velvizo.Standalone.Storage;
-using Velvizo.Standalone.Services;
-using Velvizo.Source;
-using Velvizo.Transpiling;
-using Velvizo.Extensibility.Execution.Space;
 
 using SD = System.Drawing;
 using SC = System.ComponentModel;

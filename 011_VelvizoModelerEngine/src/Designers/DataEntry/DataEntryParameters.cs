@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Velvizo.ModelerEngine.Fields;
 using Velvizo.ModelerEngine.Tables;
 
 namespace Velvizo.ModelerEngine.Designers.DataEntry

@@ -1,5 +1,5 @@
 using System.Text;
-using Velvizo.ModelerEngine.Tables.TableInfo;
+using static Velvizo.ModelerEngine.Tables.TableInfo;
 
 namespace Velvizo.ModelerEngine.Designers.DataEntry
 {

@@ -1,6 +1,6 @@
 using System.Text;
 using Velvizo.ModelerEngine.Domains;
-using Velvizo.ModelerEngine.Tables.TableInfo;
+using static Velvizo.ModelerEngine.Tables.TableInfo;
 
 namespace Velvizo.ModelerEngine.Designers.DataEntry
 {

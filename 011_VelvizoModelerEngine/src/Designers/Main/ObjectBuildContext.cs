@@ -6,7 +6,6 @@ using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Tables;
 
 using Velvizo.Execution.Lexing;
-using Velvizo.Execution.Parsing.Syntax;
 using Velvizo.Execution.Server.Css;
 using Velvizo.Execution.Server.Front;
 
