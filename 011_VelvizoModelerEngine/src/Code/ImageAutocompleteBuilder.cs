@@ -42,7 +42,7 @@ namespace Velvizo.ModelerEngine.Code
             var tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.ImageItem);
 
             string name = default(string);
-            using (var cursor = db.CreateCursor(tableId))
+            using (var cursor = db.CreateCursor(tableId, 0, 0))
             {
                 // Only images belonging to this library are read.
                 cursor.Specs.AddEqualCondition(1, _imageLibId);
@@ -51,7 +51,7 @@ namespace Velvizo.ModelerEngine.Code
 
                 while (cursor.Next())
                 {
-                    cursor.Read(1, ref name);
+                    cursor.Read(1, out name);
                     set.Add(name);
                 }
             }

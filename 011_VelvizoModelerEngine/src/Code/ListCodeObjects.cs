@@ -51,7 +51,7 @@ namespace Velvizo.ModelerEngine.Code
         {
             var tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
 
-            using (var cursor = db.CreateCursor(tableId, indexId: 1))
+            using (var cursor = db.CreateCursor(tableId, indexId: 1, maxRows: 0))
             {
                 PrepareCursor(cursor);
 
@@ -91,10 +91,10 @@ namespace Velvizo.ModelerEngine.Code
         private void CollectRecord(ICursor cursor, HashSet<long> openDocs, DocumentBucket bucket)
         {
             long id = default(long);
-            cursor.Read(1, ref id);
+            cursor.Read(1, out id);
 
             int type = default(int);
-            cursor.Read(2, ref type);
+            cursor.Read(2, out type);
 
             // Open documents are left out because only closed ones are listed here.
             if (!openDocs.Contains(id))

@@ -49,7 +49,7 @@ namespace Velvizo.ModelerEngine.Domains
                 cur.Specs.AddEqualCondition(1, (Cell)(long?)objectId);
                 cur.Open();
                 Common.CommonTools.CursorNextRequired(cur, Resources.Strings.Msg_CouldNotFindDomain, objectId);
-                cur.Read(2, ref fieldDefId);
+                cur.Read(2, out fieldDefId);
                 return new DomainRecord() { ObjectId = objectId, FieldDefId = fieldDefId };
             }
         }

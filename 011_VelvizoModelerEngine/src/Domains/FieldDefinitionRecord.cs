@@ -237,7 +237,7 @@ namespace Velvizo.ModelerEngine.Domains
             bool isCategory;
 
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.FieldDefinition);
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 1))
             {
                 // Only one row is read; CursorNextRequired stops here when no row matches the id.
                 cursor.Specs.AddFieldRange(1, 6);
@@ -271,7 +271,7 @@ namespace Velvizo.ModelerEngine.Domains
             // The list is replaced rather than appended to, and rows are added in cursor order.
             CategoryValues = new List<CategoryValue>();
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.CategoryValue);
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddFieldRange(1, 4);
                 cursor.Specs.AddEqualCondition(1, fieldDefId);

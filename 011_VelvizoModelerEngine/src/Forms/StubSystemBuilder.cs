@@ -61,7 +61,7 @@ namespace Velvizo.ModelerEngine.Forms
         void Process(IConnection db, string identifier)
         {
             Descriptor globalDescriptor = new Descriptor();
-            if (Descriptor.TryParse(identifier, ref globalDescriptor))
+            if (Descriptor.TryParse(identifier, out globalDescriptor))
             {
                 // An identifier with no package refers to the current module's package.
                 if (string.IsNullOrEmpty(globalDescriptor.PackageName))
@@ -121,7 +121,7 @@ namespace Velvizo.ModelerEngine.Forms
             long packageTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Package);
             long packageId;
 
-            using (ICursor cursor = db.CreateCursor(packageTable, columnCount: 1, indexCount: 1))
+            using (ICursor cursor = db.CreateCursor(packageTable, indexId: 1, maxRows: 1))
             {
                 cursor.Specs.AddField(1);
                 cursor.Specs.AddEqualCondition(2, packageName);
@@ -147,7 +147,7 @@ namespace Velvizo.ModelerEngine.Forms
             long objectId;
             int objectType;
 
-            using (ICursor cursor = db.CreateCursor(objectTable, columnCount: 3, indexCount: 1))
+            using (ICursor cursor = db.CreateCursor(objectTable, indexId: 3, maxRows: 1))
             {
                 cursor.Specs.AddFieldRange(1, 3);
                 cursor.Specs.AddEqualCondition(3, package.Id);
@@ -306,7 +306,7 @@ namespace Velvizo.ModelerEngine.Forms
             long compiledSysTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
             byte[] bytes;
 
-            using (ICursor cursor = db.CreateCursor(compiledSysTable, columnCount: 0, indexCount: 1))
+            using (ICursor cursor = db.CreateCursor(compiledSysTable, indexId: 0, maxRows: 1))
             {
                 cursor.Specs.AddField(3);
                 cursor.Specs.AddEqualCondition(1, compileId);

@@ -69,11 +69,11 @@ namespace Velvizo.ModelerEngine.Images
                 // This call takes the first matching row and is given the message for a missing
                 // image, so a missing image is reported rather than returned as null.
                 CommonTools.CursorNextRequired(cursor, @"Image with number " + imageNbr + " has not been found in db", imageNbr);
-                cursor.Read(3, ref name);
+                cursor.Read(3, out name);
                 // The type is stored as an int and cast back to CompiledImageType without a range
                 // check.
-                cursor.Read(4, ref typeInt);
-                cursor.Read(5, ref data);
+                cursor.Read(4, out typeInt);
+                cursor.Read(5, out data);
                 return new ImageItemRecord
                 {
                     Name = name,
@@ -101,9 +101,9 @@ namespace Velvizo.ModelerEngine.Images
                 cursor.Open();
                 if (cursor.Next())
                 {
-                    cursor.Read(2, ref imageNbr);
-                    cursor.Read(4, ref typeInt);
-                    cursor.Read(5, ref data);
+                    cursor.Read(2, out imageNbr);
+                    cursor.Read(4, out typeInt);
+                    cursor.Read(5, out data);
                     record = new ImageItemRecord
                     {
                         Name = imageName,
@@ -128,7 +128,7 @@ namespace Velvizo.ModelerEngine.Images
             long recordId = 0;
             // The insert expects the column numbers built by GetValues and does not check for an
             // image number already used in the library.
-            tx.GetTable(tableId).Editor.Insert(values, ref recordId);
+            tx.GetTable(tableId).Editor.Insert(values, out recordId);
         }
 
         private void GetValues(long imageLibId, out long tableId, out System.Collections.Generic.Dictionary<int, Velvizo.Extensibility.Operation.Cell> values)

@@ -62,10 +62,10 @@ namespace Velvizo.ModelerEngine.Images
                 CommonTools.CursorNextRequired(cursor, @"ImageLib with id " + objectId + " not found in db: ", objectId);
                 // Read positions follow the order fields were added in SpecifyCursor: 2 package
                 // id, 3 name, 4 description, 5 package name.
-                cursor.Read(2, ref packageId);
-                cursor.Read(3, ref name);
-                cursor.Read(4, ref description);
-                cursor.Read(5, ref packageName);
+                cursor.Read(2, out packageId);
+                cursor.Read(3, out name);
+                cursor.Read(4, out description);
+                cursor.Read(5, out packageName);
                 return new ImageLibTree
                 {
                     ObjectId = objectId,
@@ -135,12 +135,12 @@ namespace Velvizo.ModelerEngine.Images
                 cursor.Open();
                 while (cursor.Next())
                 {
-                    cursor.Read(2, ref imageNbr);
-                    cursor.Read(3, ref name);
-                    cursor.Read(4, ref typeInt);
+                    cursor.Read(2, out imageNbr);
+                    cursor.Read(3, out name);
+                    cursor.Read(4, out typeInt);
                     if (includeBinaries)
                     {
-                        cursor.Read(5, ref data);
+                        cursor.Read(5, out data);
                     }
                     else
                     {

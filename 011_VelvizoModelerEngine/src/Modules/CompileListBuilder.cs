@@ -65,13 +65,13 @@ namespace Velvizo.ModelerEngine.Modules
 			_recompile = new HashSet<long>();
 			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
 			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1))
+			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
 			{
 				Cr.Specs.AddField(1);
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref TOid);
+					Cr.Read(1, out TOid);
 					_recompile.Add(TOid);
 				}
 			}
@@ -104,14 +104,14 @@ namespace Velvizo.ModelerEngine.Modules
 			List<long> Kl = new List<long>();
 			long Pt = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Package);
 			long PId = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Pt, 2))
+			using (ICursor Cr = tx.Parent.CreateCursor(Pt, 2, 0))
 			{
 				Cr.Specs.AddField(1);
 				Cr.Specs.AddCondition(4, CursorConditionOperator.Greater, _lastCompile);
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref PId);
+					Cr.Read(1, out PId);
 					Kl.Add(PId);
 				}
 			}
@@ -123,15 +123,15 @@ namespace Velvizo.ModelerEngine.Modules
 			long ot = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
 			long TOid = 0;
 			int OType = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(ot, 1))
+			using (ICursor Cr = tx.Parent.CreateCursor(ot, 1, 0))
 			{
 				Cr.Specs.AddFieldRange(1, 2);
 				Cr.Specs.AddEqualCondition(3, packageId);
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref TOid);
-					Cr.Read(2, ref OType);
+					Cr.Read(1, out TOid);
+					Cr.Read(2, out OType);
 					// Objects of type Unknown or either Reference type are left out, so they never
 					// seed the walk, though they can still be reached as dependents.
 					if (ObjectNeedsRecompile((UserObjectType)OType))
@@ -162,14 +162,14 @@ namespace Velvizo.ModelerEngine.Modules
 		{
 			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
 			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1))
+			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
 			{
 				Cr.Specs.AddField(1);
 				Cr.Specs.AddCondition(2, CursorConditionOperator.Greater, _lastCompile);
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref TOid);
+					Cr.Read(1, out TOid);
 					AddRecompile(TOid);
 				}
 			}
@@ -190,7 +190,7 @@ namespace Velvizo.ModelerEngine.Modules
 		{
 			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
 			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1))
+			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
 			{
 				Cr.Specs.AddField(1);
 				// Selects compiled entries flagged with errors, whatever their compile time.
@@ -198,7 +198,7 @@ namespace Velvizo.ModelerEngine.Modules
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref TOid);
+					Cr.Read(1, out TOid);
 					AddRecompile(TOid);
 				}
 			}
@@ -227,14 +227,14 @@ namespace Velvizo.ModelerEngine.Modules
 			// Read into an int even though object ids are long elsewhere, so the consuming id is
 			// widened to long when pushed.
 			int consuming = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Dt, 1))
+			using (ICursor Cr = tx.Parent.CreateCursor(Dt, 1, 0))
 			{
 				Cr.Specs.AddField(1);
 				Cr.Specs.AddEqualCondition(2, consumedId);
 				Cr.Open();
 				while (Cr.Next())
 				{
-					Cr.Read(1, ref consuming);
+					Cr.Read(1, out consuming);
 					// Pushed with no membership check, so ids already in the set come back off the
 					// stack and are dropped by the check in the caller; this is what stops
 					// dependency cycles from looping forever.

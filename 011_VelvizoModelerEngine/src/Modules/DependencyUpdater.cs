@@ -107,7 +107,7 @@ namespace Velvizo.ModelerEngine.Modules
 
             int id;
 
-            using (var cursor = tx.Parent.CreateCursor(tableId))
+            using (var cursor = tx.Parent.CreateCursor(tableId, 0, 0))
             {
                 // Field 2, the consumed id, is the only field requested, so it is read back as
                 // column 1 of the result.

@@ -69,7 +69,7 @@ namespace Velvizo.ModelerEngine.Modules
 
       long styleId;
 
-      using (var cursor = _db.CreateCursor(tableId))
+      using (var cursor = _db.CreateCursor(tableId, 0, 0))
         {
         // Fields 1 to 3 are requested; field 1 filters by form id and field 3 holds the style id.
         cursor.Specs.AddFieldRange(1, 3);

@@ -26,7 +26,7 @@ namespace Velvizo.ModelerEngine.Solution
 			// that failure.
 			if(!ValidateReservedObjectName(Name, out errorMessage))
 				return false;
-			if(!Identifiers.Validate(Name, ref errorMessage))
+			if(!Identifiers.Validate(Name, out errorMessage))
 				return false;
 			if(!ValidContainer(db, ParentType, ParentId, out errorMessage))
 				return false;

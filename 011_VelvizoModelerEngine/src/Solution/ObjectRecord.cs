@@ -141,11 +141,11 @@ namespace Velvizo.ModelerEngine.Solution
       {
          long id = 0;
          int type = 0;
-         cursor.Read(1, ref id);
+         cursor.Read(1, out id);
          this.Id = id;
-         cursor.Read(2, ref type);
+         cursor.Read(2, out type);
          this.ObjectType = (UserObjectType)type;
-         cursor.Read(3, ref type);
+         cursor.Read(3, out type);
          this.PackageId = type;
 
          string result = null;
@@ -156,20 +156,20 @@ namespace Velvizo.ModelerEngine.Solution
             this.FolderId = null;
          else
          {
-            cursor.Read(4, ref type);
+            cursor.Read(4, out type);
             this.FolderId = type;
-            cursor.Read(10, ref folderName);
+            cursor.Read(10, out folderName);
             this.FolderName = folderName;
          }
-         cursor.Read(5, ref result);
+         cursor.Read(5, out result);
          this.Name = result;
-         cursor.Read(6, ref date);
+         cursor.Read(6, out date);
          this.Created = date;
-         cursor.Read(7, ref date);
+         cursor.Read(7, out date);
          this.LastModified = date;
-         cursor.Read(8, ref result);
+         cursor.Read(8, out result);
          this.Description = result;
-         cursor.Read(9, ref result);
+         cursor.Read(9, out result);
          this.PackageName = result;
       }
 
@@ -209,8 +209,8 @@ namespace Velvizo.ModelerEngine.Solution
             {
                int temp = 0;
                objectId = 0;
-               cursor.Read(1, ref objectId);
-               cursor.Read(2, ref temp);
+               cursor.Read(1, out objectId);
+               cursor.Read(2, out temp);
                type = (UserObjectType)temp;
                return true;
             }

@@ -96,10 +96,10 @@ namespace Velvizo.ModelerEngine.Solution
          string name = null;
          string description = null;
          DateTime lastCompile = default(DateTime);
-         cursor.Read(1, ref id);
-         cursor.Read(2, ref name);
-         cursor.Read(3, ref description);
-         cursor.Read(4, ref lastCompile);
+         cursor.Read(1, out id);
+         cursor.Read(2, out name);
+         cursor.Read(3, out description);
+         cursor.Read(4, out lastCompile);
          PackageRecord result = new PackageRecord() { Id = id, Name = name, Description = description, LastCompile = lastCompile };
          return result;
       }

@@ -112,7 +112,7 @@ namespace Velvizo.ModelerEngine.Solution
          // long-lived _cnx.
          using (IConnection cnx = _service.OpenSolution())
          {
-            if (cnx.LockTable.TryReadLock(key, ref details))
+            if (cnx.LockTable.TryReadLock(key, out details))
                return string.Format(
                   Messages.LockedDevObjectError,
                   details.User, details.Host);

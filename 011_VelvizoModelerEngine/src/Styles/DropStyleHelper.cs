@@ -67,8 +67,8 @@ namespace Velvizo.ModelerEngine.Styles
                     // Field indexes 4 and 5 point to the joined system and form columns set up in
                     // SetCursorSpecs. If the view's field order changes, these reads must change
                     // with it.
-                    formStyleCursor.Read(4, ref systemName);
-                    formStyleCursor.Read(5, ref formName);
+                    formStyleCursor.Read(4, out systemName);
+                    formStyleCursor.Read(5, out formName);
                     // One entry is added per FormStyle row, so a form that appears in several rows
                     // is listed more than once.
                     list.Add(systemName + " - " + formName);

@@ -51,7 +51,7 @@ namespace Velvizo.ModelerEngine.Tables
             // package.
             long tablePackageId = GetTablePackageId(db, modelTableId);
             long fieldTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Field);
-            using (ICursor cursor = db.CreateCursor(fieldTableId))
+            using (ICursor cursor = db.CreateCursor(fieldTableId, 0, 0))
             {
                 SetSpecsReadFields(modelTableId, cursor);
                 cursor.Open();
@@ -227,7 +227,7 @@ namespace Velvizo.ModelerEngine.Tables
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.CategoryValue);
             string value, text;
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddField(3);
                 cursor.Specs.AddField(4);
@@ -246,7 +246,7 @@ namespace Velvizo.ModelerEngine.Tables
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.PrimaryKeyPosition);
             int fieldNbr;
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddField(2);
                 cursor.Specs.AddField(3);
@@ -268,7 +268,7 @@ namespace Velvizo.ModelerEngine.Tables
             int indexNbr;
             string name;
             bool unique;
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddField(2);
                 cursor.Specs.AddField(3);
@@ -299,7 +299,7 @@ namespace Velvizo.ModelerEngine.Tables
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.IndexPosition);
             int fieldNbr;
             bool descending;
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddField(4);
                 cursor.Specs.AddField(5);
@@ -320,7 +320,7 @@ namespace Velvizo.ModelerEngine.Tables
         private static void ReadForeignKeys(IConnection db, long modelTableId, TableInfo tableInfo)
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.ForeignKey);
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddFieldRange(1, 4);
                 cursor.Specs.AddEqualCondition(1, modelTableId);
@@ -362,7 +362,7 @@ namespace Velvizo.ModelerEngine.Tables
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.ForeignKeyPosition);
             int fieldNbr;
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddField(4);
                 cursor.Specs.AddEqualCondition(1, modelTableId);

@@ -44,7 +44,7 @@ namespace Velvizo.ModelerEngine.Transport
         private void DeleteBinaries(ITransaction solutionTx)
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.DroppedObject);
-            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1))
+            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1, 0))
             {
                 long objectId = 0;
 
@@ -55,7 +55,7 @@ namespace Velvizo.ModelerEngine.Transport
                 cursor.Open();
                 while (cursor.Next())
                 {
-                    cursor.Read(1, ref objectId);
+                    cursor.Read(1, out objectId);
                     Bundle.Deleted.Add(objectId);
                 }
             }
@@ -66,7 +66,7 @@ namespace Velvizo.ModelerEngine.Transport
         private void InstallBinaries(ITransaction solutionTx)
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
-            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1))
+            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1, 0))
             {
                 long objectId = 0;
                 byte[] bytecode = null;
@@ -90,12 +90,12 @@ namespace Velvizo.ModelerEngine.Transport
                 cursor.Open();
                 while (cursor.Next())
                 {
-                    cursor.Read(1, ref objectId);
-                    cursor.Read(3, ref bytecode);
-                    cursor.Read(5, ref objectTypeId);
-                    cursor.Read(6, ref packageId);
-                    cursor.Read(7, ref objectName);
-                    cursor.Read(8, ref packageName);
+                    cursor.Read(1, out objectId);
+                    cursor.Read(3, out bytecode);
+                    cursor.Read(5, out objectTypeId);
+                    cursor.Read(6, out packageId);
+                    cursor.Read(7, out objectName);
+                    cursor.Read(8, out packageName);
                     // Bundle is never cleared, so running RunUpdate twice on the same bundler adds
                     // every item a second time.
                     Bundle.Items.Add(new CompiledItem { ObjectId = objectId, ObjectTypeId = objectTypeId, PackageId = packageId, Bytecode = bytecode, ObjectName = objectName, PackageName = packageName });

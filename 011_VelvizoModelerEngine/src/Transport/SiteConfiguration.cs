@@ -54,7 +54,7 @@ namespace Velvizo.ModelerEngine.Transport
         internal static EnvironmentRecord ReadFromMaster(IConnection db, long environmentId)
         {
             var tableId = MasterDbBuilder.GetTableId(MasterDbBuilder.TablesEnum.Environment);
-            using (var cursor = db.CreateCursor(tableId, 0))
+            using (var cursor = db.CreateCursor(tableId, 0, 1))
             {
                 string name = null, server = null, user = null, pass = null;
                 int solutionId = 0, adapterId = 0;
@@ -66,13 +66,13 @@ namespace Velvizo.ModelerEngine.Transport
                 // Moves to the single row for environmentId; the record must exist for the reads
                 // below.
                 Common.CommonTools.CursorNextRequired(cursor, "environment", environmentId);
-                cursor.Read(2, ref name);
-                cursor.Read(3, ref solutionId);
-                cursor.Read(4, ref adapterId);
-                cursor.Read(5, ref server);
-                cursor.Read(6, ref integrated);
-                cursor.Read(7, ref user);
-                cursor.Read(8, ref pass);
+                cursor.Read(2, out name);
+                cursor.Read(3, out solutionId);
+                cursor.Read(4, out adapterId);
+                cursor.Read(5, out server);
+                cursor.Read(6, out integrated);
+                cursor.Read(7, out user);
+                cursor.Read(8, out pass);
                 // The stored password is decrypted with current-user scope, so it must have been
                 // encrypted by the same account the service runs under.
                 pass = GetDecryptedPassword(pass);

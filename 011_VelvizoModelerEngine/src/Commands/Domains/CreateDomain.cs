@@ -133,7 +133,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
       // The id of the inserted domain row is written to newRecordId but is not used after the
       // insert.
       long newRecordId = 0;
-      ((IEditor)tx.GetTable(tableId).Editor).Insert(values, ref newRecordId);
+      ((IEditor)tx.GetTable(tableId).Editor).Insert(values, out newRecordId);
     }//SaveDomainRecord
 
     /// <summary>Returns the command response.</summary>

@@ -61,8 +61,8 @@ namespace Velvizo.ModelerEngine.Commands.Domains
 				cursor.Open();
 				while (cursor.Next())
 				{
-					cursor.Read(1, ref tableName);
-					cursor.Read(2, ref fieldName);
+					cursor.Read(1, out tableName);
+					cursor.Read(2, out fieldName);
 					// Yields entries such as "Name of Customers", one per field whose domain id
 					// matches.
 					result.Add(fieldName + " of " + tableName);
@@ -98,7 +98,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
 				// Raises the "TFDD001" error if the domain has no row, so a missing domain stops
 				// the drop before anything is deleted.
 				CommonTools.CursorNextRequired(cursor, "TFDD001", _domainId);
-				cursor.Read(1, ref dId);
+				cursor.Read(1, out dId);
 				return dId;
 			}
 		}

@@ -83,11 +83,11 @@ namespace Velvizo.ModelerEngine.Commands.Domains
 		private void ProcessRow(IConnection db, ICursor cursor)
 		{
 			int tempId = 0;
-			cursor.Read(1, ref tempId);
+			cursor.Read(1, out tempId);
 			string domainName = null;
-			cursor.Read(2, ref domainName);
+			cursor.Read(2, out domainName);
 			long packageId = 0;
-			cursor.Read(3, ref packageId);
+			cursor.Read(3, out packageId);
 			var row = new DatatypeResultRow
 			{
 				DomainId = tempId,
@@ -116,7 +116,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
 				// Raises the "TNVD000" error if the package id has no row, which fails the whole
 				// listing.
 				CommonTools.CursorNextRequired(cursor, "TNVD000", packageId);
-				cursor.Read(1, ref packageName);
+				cursor.Read(1, out packageName);
 				return packageName;
 			}
 		}

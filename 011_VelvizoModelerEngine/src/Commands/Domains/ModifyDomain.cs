@@ -84,7 +84,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
 				// The result of Next is not checked, so when no Domain row matches, retVal may
 				// stay 0 and that id is passed on to SaveUpdate.
 				cursor.Next();
-				cursor.Read(1, ref retVal);
+				cursor.Read(1, out retVal);
 				return retVal;
 			}
 		}

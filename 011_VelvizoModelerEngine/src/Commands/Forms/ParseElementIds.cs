@@ -72,7 +72,7 @@ namespace Velvizo.ModelerEngine.Commands.Forms
 				// Ids mapped to an empty set are skipped. When several elements share an id, the
 				// one the set yields first decides the type. Ids whose type cannot be determined
 				// are left out.
-				if (value2.Count > 0 && GetFirst(value2).TryGetElementType(ref result))
+				if (value2.Count > 0 && GetFirst(value2).TryGetElementType(out result))
 				{
 					Response.Elements.Add(key, result);
 				}

@@ -137,13 +137,13 @@ namespace Velvizo.ModelerEngine.Commands.Images
         private void ProcessRow(ICursor cursor)
         {
             long IMAGELIBID = default;
-            cursor.Read(1, ref IMAGELIBID);
+            cursor.Read(1, out IMAGELIBID);
             long PACKAGEID = default;
-            cursor.Read(2, ref PACKAGEID);
+            cursor.Read(2, out PACKAGEID);
             string IMAGELIBNAME = default;
-            cursor.Read(3, ref IMAGELIBNAME);
+            cursor.Read(3, out IMAGELIBNAME);
             string NAME = default;
-            cursor.Read(4, ref NAME);
+            cursor.Read(4, out NAME);
             Response.Results.Add(new ResultRow
             {
                 ImageLibId = IMAGELIBID,
@@ -160,13 +160,13 @@ namespace Velvizo.ModelerEngine.Commands.Images
         private static void SetCursorSpecs(ICursor cursor)
         {
             cursor.Specs.AddField(1);
-            // PF is a view joined through foreign key 496; fields added to it and to its nested
+            // PF is a view (alias "496") joined through foreign key 1; fields added to it and to its nested
             // key follow field 1 in the read order.
-            CursorView PF = cursor.Specs.BaseView.AddForeignKey(496, 1);
+            CursorView PF = cursor.Specs.BaseView.AddForeignKey("496", 1);
             PF.Fields.Add(3); /* Name */
             PF.Fields.Add(5);
             // A nested foreign key under PF adds the package name as the fourth read value.
-            PF.AddForeignKey(512, 1).Fields.Add(2); /* package name. */
+            PF.AddForeignKey("512", 1).Fields.Add(2); /* package name. */
         }
 
         #endregion

@@ -242,7 +242,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
                 CommonTools.CursorNextRequired(cu, "Inconsistent Database", packageId);
 
                 string value = null;
-                cu.Read(2, ref value);
+                cu.Read(2, out value);
                 return value;
             }
         }
@@ -262,7 +262,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
                 if (cu.Next())
                 {
                     long value = 0;
-                    cu.Read(1, ref value);
+                    cu.Read(1, out value);
                     Response.PackageId = value;
                     error = "";
                     return true;
@@ -290,7 +290,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
                 if (cu.Next())
                 {
                     long value = 0;
-                    cu.Read(1, ref value);
+                    cu.Read(1, out value);
                     Response.ImageLibId = value;
                     // Set before the image lookup, which Execute uses to still build the full
                     // descriptor.
@@ -321,7 +321,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
                 if (cu.Next())
                 {
                     int value = 0;
-                    cu.Read(2, ref value);
+                    cu.Read(2, out value);
                     Response.ImageNbr = value;
 
                     error = "";

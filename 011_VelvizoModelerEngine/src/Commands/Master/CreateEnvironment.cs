@@ -174,7 +174,7 @@ public sealed class CreateEnvironment : ICommand
         var tableId = MasterDbBuilder.GetTableId(MasterDbBuilder.TablesEnum.Adapter);
         // The record id returned through the ref argument is not used here.
         long recordId = 0;
-        tx.GetTable(tableId).Editor.Insert(values, ref recordId);
+        tx.GetTable(tableId).Editor.Insert(values, out recordId);
     }
 
     void CreatePhysicalDatabase()
@@ -209,7 +209,7 @@ public sealed class CreateEnvironment : ICommand
         var tableId = MasterDbBuilder.GetTableId(MasterDbBuilder.TablesEnum.Environment);
         long id = 0;
         // Insert fills id with the new record's key, and that key is returned as EnvironmentId.
-        tx.GetTable(tableId).Editor.Insert(values, ref id);
+        tx.GetTable(tableId).Editor.Insert(values, out id);
         return id;
     }
 

@@ -194,7 +194,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             tableEditor = tx.GetTable(tableId).Editor;
             // The insert fills result with the new row's id, which becomes the solution id
             // returned to the caller.
-            tableEditor.Insert(insert, ref result);
+            tableEditor.Insert(insert, out result);
             return result;
         }
         

@@ -70,7 +70,7 @@ public sealed class CreateBlankModule : ICommand {
         long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Module);
         // Receives the new row's id from the insert; it is not used afterwards.
         long id = 0;
-        tx.GetTable(tableId).Editor.Insert(row, ref id);
+        tx.GetTable(tableId).Editor.Insert(row, out id);
     }
 
     public class RequestInfo {

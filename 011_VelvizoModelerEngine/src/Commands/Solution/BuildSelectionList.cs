@@ -127,7 +127,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 				{
 					string name = null;
 
-					cursor.Read(1, ref name);
+					cursor.Read(1, out name);
 
 					var selectedObject = new SelectedObject
 					{
@@ -193,7 +193,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 		{
 			long objectId = 0;
 
-			cursor.Read(1, ref objectId);
+			cursor.Read(1, out objectId);
 
 			// This is the one place duplicates are dropped, so an object reached through its
 			// package, a parent folder and a direct selection still yields a single entry.
@@ -206,13 +206,13 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 				string name = null;
 				string packageName = null;
 
-				cursor.Read(2, ref type);
-				cursor.Read(3, ref packageId);
+				cursor.Read(2, out type);
+				cursor.Read(3, out packageId);
 				// Read indexes follow the cursor's columns: 1 to 5 are fields 1 to 5 of the object
 				// table, and 6 is the package name from the foreign key. Index 4, the parent, is
 				// not read.
-				cursor.Read(5, ref name);
-				cursor.Read(6, ref packageName);
+				cursor.Read(5, out name);
+				cursor.Read(6, out packageName);
 
 				UserObjectType userType = (UserObjectType)type;
 

@@ -132,8 +132,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
             ITable table = tx.GetTable(packageTableId);
 
             // The delete key is field 1, the same field PackageExists filters on.
-            Dictionary<int, Operation.Cell> key =
-                new Dictionary<int, Operation.Cell>
+            Dictionary<int, Extensibility.Operation.Cell> key =
+                new Dictionary<int, Extensibility.Operation.Cell>
                 {
                     { 1, Request.PackageId }
                 };

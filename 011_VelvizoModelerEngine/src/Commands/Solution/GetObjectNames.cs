@@ -91,9 +91,9 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 cursor.Specs.AddField(3);
                 cursor.Specs.AddField(5);
                 cursor.Specs.AddField(8);
-                // Joins through foreign key 512 to fetch field 2 of the joined table, read at
+                // Joins through foreign key 1 (alias "512") to fetch field 2 of the joined table, read at
                 // position 4 as the package name.
-                cursor.Specs.BaseView.AddForeignKey(512, 1).AddField(2);
+                cursor.Specs.BaseView.AddForeignKey("512", 1).AddField(2);
                 // first 3 fields in Object
                 cursor.Specs.AddEqualCondition(1, objectId);
                 // Conditions and fields must all be added before Open, since the loop reads

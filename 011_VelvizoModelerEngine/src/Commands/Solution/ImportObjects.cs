@@ -299,9 +299,9 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 				type = 0;
 				if (cursor.Next())
 				{
-					cursor.Read(1, ref objectId);
+					cursor.Read(1, out objectId);
 					int value = 0;
-					cursor.Read(2, ref value);
+					cursor.Read(2, out value);
 					type = (UserObjectType) value;
 				}
 				// UserObjectType 0 is used as "no row found"; a match is any nonzero type, so the

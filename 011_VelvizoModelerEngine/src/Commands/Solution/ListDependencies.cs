@@ -121,7 +121,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                     while (cursor.Next())
                     {
                         int id = 0;
-                        cursor.Read(2, ref id);
+                        cursor.Read(2, out id);
                         results.Add(id);
                     }
                 }
@@ -174,10 +174,10 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 // A dependency pointing at a missing object row fails the whole command here; no
                 // null row is produced.
                 CommonTools.CursorNextRequired(cursor, "Invalid object ID={0}.", objectId);
-                cursor.Read(2, ref objectType);
-                cursor.Read(3, ref objectName);
-                cursor.Read(4, ref description);
-                cursor.Read(5, ref packageName);
+                cursor.Read(2, out objectType);
+                cursor.Read(3, out objectName);
+                cursor.Read(4, out description);
+                cursor.Read(5, out packageName);
                 return new SearchByName.ResultRow
                 {
                     ObjectId = objectId,

@@ -90,13 +90,13 @@ namespace Velvizo.ModelerEngine.Commands.Solution
             long objectId = 0;
             // Read indices follow the selected field order: 1 and 2 from the range, then 5 and 8
             // as columns 3 and 4.
-            cursor.Read(1, ref objectId);
+            cursor.Read(1, out objectId);
             int objectType = 0;
-            cursor.Read(2, ref objectType);
+            cursor.Read(2, out objectType);
             string objectName = null;
-            cursor.Read(3, ref objectName);
+            cursor.Read(3, out objectName);
             string description = null;
-            cursor.Read(4, ref description);
+            cursor.Read(4, out description);
             Response.Rows.Add(new SearchByName.ResultRow
             {
                 ObjectId = objectId,

@@ -43,7 +43,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 				CommonTools.CursorNextRequired(cursor, Constants.CannotLocateModuleElement, Request.ModuleId);
 
 				// Index 1 is the only field added, field 2.
-				cursor.Read(1, ref binaryCode);
+				cursor.Read(1, out binaryCode);
 
 				// Success is set before decompression. If Decompress throws, the exception
 				// propagates instead of returning a failed response.

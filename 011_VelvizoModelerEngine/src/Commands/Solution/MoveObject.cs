@@ -135,7 +135,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 c.Open();
                 if (c.Next())
                 {
-                    c.Read(1, ref packageId);
+                    c.Read(1, out packageId);
                     return packageId;
                 }
 
@@ -178,7 +178,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 c.Open();
                 if (c.Next() && !c.IsNull(1))
                 {
-                    c.Read(1, ref folderId);
+                    c.Read(1, out folderId);
                     return folderId;
                 }
 
@@ -229,8 +229,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 
                 while (c.Next())
                 {
-                    c.Read(1, ref childObjId);
-                    c.Read(2, ref childName);
+                    c.Read(1, out childObjId);
+                    c.Read(2, out childName);
 
                     var pair = new KeyValuePair<int, string>(childObjId, childName);
                     stack.Push(pair);
@@ -264,8 +264,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                 c.Open();
                 if (c.Next())
                 {
-                    c.Read(1, ref packageId);
-                    c.Read(2, ref name);
+                    c.Read(1, out packageId);
+                    c.Read(2, out name);
                     return true;
                 }
 

@@ -98,7 +98,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 			}
 			// errorMessage is passed by ref so Validate can overwrite the value left by the
 			// reserved-name check.
-			if (!Identifiers.Validate(Request.Name, ref errorMessage))
+			if (!Identifiers.Validate(Request.Name, out errorMessage))
 			{
 				return false;
 			}

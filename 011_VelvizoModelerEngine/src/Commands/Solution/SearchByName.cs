@@ -79,7 +79,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 
       // The 50 passed here matches the row cap in ProcessResults; keep the two equal if the limit
       // changes.
-      using (ICursor cursor = db.CreateCursor(objectTableId, CursorType.Scroll, 50))
+      using (ICursor cursor = db.CreateCursor(objectTableId, 0, 50))
       {
         SetCursorSpecs(cursor);
         ProcessResults(cursor);
@@ -144,19 +144,19 @@ namespace Velvizo.ModelerEngine.Commands.Solution
       // Each variable starts at a default so that what Read leaves behind is well defined; the
       // read types must match the column types at each position.
       long id = 0;
-      cursor.Read(1, ref id);
+      cursor.Read(1, out id);
 
       int type = 0;
-      cursor.Read(2, ref type);
+      cursor.Read(2, out type);
 
       string name = null;
-      cursor.Read(3, ref name);
+      cursor.Read(3, out name);
 
       string description = null;
-      cursor.Read(4, ref description);
+      cursor.Read(4, out description);
 
       string packageName = null;
-      cursor.Read(5, ref packageName);
+      cursor.Read(5, out packageName);
 
       Response.Results.Add(new ResultRow
         {

@@ -118,7 +118,7 @@ namespace Velvizo.ModelerEngine.Commands.Styles
 				x.Open();
 				while (x.Next())
 				{
-					x.Read(1, ref styleId);
+					x.Read(1, out styleId);
 					list.Add(styleId);
 					alreadyFound = alreadyFound || (styleId == Request.StyleId);
 				}

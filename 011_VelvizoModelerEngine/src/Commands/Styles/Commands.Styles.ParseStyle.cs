@@ -112,7 +112,7 @@ namespace Velvizo.ModelerEngine.Commands.Styles
 			CssProperty property = default(CssProperty);
 			// The name is normalised before lookup, so spelling variants that normalise to the
 			// same name map to one property.
-			if (HtmlReference.TryGetCssProperty(_reference.GetCssNormalizedName(key), ref property))
+			if (HtmlReference.TryGetCssProperty(_reference.GetCssNormalizedName(key), out property))
 			{ //It is a known directive
 				selector.Values.Add(property, value);
 			}

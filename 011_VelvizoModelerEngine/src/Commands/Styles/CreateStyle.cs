@@ -91,7 +91,7 @@ namespace Velvizo.ModelerEngine.Commands.Styles
             long insertedId = 0;
             // insertedId is required by the Insert signature but not used; the style is identified
             // by objectId.
-            tx.GetTable(tableId).Editor.Insert(fieldSet, ref insertedId);
+            tx.GetTable(tableId).Editor.Insert(fieldSet, out insertedId);
         }
 
         public class RequestInfo

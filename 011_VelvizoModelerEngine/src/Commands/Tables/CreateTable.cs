@@ -112,7 +112,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 			{
 				return false;
 			}
-			return tableSpecs.IsValid(dbSpecs, ref errorMessage);
+			return tableSpecs.IsValid(dbSpecs, out errorMessage);
 		}
 
 		/// <summary>

@@ -74,11 +74,11 @@ namespace Velvizo.ModelerEngine.Commands.Tables
             var TableId = default(long);
             // Field indexes and types must match the field range above: 1 is a long, 2 an int, 3 a
             // string.
-            cursor.Read(1, ref TableId);
+            cursor.Read(1, out TableId);
             var ForeignKeyNbr = default(int);
-            cursor.Read(2, ref ForeignKeyNbr);
+            cursor.Read(2, out ForeignKeyNbr);
             var ForeignKeyName = default(string);
-            cursor.Read(3, ref ForeignKeyName);
+            cursor.Read(3, out ForeignKeyName);
 
             // Name and package are looked up once per key, so several keys from one table repeat
             // the lookup; the long out value is not used.

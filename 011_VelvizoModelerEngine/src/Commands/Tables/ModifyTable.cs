@@ -82,7 +82,7 @@ using System.Runtime.CompilerServices;
       GetObjectNames.GetObjectData(db, Request.ObjectInfo.Id, out string _, out long namespaceId, out string description);
       return CreateTable.BuildStubDatabaseSpecs(db, modelTableId, Request.ObjectInfo.Name, namespaceId,
         description, Request.TableInfo, out IDatabaseSpecs dbSpecs, out ITableSpecs tableSpecs, out errorMessage)
-        && tableSpecs.IsValid(dbSpecs, ref errorMessage)
+        && tableSpecs.IsValid(dbSpecs, out errorMessage)
         && (!PrimaryKeyModified(current, tableSpecs)
             || CanModifyPrimaryKey(db, modelTableId, out errorMessage));
     }
@@ -120,7 +120,7 @@ using System.Runtime.CompilerServices;
       // The model table cannot be referenced by another model table via a foreign key.
       long fkeyTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.ForeignKey);
       int fkeyNbr = 0;
-      using (ICursor fkey = db.CreateCursor(fkeyTableId, lev: 1, pri: 1))
+      using (ICursor fkey = db.CreateCursor(fkeyTableId, indexId: 1, maxRows: 1))
       {
         const int fkeyPosition = 1;
         const int fkeyModelTableId = 3;
@@ -132,7 +132,7 @@ using System.Runtime.CompilerServices;
         fkey.Open();
         if (fkey.Next())
         {
-          fkey.Read(fkeyPosition, ref fkeyNbr);
+          fkey.Read(fkeyPosition, out fkeyNbr);
           string fkeyTableName = TableInfoReader.GetTableName(db, fkeyNbr, out long _, out string _);
           errorMessage = string.Format(MODIFY_TABLE_USED_BY_FOREIGN_KEY_cBcccBc, fkeyTableName);
           return false;
@@ -166,7 +166,7 @@ using System.Runtime.CompilerServices;
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateObjectRecord(ITransaction tx)
     {
-      _ = Request.ObjectInfo.SaveUpdate(tx);
+      Request.ObjectInfo.SaveUpdate(tx);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -193,7 +193,7 @@ using System.Runtime.CompilerServices;
     private int GetLastFieldNbr(ITransaction tx, long modelTableId)
     {
       long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Table);
-      using (ICursor cursor = tx.Parent.CreateCursor(tableId, lev: 0, pri: 1))
+      using (ICursor cursor = tx.Parent.CreateCursor(tableId, indexId: 0, maxRows: 1))
       {
         const int lastFieldNbrPos = 2;
         cursor.Specs.AddField(lastFieldNbrPos);
@@ -201,7 +201,7 @@ using System.Runtime.CompilerServices;
         cursor.Open();
         int lastFieldNbr = 0;
         if (cursor.Next())
-          cursor.Read(1, ref lastFieldNbr);
+          cursor.Read(1, out lastFieldNbr);
         return lastFieldNbr;
       }
     }
@@ -282,7 +282,7 @@ using System.Runtime.CompilerServices;
     {
       long fieldId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Field);
       long? previousDefId = null;
-      using (ICursor cursor = tx.Parent.CreateCursor(fieldId, lev: 0, pri: 1))
+      using (ICursor cursor = tx.Parent.CreateCursor(fieldId, indexId: 0, maxRows: 1))
       {
         const int fieldDefPosition = 5;
         cursor.Specs.AddField(fieldDefPosition);
@@ -292,7 +292,7 @@ using System.Runtime.CompilerServices;
         // When no field record matches, the read leaves the id null and the field is treated as
         // having no previous definition.
         cursor.Next();
-        cursor.Read(1, ref previousDefId);
+        cursor.Read(1, out previousDefId);
         return previousDefId;
       }
     }

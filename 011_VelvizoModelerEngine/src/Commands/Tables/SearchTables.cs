@@ -90,7 +90,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
             long objectId = 0;
             // Read indexes are 1-based and follow the AddField order: 1 ObjectId_, 2 PackageId_, 3
             // ObjectName_, 4 Description_.
-            cursor.Read(1, ref objectId);
+            cursor.Read(1, out objectId);
 
             // Checked before the other reads so a row found by an earlier term costs only one
             // read.
@@ -102,11 +102,11 @@ namespace Velvizo.ModelerEngine.Commands.Tables
             tablesFound.Add(objectId);
 
             long packageId = 0;
-            cursor.Read(2, ref packageId);
+            cursor.Read(2, out packageId);
             string tableName = null;
-            cursor.Read(3, ref tableName);
+            cursor.Read(3, out tableName);
             string description = null;
-            cursor.Read(4, ref description);
+            cursor.Read(4, out description);
 
             var row = new ResultRow
             {

@@ -135,7 +135,7 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                     var dbSpecs = GetDatabaseSpecs (db);
                     // Invalid specs stop the request before any binaries are bundled or any target
                     // connection is opened.
-                    if (!dbSpecs.IsValid (ref errorMessage)) {
+                    if (!dbSpecs.IsValid (out errorMessage)) {
                         return false;
                     }
 

@@ -72,7 +72,7 @@ internal sealed class LookupEntryController : IEntryStepController
     public void OnLoad()
     {
         var builder = _context.CodeBuilder;
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(_elementId);
         builder.AppendLine(".onload = element_load;");
     }
@@ -101,13 +101,13 @@ internal sealed class LookupEntryController : IEntryStepController
         }
         builder.AppendLine(")");
         var variable = _context.Namer.GetIdentifier("$", "", "composite");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("var ");
         builder.Append(variable);
         builder.AppendLine(";");
         for (var i = 0; i < _fk.Fields.Count; i++)
         {
-            _context.Source.Indent();
+            _context.Source.Indent(1);
             // Each slot in the generated composite matches the foreign key's field order, so index
             // i always holds the value of foreign key field i.
             builder.Append(variable);
@@ -118,7 +118,7 @@ internal sealed class LookupEntryController : IEntryStepController
             builder.Append(locals[position]);
             builder.AppendLine(";");
         }
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("return ");
         builder.Append(variable);
         builder.AppendLine(";");
@@ -136,7 +136,7 @@ internal sealed class LookupEntryController : IEntryStepController
         builder.Append("(");
         builder.Append(indicator);
         builder.AppendLine(")");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("switch (");
         builder.Append(_elementId);
         builder.AppendLine(")");
@@ -159,7 +159,7 @@ internal sealed class LookupEntryController : IEntryStepController
             builder.Append(indicator);
             builder.AppendLine(";");
         }
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.AppendLine("}");
         builder.AppendLine("}");
         builder.AppendLine();
@@ -175,7 +175,7 @@ internal sealed class LookupEntryController : IEntryStepController
         var cursor = _context.Namer.GetIdentifier("$", "", "cursor");
         var keys = _context.Namer.GetIdentifier("$", "", "keys");
         var composite = _context.Namer.GetIdentifier("$", "", "composite");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("var ");
         builder.Append(cursor);
         // The key and composite locals are declared only when the related table's primary key has
@@ -188,19 +188,19 @@ internal sealed class LookupEntryController : IEntryStepController
             builder.Append(composite);
         }
         builder.AppendLine(";");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(cursor);
         builder.Append(" = ");
         builder.Append(_elementId);
         builder.AppendLine(".search();");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(_elementId);
         builder.AppendLine(")");
         var cursor2 = _context.Namer.GetStandardCursor();
         // The first primary key field of the related table is passed on; only the single-key
         // branch uses it.
         var primaryKeyField = GetForeignTablePrimaryKeyField(0);
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("end: if (");
         builder.Append(cursor2);
         builder.Append(" = p");
@@ -213,7 +213,7 @@ internal sealed class LookupEntryController : IEntryStepController
         builder.Append(cursor);
         builder.AppendLine(".close;");
         OnSearchForeachBlock(primaryKeyField, keys, composite);
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.AppendLine("}");
         builder.AppendLine("}");
         builder.AppendLine();
@@ -415,11 +415,11 @@ internal sealed class LookupEntryController : IEntryStepController
         // Declares the keys-save variable and fills it through the key reader, so Save and
         // StoreParameterValues can index it afterwards.
         var builder = _context.CodeBuilder;
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append("var ");
         builder.Append(_keysSave);
         builder.AppendLine(";");
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(_readFK);
         builder.Append("(");
         builder.Append(_keysSave);
@@ -443,7 +443,7 @@ internal sealed class LookupEntryController : IEntryStepController
             }
             var field = _context.Table.Fields[nbr];
             var variable = _context.GetFieldVariableName(field);
-            _context.Source.Indent();
+            _context.Source.Indent(1);
             builder.Append(variable);
             builder.Append(" = ");
             builder.Append(_keysSave);
@@ -509,7 +509,7 @@ internal sealed class LookupEntryController : IEntryStepController
     public void Focus()
     {
         var builder = _context.CodeBuilder;
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(_elementId);
         builder.AppendLine(".focus();");
     }
@@ -533,7 +533,7 @@ internal sealed class LookupEntryController : IEntryStepController
     public void DisableOnUpdate()
     {
         var builder = _context.CodeBuilder;
-        _context.Source.Indent();
+        _context.Source.Indent(1);
         builder.Append(_elementId);
         builder.AppendLine(".disable();");
     }
