@@ -368,6 +368,7 @@ namespace Velvizo.CommonUI.Reference {
     , Svg = 109
     , Component = 110
     , Element = 111
+    , Iframe = 112
   }
   #endregion
 }

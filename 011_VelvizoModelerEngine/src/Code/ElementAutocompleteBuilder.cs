@@ -40,9 +40,9 @@ namespace Velvizo.ModelerEngine.Code
 
             // Inside script only events are offered; in plain markup properties and methods are
             // offered; in any other section nothing is added.
-            if (sectionType == TextSectionType.Script)
+            if (sectionType == TextSectionType.EventName)
                 AddElementEvents();
-            else if (sectionType == TextSectionType.PlainHtml)
+            else if (sectionType == TextSectionType.Regular)
                 AddRegularElementMembers();
         }
 

@@ -81,9 +81,9 @@ namespace Velvizo.ModelerEngine.Code
             }
 
             //We filter out document types we dont care about. We want forms, classes, xml docs and reports
-            cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqualTo, (int)UserObjectType.Form);
-            cursor.Specs.AddCondition(2, CursorConditionOperator.LesserThanOrEqualTo, (int)UserObjectType.Report);
-            cursor.Specs.AddCondition(2, CursorConditionOperator.NotEqualTo, (int)UserObjectType.Library);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, (int)UserObjectType.Module);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.LowerOrEqual, (int)UserObjectType.Form);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.Different, (int)UserObjectType.Style);
 
             cursor.Open();
         }

@@ -62,7 +62,7 @@ namespace Velvizo.ModelerEngine.Code
          // Section types other than Element and Regular add no suggestions at all.
          TextSectionType sectionType = _reader.CurrentSectionType();
          
-         if (sectionType == TextSectionType.Element)
+         if (sectionType == TextSectionType.EventElement)
          {
             // Dentro de un evento de elemento: solo IDs de elementos
             AddElementIdsOnly();

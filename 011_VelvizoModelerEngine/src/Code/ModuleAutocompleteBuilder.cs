@@ -93,7 +93,7 @@ namespace Velvizo.ModelerEngine.Code {
       // True only when the object exists and is a relational table; an existing object of another
       // type still returns false, though tableId is set.
       return (ObjectAutocompleteBuilder.TryGetObjectId(service, packageId, tableName, out tableId, out type))
-          && type == Velvizo.Execution.Server.Front.UserObjectType.RelationalTable;
+          && type == Velvizo.Execution.Server.Front.UserObjectType.Table;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

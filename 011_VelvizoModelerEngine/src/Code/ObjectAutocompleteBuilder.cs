@@ -56,9 +56,9 @@ namespace Velvizo.ModelerEngine.Code {
         LoadModuleMembers(db, objectId);
       else if (type == UserObjectType.Form)
         LoadFormMembers(db, objectId);
-      else if (type == UserObjectType.RelationalTable)
+      else if (type == UserObjectType.Table)
         LoadTableMembers(db, objectId);
-      else if (type == UserObjectType.CustomImageLibrary)
+      else if (type == UserObjectType.ImageLib)
         LoadImages(db, objectId);
     }
 

@@ -35,10 +35,10 @@ namespace Velvizo.ModelerEngine.Code {
                     { "", BuildDirectLibrary() },
                 },
                 Elements = new Dictionary<HtmlElementType, LibraryMetadata> {
-                    { HtmlElementType.table, BuildTableMetadata() },
-                    { HtmlElementType.component, BuildComponentMetadata() },
-                    { HtmlElementType.input, BuildInputMetadata() },
-                    { HtmlElementType.select, BuildSelectMetadata() },
+                    { HtmlElementType.Table, BuildTableMetadata() },
+                    { HtmlElementType.Component, BuildComponentMetadata() },
+                    { HtmlElementType.Input, BuildInputMetadata() },
+                    { HtmlElementType.Select, BuildSelectMetadata() },
                 },
             };
             // This must run before AddEvents so that the focus-only element types also get their
@@ -322,14 +322,14 @@ namespace Velvizo.ModelerEngine.Code {
             // These types have no call library in Load. Each one gets a focus-only library through
             // AddFocusElement.
             var TFocusElements = new List<HtmlElementType> {
-                HtmlElementType.details,
-                HtmlElementType.a,
-                HtmlElementType.iframe,
-                HtmlElementType.object_,
-                HtmlElementType.audio,
-                HtmlElementType.video,
-                HtmlElementType.embed,
-                HtmlElementType.button
+                HtmlElementType.Details,
+                HtmlElementType.Anchor,
+                HtmlElementType.Iframe,
+                HtmlElementType.Object,
+                HtmlElementType.Audio,
+                HtmlElementType.Video,
+                HtmlElementType.Embed,
+                HtmlElementType.Button
             };
             foreach (HtmlElementType TType in TFocusElements) {
                 AddFocusElement(TType);
@@ -358,12 +358,12 @@ namespace Velvizo.ModelerEngine.Code {
             }
             // Input and table return early, so they never reach the component branch below. Input
             // ends with autoComplete.
-            if (type == HtmlElementType.input) {
+            if (type == HtmlElementType.Input) {
                 AddEvent(library, "autoComplete", "");
                 return;
             }
             // Every swipe event shares the same parameter string as secondaryNavigationAction.
-            if (type == HtmlElementType.table) {
+            if (type == HtmlElementType.Table) {
                 AddEvent(library, "secondaryNavigationAction", "@swipeLeft");
                 AddEvent(library, "swipeLeft", "@swipeLeft");
                 AddEvent(library, "swipeRight", "@swipeLeft");
@@ -373,7 +373,7 @@ namespace Velvizo.ModelerEngine.Code {
             }
             // Only component gets setPictureMap. The select and focus-only types end with the
             // shared events.
-            if (type == HtmlElementType.component) {
+            if (type == HtmlElementType.Component) {
                 AddEvent(library, "setPictureMap", "(@pictureMapId)");
             }
         }

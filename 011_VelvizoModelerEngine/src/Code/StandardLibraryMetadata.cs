@@ -54,15 +54,15 @@ namespace Velvizo.ModelerEngine.Code
 			_palette = new Dictionary<Velvizo.Execution.Lexing.TokenColorType, System.Drawing.Color>();
 			// Only these seven token types get an entry, so any other type added to the enum has
 			// no color until it is listed here.
-			_palette[Velvizo.Execution.Lexing.TokenColorType.Comment] = SolarizedColors.Base1;
-			_palette[Velvizo.Execution.Lexing.TokenColorType.StringLiteral] = SolarizedColors.Blue;
-			_palette[Velvizo.Execution.Lexing.TokenColorType.StringLiteral2] = SolarizedColors.Orange;
-			_palette[Velvizo.Execution.Lexing.TokenColorType.Keyword] = SolarizedColors.Magenta;
-			// Default, Mask and Error all share the same base color, so they look alike in the
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Comments] = SolarizedColors.Base1;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.LiteralStrings] = SolarizedColors.Blue;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.LiteralNumbers] = SolarizedColors.Orange;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Keywords] = SolarizedColors.Magenta;
+			// RegularText, Objects and Identifiers all share the same base color, so they look alike in the
 			// editor.
-			_palette[Velvizo.Execution.Lexing.TokenColorType.Default] = SolarizedColors.Base00;
-			_palette[Velvizo.Execution.Lexing.TokenColorType.Mask] = SolarizedColors.Base00;
-			_palette[Velvizo.Execution.Lexing.TokenColorType.Error] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.RegularText] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Objects] = SolarizedColors.Base00;
+			_palette[Velvizo.Execution.Lexing.TokenColorType.Identifiers] = SolarizedColors.Base00;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public System.Drawing.Color GetColor(Velvizo.Execution.Lexing.TokenColorType type)

@@ -114,7 +114,7 @@ namespace Velvizo.ModelerEngine.Domains
                 return false;
             }
             // Text needs a positive length; other types may keep zero.
-            if (DataType == DBDataTypes.Text && MaxLen == 0)
+            if (DataType == DBDataTypes.DBTypeString && MaxLen == 0)
             {
                 errorMessage = Resource.Msg00009;
                 return false;
@@ -314,22 +314,22 @@ namespace Velvizo.ModelerEngine.Domains
         {
             switch (dataType)
             {
-                case DBDataTypes.Bool:
+                case DBDataTypes.DBTypeBool:
                     return "BOOL";
-                case DBDataTypes.Date:
+                case DBDataTypes.DBTypeDate:
                     return "DATE";
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeInstant:
                     return "DATE TIME";
-                case DBDataTypes.Numeric:
+                case DBDataTypes.DBTypeNumeric:
                     return "NUMERIC";
-                case DBDataTypes.Raw:
+                case DBDataTypes.DBTypeBinary:
                     return "RAW";
-                case DBDataTypes.Text:
+                case DBDataTypes.DBTypeString:
                     return "TEXT";
                 default:
                     // Any type without a name here must be Unknown; the check is made against that
                     // value before returning the fallback text.
-                    Cell.CheckExpectedValue(DBDataTypes.Unknown, dataType);
+                    Cell.CheckExpectedValue(default(DBDataTypes), dataType);
                     return "UNKOWN";
             }
         }

@@ -147,7 +147,7 @@ namespace Velvizo.ModelerEngine.Exchange
 		FindStyleInCache ( ImportCache cache, FormStyleRecord style, out long styleId )
 		{
 			return cache.TryGetId ( style.StylePackageName, style.StyleName, 
-				ObjectType.StyleSheet, out styleId );
+				ObjectType.Style, out styleId );
 		}
 
 		static bool
@@ -158,7 +158,7 @@ namespace Velvizo.ModelerEngine.Exchange
 			// and name is treated as not found.
 			return ObjectRecord.FindObjectId ( db, style.StylePackageName, style.StyleName,
 				out styleId, out type )
-				&& type == ObjectType.StyleSheet;
+				&& type == ObjectType.Style;
 		}
 	}
 }

@@ -126,7 +126,7 @@ namespace Velvizo.ModelerEngine.Execution
             var runResult = _launcher.RunAndCatch();
             // Non-error results leave the error properties untouched. Values from an earlier
             // failed run therefore stay visible.
-            if (runResult.ResultType == ExecutionResultType.Error)
+            if (runResult.ResultType == ExecutionResultType.Exception)
             {
                 ErrorFound = true;
                 ErrorMessage = runResult.ErrorMessage;

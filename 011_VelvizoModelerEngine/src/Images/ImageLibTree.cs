@@ -89,7 +89,7 @@ namespace Velvizo.ModelerEngine.Images
             foreach (KeyValuePair<int, ImageItemRecord> pair in this.Images)
             {
                 // Images is read without a null check, so it must be loaded before this is called.
-                if (pair.Value.Type != CompiledImageType.Icon)
+                if (pair.Value.Type != CompiledImageType.Ico)
                 {
                     toRemove.Add(pair.Key);
                 }

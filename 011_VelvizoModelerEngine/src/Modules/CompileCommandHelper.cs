@@ -92,11 +92,11 @@ namespace Velvizo.ModelerEngine.Modules
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static UserObjectType GetObjectType(Velvizo.Execution.Compiling.Deployment.Blocks.ModuleType type)
         {
-            // Every module type other than View is reported as Function.
-            if (type == Velvizo.Execution.Compiling.Deployment.Blocks.ModuleType.View)
-                return UserObjectType.View;
+            // Every module type other than Form is reported as Module.
+            if (type == Velvizo.Execution.Compiling.Deployment.Blocks.ModuleType.Form)
+                return UserObjectType.Form;
 
-            return UserObjectType.Function;
+            return UserObjectType.Module;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -107,7 +107,7 @@ namespace Velvizo.ModelerEngine.Modules
 			using (ICursor Cr = tx.Parent.CreateCursor(Pt, 2, 0))
 			{
 				Cr.Specs.AddField(1);
-				Cr.Specs.AddCondition(4, CursorConditionOperator.Greater, _lastCompile);
+				Cr.Specs.AddCondition(4, CursorConditionOperator.Higher, _lastCompile);
 				Cr.Open();
 				while (Cr.Next())
 				{
@@ -132,7 +132,7 @@ namespace Velvizo.ModelerEngine.Modules
 				{
 					Cr.Read(1, out TOid);
 					Cr.Read(2, out OType);
-					// Objects of type Unknown or either Reference type are left out, so they never
+					// Objects of type None are left out, so they never
 					// seed the walk, though they can still be reached as dependents.
 					if (ObjectNeedsRecompile((UserObjectType)OType))
 					{
@@ -142,7 +142,7 @@ namespace Velvizo.ModelerEngine.Modules
 			}
 		}
 		/// <summary>
-		/// Returns false only for Unknown, ReferenceModeler and ReferenceSpeculative; any other
+		/// Returns false only for None; any other
 		/// type, including values added to the enum later, counts as needing a compile.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -150,9 +150,7 @@ namespace Velvizo.ModelerEngine.Modules
 		{
 			switch (type)
 			{
-				case UserObjectType.Unknown:
-				case UserObjectType.ReferenceModeler:
-				case UserObjectType.ReferenceSpeculative:
+				case UserObjectType.None:
 					return false;
 			}
 			return true;
@@ -165,7 +163,7 @@ namespace Velvizo.ModelerEngine.Modules
 			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
 			{
 				Cr.Specs.AddField(1);
-				Cr.Specs.AddCondition(2, CursorConditionOperator.Greater, _lastCompile);
+				Cr.Specs.AddCondition(2, CursorConditionOperator.Higher, _lastCompile);
 				Cr.Open();
 				while (Cr.Next())
 				{

@@ -87,7 +87,7 @@ namespace Velvizo.ModelerEngine.Modules
                 ObjectRecord record = ObjectRecord.LoadFromSolution(tx.Parent, objecId);
                 switch(record.ObjectType)
                 {
-                    case UserObjectType.EmptyFile:
+                    case UserObjectType.Domain:
                         CompileEmpty(tx, record);
                         break;
                     case UserObjectType.Table:
@@ -106,7 +106,7 @@ namespace Velvizo.ModelerEngine.Modules
                         ParseForm(tx.Parent, record);
                         callBack = false;
                         break;
-                    case UserObjectType.ImageLibrary:
+                    case UserObjectType.ImageLib:
                         CompileImageLib(tx, record.Id);
                         break;
                 }

@@ -52,7 +52,7 @@ namespace Velvizo.ModelerEngine.Tables
 				cursor.Specs.AddField(3);
 				cursor.Specs.AddEqualCondition(4, tableToId);
 				// Excludes self-references, since those keys are removed along with the table.
-				cursor.Specs.AddCondition(1, CursorConditionOperator.NotEqual, tableToId);
+				cursor.Specs.AddCondition(1, CursorConditionOperator.Different, tableToId);
 				// The joins add the owning table's name as the second read column, after the key
 				// name.
 				cursor.Specs.BaseView.AddForeignKey("Foreign_Key_Table", 2).AddForeignKey("Foreign_Key_Name", 1).Fields.Add(5);

@@ -63,7 +63,7 @@ namespace Velvizo.ModelerEngine.Tables
         /// </summary>
         public void AddAutonumeric(int fieldNbr, string name, int maxLen, int autonumberStart)
         {
-            AddFieldSelf(fieldNbr, name, DBDataTypes.Serial, maxLen, 0, "", false, false, true, autonumberStart);
+            AddFieldSelf(fieldNbr, name, DBDataTypes.DBTypeNumeric, maxLen, 0, "", false, false, true, autonumberStart);
         }
 
         /// <summary>

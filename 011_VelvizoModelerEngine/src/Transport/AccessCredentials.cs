@@ -86,7 +86,7 @@ namespace Velvizo.ModelerEngine.Transport
                 // password reads as empty rather than failing.
                 if (string.IsNullOrEmpty(ProtectedPassword))
                     return "";
-                return Crypt.Unprotect(ProtectedPassword, CryptScope.LocalMachine);
+                return Crypt.Unprotect(ProtectedPassword, CryptScope.Machine);
             }
             set
             {
@@ -95,7 +95,7 @@ namespace Velvizo.ModelerEngine.Transport
                 if (string.IsNullOrWhiteSpace(value))
                     ProtectedPassword = value;
                 else
-                    ProtectedPassword = Crypt.Protect(value, CryptScope.LocalMachine);
+                    ProtectedPassword = Crypt.Protect(value, CryptScope.Machine);
             }
         }
         /// <summary>

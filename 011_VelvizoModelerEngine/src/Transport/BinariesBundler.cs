@@ -51,7 +51,7 @@ namespace Velvizo.ModelerEngine.Transport
                 cursor.Specs.AddField(1);
                 // The >= comparison includes rows stamped exactly at the last impact, so the
                 // boundary is read again rather than missed.
-                cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqual, _lastImpact);
+                cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, _lastImpact);
                 cursor.Open();
                 while (cursor.Next())
                 {
@@ -78,7 +78,7 @@ namespace Velvizo.ModelerEngine.Transport
                 // Package fields 2, 3 and 5 become columns 5, 6 and 7, and PackageName field 2
                 // becomes column 8. Lines 350 to 355 depend on this numbering.
                 cursor.Specs.AddFieldRange(1, 4);
-                cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqual, _lastImpact);
+                cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, _lastImpact);
                 // Only rows whose field 4 is false are installed.
                 cursor.Specs.AddEqualCondition(4, false);
                 var packageView = cursor.Specs.BaseView.AddForeignKey("Package", 1);

@@ -14,14 +14,14 @@ namespace Velvizo.ModelerEngine.Transport
         {
             // Current-user scope, unlike the machine scope used by AccessCredentials.Password, so
             // text protected by one cannot be read by the other.
-            return Crypt.Protect(text, CryptScope.CurrentUser);
+            return Crypt.Protect(text, CryptScope.User);
         }
         /// <summary>
         /// Decrypt a ciphertext for the current user.
         /// </summary>
         public static string Decrypt(string cipher)
         {
-            return Crypt.Unprotect(cipher, CryptScope.CurrentUser);
+            return Crypt.Unprotect(cipher, CryptScope.User);
         }
 
         /// <summary>

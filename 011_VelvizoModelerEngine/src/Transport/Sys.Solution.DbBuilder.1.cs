@@ -77,18 +77,18 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		pos = 1;
 		// The trailing true and 1001 are passed only for Id columns of Package, Object,
 		// FieldDefinition and User; the other columns stop at the nullable flag.
-		_builder.AddField(mt, pos, "Id", DBDataTypes.Int, MaxLenId, 0, false, true, 1001);
+		_builder.AddField(mt, pos, "Id", DBDataTypes.DBTypeNumeric, MaxLenId, 0, false, true, 1001);
 		// 2, Name
 		pos = 2;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 3, Description
 		pos = 3;
-		_builder.AddField(mt, pos, "Description", DBDataTypes.VChar, MaxLenDescription, 0, false);
+		_builder.AddField(mt, pos, "Description", DBDataTypes.DBTypeString, MaxLenDescription, 0, false);
 		// 4, Primary Module
 		pos = 4;
 		// PrimaryModule is declared as a timestamp although its index is named as a foreign key,
 		// and no foreign key is added for it.
-		_builder.AddField(mt, pos, "PrimaryModule", DBDataTypes.TimeStamp, 0, 0, false);
+		_builder.AddField(mt, pos, "PrimaryModule", DBDataTypes.DBTypeInstant, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -117,31 +117,31 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Object", SolutionPackageId);
 		// 1, Id
 		pos = 1;
-		_builder.AddField(mt, pos, "Id", DBDataTypes.Int, 8, 0, false, true, 1001);
+		_builder.AddField(mt, pos, "Id", DBDataTypes.DBTypeNumeric, 8, 0, false, true, 1001);
 		// 2, Category
 		pos = 2;
-		_builder.AddField(mt, pos, "Category", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "Category", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 3, ContainerId
 		pos = 3;
-		_builder.AddField(mt, pos, "ContainerId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ContainerId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 4, LinkedId
 		pos = 4;
-		_builder.AddField(mt, pos, "LinkedId", DBDataTypes.Int, 8, 0, true);
+		_builder.AddField(mt, pos, "LinkedId", DBDataTypes.DBTypeNumeric, 8, 0, true);
 		// 5, Name
 		pos = 5;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 6, CreatedIn
 		pos = 6;
-		_builder.AddField(mt, pos, "CreatedIn", DBDataTypes.TimeStamp, 0, 0, false);
+		_builder.AddField(mt, pos, "CreatedIn", DBDataTypes.DBTypeInstant, 0, 0, false);
 		// 7, ModifiedIn
 		pos = 7;
-		_builder.AddField(mt, pos, "ModifiedIn", DBDataTypes.TimeStamp, 0, 0, false);
+		_builder.AddField(mt, pos, "ModifiedIn", DBDataTypes.DBTypeInstant, 0, 0, false);
 		// 8, Description
 		pos = 8;
-		_builder.AddField(mt, pos, "Description", DBDataTypes.VChar, MaxLenDescription, 0, false);
+		_builder.AddField(mt, pos, "Description", DBDataTypes.DBTypeString, MaxLenDescription, 0, false);
 		// 9, Owner
 		pos = 9;
-		_builder.AddField(mt, pos, "Owner", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Owner", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -188,7 +188,7 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Folder", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -210,22 +210,22 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "FieldDefinition", SolutionPackageId);
 		// 1, Id
 		pos = 1;
-		_builder.AddField(mt, pos, "Id", DBDataTypes.Int, 8, 0, false, true, 1001);
+		_builder.AddField(mt, pos, "Id", DBDataTypes.DBTypeNumeric, 8, 0, false, true, 1001);
 		// 2, Type
 		pos = 2;
-		_builder.AddField(mt, pos, "Type", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "Type", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 3, Method
 		pos = 3;
-		_builder.AddField(mt, pos, "Method", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "Method", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 4, Subtype
 		pos = 4;
-		_builder.AddField(mt, pos, "Subtype", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "Subtype", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 5, Name
 		pos = 5;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 6, Value
 		pos = 6;
-		_builder.AddField(mt, pos, "Value", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "Value", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -238,16 +238,16 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "CategoryValue", SolutionPackageId);
 		// 1, DomainId
 		pos = 1;
-		_builder.AddField(mt, pos, "DomainId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "DomainId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DataAreaId
 		pos = 2;
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.Int, 3, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeNumeric, 3, 0, false);
 		// 3, Name
 		pos = 3;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, 20, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, 20, 0, false);
 		// 4, Description
 		pos = 4;
-		_builder.AddField(mt, pos, "Description", DBDataTypes.VChar, 40, 0, false);
+		_builder.AddField(mt, pos, "Description", DBDataTypes.DBTypeString, 40, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -274,10 +274,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Domain", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DomainId
 		pos = 2;
-		_builder.AddField(mt, pos, "DomainId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "DomainId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -304,11 +304,11 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Table", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DataAreaId
 		pos = 2;
 		// DataAreaId here is 4 long, where CategoryValue and PrimaryKeyPosition use 3 and 2.
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -329,31 +329,31 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Field", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, Position
 		pos = 2;
-		_builder.AddField(mt, pos, "Position", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Position", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, Name
 		pos = 3;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 4, DefValueId
 		pos = 4;
-		_builder.AddField(mt, pos, "DefValueId", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "DefValueId", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 5, DomainId
 		pos = 5;
-		_builder.AddField(mt, pos, "DomainId", DBDataTypes.Int, 8, 0, true);
+		_builder.AddField(mt, pos, "DomainId", DBDataTypes.DBTypeNumeric, 8, 0, true);
 		// 6, LinkedDomainId
 		pos = 6;
-		_builder.AddField(mt, pos, "LinkedDomainId", DBDataTypes.Int, 8, 0, true);
+		_builder.AddField(mt, pos, "LinkedDomainId", DBDataTypes.DBTypeNumeric, 8, 0, true);
 		// 7, FldSize
 		pos = 7;
-		_builder.AddField(mt, pos, "FldSize", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "FldSize", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// 8, FldDec
 		pos = 8;
-		_builder.AddField(mt, pos, "FldDec", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "FldDec", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// 9, SecurityModel
 		pos = 9;
-		_builder.AddField(mt, pos, "SecurityModel", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "SecurityModel", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -391,13 +391,13 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "PrimaryKeyPosition", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DataAreaId
 		pos = 2;
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 3, Position
 		pos = 3;
-		_builder.AddField(mt, pos, "Position", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Position", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -423,16 +423,16 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Index", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, IndexId
 		pos = 2;
-		_builder.AddField(mt, pos, "IndexId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "IndexId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, Name
 		pos = 3;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 4, Unique
 		pos = 4;
-		_builder.AddField(mt, pos, "Unique", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "Unique", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -455,19 +455,19 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "IndexPosition", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, IndexId
 		pos = 2;
-		_builder.AddField(mt, pos, "IndexId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "IndexId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, DataAreaId
 		pos = 3;
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 4, Position
 		pos = 4;
-		_builder.AddField(mt, pos, "Position", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Position", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 5, Order
 		pos = 5;
-		_builder.AddField(mt, pos, "Order", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "Order", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -501,16 +501,16 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "ForeignKey", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, ForeignKeyId
 		pos = 2;
-		_builder.AddField(mt, pos, "ForeignKeyId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "ForeignKeyId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, Name
 		pos = 3;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 4, ReferencedTableId
 		pos = 4;
-		_builder.AddField(mt, pos, "ReferencedTableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ReferencedTableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -541,17 +541,17 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "ForeignKeyPosition", SolutionPackageId);
 		// 1, TableId
 		pos = 1;
-		_builder.AddField(mt, pos, "TableId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "TableId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, ForeignKeyId
 		pos = 2;
-		_builder.AddField(mt, pos, "ForeignKeyId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "ForeignKeyId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, DataAreaId
 		pos = 3;
 		// DataAreaId is declared as text here, while the other tables declare it as an integer.
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.VChar, 2, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeString, 2, 0, false);
 		// 4, Position
 		pos = 4;
-		_builder.AddField(mt, pos, "Position", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Position", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -579,10 +579,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Module", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, ContentParsed
 		pos = 2;
-		_builder.AddField(mt, pos, "ContentParsed", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "ContentParsed", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -603,20 +603,20 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Compiled", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, TimeStamp
 		pos = 2;
 		// This timestamp passes a length of 8 where the other timestamps pass 0.
-		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.TimeStamp, 8, 0, false);
+		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.DBTypeInstant, 8, 0, false);
 		// 3, Content
 		pos = 3;
-		_builder.AddField(mt, pos, "Content", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "Content", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// 4, LastSource
 		pos = 4;
-		_builder.AddField(mt, pos, "LastSource", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "LastSource", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// 5, LastRelease
 		pos = 5;
-		_builder.AddField(mt, pos, "LastRelease", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "LastRelease", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -657,10 +657,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Dependency", SolutionPackageId);
 		// 1, ModuleId
 		pos = 1;
-		_builder.AddField(mt, pos, "ModuleId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ModuleId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DependentId
 		pos = 2;
-		_builder.AddField(mt, pos, "DependentId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "DependentId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -692,10 +692,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Style", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, Content
 		pos = 2;
-		_builder.AddField(mt, pos, "Content", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "Content", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -716,22 +716,22 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Form", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, Content
 		pos = 2;
-		_builder.AddField(mt, pos, "Content", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "Content", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// 3, ContentParsed
 		pos = 3;
-		_builder.AddField(mt, pos, "ContentParsed", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "ContentParsed", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// 4, LastRelease
 		pos = 4;
-		_builder.AddField(mt, pos, "LastRelease", DBDataTypes.Decimal, 0, 0, false);
+		_builder.AddField(mt, pos, "LastRelease", DBDataTypes.DBTypeNumeric, 0, 0, false);
 		// 5, DialogName
 		pos = 5;
-		_builder.AddField(mt, pos, "DialogName", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "DialogName", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 6, Description
 		pos = 6;
-		_builder.AddField(mt, pos, "Description", DBDataTypes.VChar, MaxLenDescription, 0, false);
+		_builder.AddField(mt, pos, "Description", DBDataTypes.DBTypeString, MaxLenDescription, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -752,13 +752,13 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "FormStyle", SolutionPackageId);
 		// 1, FormObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "FormObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "FormObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, DataAreaId
 		pos = 2;
-		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "DataAreaId", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, StyleObjectId
 		pos = 3;
-		_builder.AddField(mt, pos, "StyleObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "StyleObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -787,7 +787,7 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "ImageLib", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -808,19 +808,19 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "ImageItem", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, RefSeq
 		pos = 2;
-		_builder.AddField(mt, pos, "RefSeq", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "RefSeq", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, Name
 		pos = 3;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenName, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenName, 0, false);
 		// 4, Category
 		pos = 4;
-		_builder.AddField(mt, pos, "Category", DBDataTypes.Int, 2, 0, false);
+		_builder.AddField(mt, pos, "Category", DBDataTypes.DBTypeNumeric, 2, 0, false);
 		// 5, Content
 		pos = 5;
-		_builder.AddField(mt, pos, "Content", DBDataTypes.Blob, 0, 0, false);
+		_builder.AddField(mt, pos, "Content", DBDataTypes.DBTypeBinary, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -855,14 +855,14 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		pos = 1;
 		// Id here is 4 long and has no automatic numbering, unlike the other Id columns;
 		// EventType.LastCompile has the value 1.
-		_builder.AddField(mt, pos, "Id", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Id", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 2, TimeStamp
 		pos = 2;
-		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.TimeStamp, 0, 0, false);
+		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.DBTypeInstant, 0, 0, false);
 		// 3, Content
 		pos = 3;
 		// Content is the only text column that allows nulls.
-		_builder.AddField(mt, pos, "Content", DBDataTypes.VChar, 50, 0, true);
+		_builder.AddField(mt, pos, "Content", DBDataTypes.DBTypeString, 50, 0, true);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -875,10 +875,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "DroppedObject", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, TimeStamp
 		pos = 2;
-		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.TimeStamp, 0, 0, false);
+		_builder.AddField(mt, pos, "TimeStamp", DBDataTypes.DBTypeInstant, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -901,10 +901,10 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		pos = 1;
 		// User ids are numbered like the other Id columns, and Preference refers to them through
 		// ObjectId.
-		_builder.AddField(mt, pos, "Id", DBDataTypes.Int, 8, 0, false, true, 1001);
+		_builder.AddField(mt, pos, "Id", DBDataTypes.DBTypeNumeric, 8, 0, false, true, 1001);
 		// 2, Name
 		pos = 2;
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, MaxLenDescription, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, MaxLenDescription, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;
@@ -925,14 +925,14 @@ partial class SolutionDbBuilder : IModelSpecsBuilder
 		_builder.AddTable(mt, "Preference", SolutionPackageId);
 		// 1, ObjectId
 		pos = 1;
-		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.Int, 8, 0, false);
+		_builder.AddField(mt, pos, "ObjectId", DBDataTypes.DBTypeNumeric, 8, 0, false);
 		// 2, Preference
 		pos = 2;
-		_builder.AddField(mt, pos, "Preference", DBDataTypes.Int, 4, 0, false);
+		_builder.AddField(mt, pos, "Preference", DBDataTypes.DBTypeNumeric, 4, 0, false);
 		// 3, Name
 		pos = 3;
 		// Name is passed a length of 0, where other text columns pass a positive size.
-		_builder.AddField(mt, pos, "Name", DBDataTypes.VChar, 0, 0, false);
+		_builder.AddField(mt, pos, "Name", DBDataTypes.DBTypeString, 0, 0, false);
 		// Primary key
 		pos = 0;
 		pos = 1;

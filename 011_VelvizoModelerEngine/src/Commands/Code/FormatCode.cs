@@ -72,7 +72,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
             // are still reported.
             var lexer = new Lexer(Request.TextSegment, _vocabulary);
             var current = lexer.NextToken();
-            while (current.TokenType != TokenTypes.EOF)
+            while (current.TokenType != TokenTypes.TokenEOF)
             {
                 ProcessToken(current);
                 current = lexer.NextToken();
@@ -82,7 +82,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
         private void ProcessToken(IToken token)
         {
             // Tokens without a colour are dropped, so only coloured tokens reach the tag list.
-            if (token.ColorType != TokenColorType.Without)
+            if (token.ColorType != TokenColorType.RegularText)
                 _keywords.Enqueue(new Highlight
                 {
                     Start = token.CharIndex,
@@ -123,7 +123,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
             {
                 Start = start,
                 Length = (end - start) + 1,
-                ColorType = TokenColorType.Comment
+                ColorType = TokenColorType.Comments
             });
             return end;
         }

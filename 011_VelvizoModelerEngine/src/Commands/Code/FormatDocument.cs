@@ -41,7 +41,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
             var printer = new CodeFormatPrinter(
                 Request.Code,
                 Request.Fontname,
-                Request.Colors.ColorMap[TokenColorType.Without],
+                Request.Colors.ColorMap[TokenColorType.RegularText],
                 Request.Colors.DefaultBackgroundColor);
 
             // Paint order matters: search colours are applied after token colours so they override
@@ -64,7 +64,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
 
             foreach (var tag in cmd.Response.Tags)
             {
-                // Every TokenColorType that appears in a tag, plus Without, needs an entry in
+                // Every TokenColorType that appears in a tag, plus RegularText, needs an entry in
                 // ColorMap, or the indexer throws.
                 Color color = Request.Colors.ColorMap[tag.ColorType];
                 // SetForeColor takes an inclusive end, hence Start + Length - 1. A comment tag of

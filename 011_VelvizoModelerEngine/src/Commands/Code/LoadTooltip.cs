@@ -106,7 +106,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
 		private bool BuildOnParentMessage()
 		{
 			var signature = new CompiledSignature();
-			signature.Parameters.Add(Parameter.Compile(ParameterSense.In, 0, "ChildElement"));
+			signature.Parameters.Add(Parameter.Compile(ParameterSense.ParameterIn, 0, "ChildElement"));
 			Response.Tip.Signature = signature;
 			Response.Tip.IsPublic = true;
 			return true;
@@ -124,7 +124,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
 		private bool GetModuleTooltip(Descriptor descriptor)
 		{
 			long moduleId;
-			return GetModule(descriptor, UserObjectType.CodeModule, out moduleId) && GetCode(moduleId, descriptor.Tail);
+			return GetModule(descriptor, UserObjectType.Module, out moduleId) && GetCode(moduleId, descriptor.Tail);
 		}
 
 		private bool GetModule(Descriptor descriptor, UserObjectType type, out long moduleId)
@@ -272,7 +272,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
 		{
 			switch (elementType)
 			{
-				case HtmlElementType.Container:
+				case HtmlElementType.Component:
 					if (method == "Append" || method == "Load")
 						RefineAppendLoad();
 					else if (method == "Insert")
@@ -316,7 +316,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
 				{
 					long moduleId;
 					CompiledModule function;
-					if (GetModule(descriptor, UserObjectType.FormModule, out moduleId) && GetCompiledForm(moduleId, out function))
+					if (GetModule(descriptor, UserObjectType.Form, out moduleId) && GetCompiledForm(moduleId, out function))
 						RefineMethod(prefixParameters, typed, function);
 				}
 			}

@@ -167,8 +167,8 @@ namespace Velvizo.ModelerEngine.Commands.Code
 
         private bool ScopeIncludesOpenDocuments()
         {
-            // Every scope except CurrentForm includes the other open tabs.
-            return Request.Parameters.Scope != CodeSearchScope.CurrentForm;
+            // Every scope except CurrentDocument includes the other open tabs.
+            return Request.Parameters.Scope != CodeSearchScope.CurrentDocument;
         }
         
         /// <summary>

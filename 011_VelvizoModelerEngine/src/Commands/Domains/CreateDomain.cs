@@ -48,7 +48,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
       // These defaults describe a 30-character text field with no decimals, no format and no
       // category flag; Execute does not call this, so the caller must call it before filling in
       // the request if these values are wanted.
-      Request.Definition.DataType = DBDataTypes.Character;
+      Request.Definition.DataType = DBDataTypes.DBTypeString;
       Request.Definition.MaxLen = 30;
       Request.Definition.Decimals = 0;
       Request.Definition.Format = "";

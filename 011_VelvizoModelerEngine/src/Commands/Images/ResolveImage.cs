@@ -73,7 +73,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
       ObjectRecord libraryRec;
       // An object with the module name that is not a library is treated as not found.
       if (ObjectRecord.TryLoadFromSolution(db, packageId, name, out libraryRec)
-        && libraryRec.ObjectType == Velvizo.Execution.Server.Front.UserObjectType.Library)
+        && libraryRec.ObjectType == Velvizo.Execution.Server.Front.UserObjectType.ImageLib)
       {
         libraryId = libraryRec.Id;
         return true;

@@ -259,7 +259,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             Commands.Domains.CreateDomain command;
 
             command = _service.CommandFactory.CreateDomain();
-            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBLong;
+            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBTypeNumeric;
             // The id domain is a long with a length of 8. The name domain below is a string
             // limited to 30.
             command.Request.Definition.MaxLen = 8;
@@ -278,7 +278,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             Commands.Domains.CreateDomain command;
 
             command = _service.CommandFactory.CreateDomain();
-            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBString;
+            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBTypeString;
             command.Request.Definition.MaxLen = 30;
             command.Request.ObjectInfo.Description = 
                 LibraryMng.Instance.GetLiteral(15654);
@@ -336,14 +336,14 @@ namespace Velvizo.ModelerEngine.Commands.Master
         {
             // The availability of environment names is checked against an adapter for the
             // requested environment database type. The environment itself is still created with
-            // the MySql adapter id.
+            // the Firebird adapter id.
             IAdapter localAdapter = DatabaseManager.CreateAdapter(
                 _service.Node, Request.EnvironmentDatabase);
 
             if (GetEnvironmentName(localAdapter, out string environmentName))
             {
                 CreateEnvironment command = _service.CommandFactory.CreateEnvironment();
-                command.Request.AdapterId = DatabaseAdapterType.MySql;
+                command.Request.AdapterId = DatabaseAdapterType.Firebird;
                 command.Request.Integrated = true;
                 command.Request.Name = environmentName;
                 command.Request.SolutionId = solutionId;

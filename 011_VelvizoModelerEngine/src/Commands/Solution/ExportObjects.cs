@@ -178,12 +178,12 @@ namespace Velvizo.ModelerEngine.Commands.Solution
                     return new ImageLibExport(db, record);
                 case UserObjectType.Module:
                     return new ModuleExport(db, record);
-                case UserObjectType.Stylesheet:
+                case UserObjectType.Style:
                     return new StyleExport(db, record);
                 // Any type not listed above is expected to be List. CheckExpectedValue is called
                 // on that before a table export is built.
                 default:
-                    Cell.CheckExpectedValue(UserObjectType.List, record.ObjectType);
+                    Cell.CheckExpectedValue(UserObjectType.Table, record.ObjectType);
                     return new TableExport(db, record);
             }
         }

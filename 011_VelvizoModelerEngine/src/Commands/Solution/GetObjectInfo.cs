@@ -50,7 +50,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
             Response.ObjectRecord = record;
             // Only the detail property for the matching type is set; DatatypeInfo and TableInfo
             // stay null otherwise.
-            if (record.ObjectType == UserObjectType.ValueDomain)
+            if (record.ObjectType == UserObjectType.Domain)
             {
                 ExecuteDomain(db);
             }

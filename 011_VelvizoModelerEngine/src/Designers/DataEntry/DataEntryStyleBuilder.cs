@@ -50,51 +50,51 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
             // Each selector gets the list's current count as its index, so indexes follow
             // insertion order starting at zero; reordering these blocks renumbers them.
             CssSelector selector = new CssSelector(list.Count, "body");
-            selector.SetValue(CssProperty.FONT_SIZE, "12px");
+            selector.SetValue(CssProperty.FontSize, "12px");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".table");
-            selector.SetValue(CssProperty.DISPLAY, "table");
+            selector.SetValue(CssProperty.Display, "table");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".tr");
-            selector.SetValue(CssProperty.DISPLAY, "table-row");
-            selector.SetValue(CssProperty.FONT_WEIGHT, "true");
+            selector.SetValue(CssProperty.Display, "table-row");
+            selector.SetValue(CssProperty.FontWeight, "true");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".highlightable.tr");
-            selector.SetValue(CssProperty.DISPLAY, "table-row");
+            selector.SetValue(CssProperty.Display, "table-row");
             list.Add(selector);
             
             // Rows carrying both highlightable and highlight-class-hidden are hidden; this
             // selector is more specific than ".highlightable.tr", so it takes precedence over the
             // table-row display.
             selector = new CssSelector(list.Count, ".highlightable.tr.highlight-class-hidden");
-            selector.SetValue(CssProperty.DISPLAY, "none");
+            selector.SetValue(CssProperty.Display, "none");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".td");
-            selector.SetValue(CssProperty.DISPLAY, "table-cell");
+            selector.SetValue(CssProperty.Display, "table-cell");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".td              > h2");
-            selector.SetValue(CssProperty.FONT_WEIGHT, "700");
+            selector.SetValue(CssProperty.FontWeight, "700");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".td.selected     > h2");
-            selector.SetValue(CssProperty.FONT_WEIGHT, "white");
+            selector.SetValue(CssProperty.FontWeight, "white");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".td.selected");
-            selector.SetValue(CssProperty.BACKGROUND_COLOR, "darkcyan");
+            selector.SetValue(CssProperty.BackgroundColor, "darkcyan");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".td.selected:hover");
-            selector.SetValue(CssProperty.BACKGROUND_COLOR, "darkblue");
+            selector.SetValue(CssProperty.BackgroundColor, "darkblue");
             list.Add(selector);
             
             selector = new CssSelector(list.Count, ".wait");
-            selector.SetValue(CssProperty.CURSOR, "wait");
+            selector.SetValue(CssProperty.Cursor, "wait");
             list.Add(selector);    
         }
     }

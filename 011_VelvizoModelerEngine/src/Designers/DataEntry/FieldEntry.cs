@@ -58,29 +58,29 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
 
             var dt = tableInfoField.DataType;
 
-            if (dt == Extensibility.Operation.DBDataTypes.DBBOOLEAN)
+            if (dt == Extensibility.Operation.DBDataTypes.DBTypeBool)
             {
                 return new CheckboxController(context, this);
             }
 
-            if (dt == Extensibility.Operation.DBDataTypes.DBCHARACTER)
+            if (dt == Extensibility.Operation.DBDataTypes.DBTypeString)
             {
                 return new TextFieldController(
                     context, this, "txtfield");
             }
 
-            if (dt == Extensibility.Operation.DBDataTypes.DBDATE)
+            if (dt == Extensibility.Operation.DBDataTypes.DBTypeDate)
             {
                 return new DatetimeFieldController(context, this);
             }
 
-            if (dt == Extensibility.Operation.DBDataTypes.DBDATETIME)
+            if (dt == Extensibility.Operation.DBDataTypes.DBTypeInstant)
             {
                 return new TextFieldController(
                     context, this, "miniinput");
             }
 
-            if (dt == Extensibility.Operation.DBDataTypes.DBINTEGER)
+            if (dt == Extensibility.Operation.DBDataTypes.DBTypeNumeric)
             {
                 return new TextFieldController(
                     context, this, "txtfield");

@@ -137,7 +137,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         /// </summary>
         private string CategoryValueToCode(string storedValue)
         {
-            if(_field.DataType == DBDataTypes.DBIntegerType)
+            if(_field.DataType == DBDataTypes.DBTypeNumeric)
                 return storedValue; // the value itself, without quote
             else
                 return "\"" + storedValue + "\"";

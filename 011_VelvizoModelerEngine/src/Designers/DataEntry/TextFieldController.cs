@@ -27,7 +27,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         {
             // The length cap is added only for text fields; other data types get no limit on the
             // box.
-            if (_field.DataType == Velvizo.Extensibility.Operation.DBDataTypes.DBTextType)
+            if (_field.DataType == Velvizo.Extensibility.Operation.DBDataTypes.DBTypeString)
                 AddFieldMaxLength();
         }
 

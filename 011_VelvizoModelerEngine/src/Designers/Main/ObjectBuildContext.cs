@@ -151,7 +151,7 @@ internal sealed class ObjectBuildContext : IObjectBuildContext {
     public bool TryGetStyleId(long packageId, string name, out long styleId) {
         SearchByName command = _service.CommandFactory.SearchByName();
         command.Request.CurrentPackage = packageId;
-        command.Request.FilterByType = UserObjectType.CSS;
+        command.Request.FilterByType = UserObjectType.Style;
         // An empty name must not match every stylesheet.
         command.Request.SearchEmptyString = false;
         command.Request.ExactMatch = true;

@@ -73,12 +73,12 @@ namespace Velvizo.Standalone.Settings
         }
 
         /// <summary>
-        /// New records default to MySql, which the property grid shows until changed.
+        /// New records default to Firebird, which the property grid shows until changed.
         /// </summary>
         public EnvironmentRecord()
             : base()
         {
-            ServerType = DatabaseAdapterType.MySql;
+            ServerType = DatabaseAdapterType.Firebird;
         }
     }
 }
