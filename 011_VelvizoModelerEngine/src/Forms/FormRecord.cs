@@ -20,6 +20,11 @@ namespace Velvizo.ModelerEngine.Forms
     public sealed class FormRecord
     {
         /// <summary>
+        /// The body a new form starts with.
+        /// </summary>
+        public const string DefaultBodyOuterHtml = "<body></body>";
+
+        /// <summary>
         /// Gets and sets the form ID.
         /// </summary>
         [DataMember]

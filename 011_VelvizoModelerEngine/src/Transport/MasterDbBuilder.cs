@@ -119,5 +119,82 @@ namespace Velvizo.ModelerEngine.Transport
 
         public const int MaxLenIds = 8;
         public const int MaxLenNames = 30;
+
+        /// <summary>
+        /// Adapter(): 1 adapter id, 2 adapter type name.
+        /// </summary>
+        public enum AdapterTableFields
+        {
+            Id = 1,
+            Name = 2
+        }
+
+        /// <summary>
+        /// Environment(): 1 id, 2 name, 3 solution id, 4 adapter id, 5 server (100 characters),
+        /// 7 user (50) and 8 password (500, encrypted); 6 is the integrated-login flag, as
+        /// EnvironmentRecord reads it.
+        /// </summary>
+        public enum EnvironmentTableFields
+        {
+            CodeId = 1,
+            Name = 2,
+            SolutionId = 3,
+            AdapterId = 4,
+            ServerName = 5,
+            Integrated = 6,
+            UserName = 7,
+            Password = 8
+        }
+
+        /// <summary>
+        /// Environment(): 1 id; 9, the source time, is the time of the last impact.
+        /// </summary>
+        public static class EnvironmentFields
+        {
+            public const int EnvironmentId = 1;
+            public const int LastImpact = 9;
+        }
+
+        public const string PostgreSQLAdapterDatabaseName = "PostgreSQL";
+        public const string MariaDBAdapterDatabaseName = "MariaDB";
+        public const string MySQLAdapterDatabaseName = "MySQL";
+
+        /// <summary>
+        /// Names of the master package, its tables, fields and indexes.
+        /// </summary>
+        private static class _t
+        {
+            public const string Engine_MasterDatabasePackageName = "Master";
+            public const string SD_Table = "Table";
+            public const string SD_AdaptersMdb_AdapterId = "AdapterId";
+            public const string SD_AdaptersMdb_AdapterType = "AdapterType";
+            public const string SD_Category = "Category";
+            public const string SD_UniqueName = "UniqueName";
+            public const string SD_Parameter = "Parameter";
+            public const string SD_CategoryId = "CategoryId";
+            public const string SD_CommonUserId = "CommonUserId";
+            public const string SD_CreationDateAndTime = "CreationDateAndTime";
+            public const string Generic_Name = "Name";
+            public const string Generic_Description = "Description";
+            public const string Generic_SourceTime = "SourceTime";
+            public const string SD_Description = "Description";
+        }
+    }
+
+    /// <summary>
+    /// Solution(): 1 id, 2 name.
+    /// </summary>
+    internal enum SolutionStructure
+    {
+        Id = 1,
+        Name = 2
+    }
+
+    /// <summary>
+    /// Environment(): 1 id.
+    /// </summary>
+    internal enum EnvironmentStructure
+    {
+        Id = 1
     }
 }

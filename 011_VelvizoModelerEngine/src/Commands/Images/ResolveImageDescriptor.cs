@@ -285,7 +285,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
                 cu.Specs.AddField(1);
                 cu.Specs.AddEqualCondition(3, Response.PackageId);
                 cu.Specs.AddEqualCondition(5, _descriptor.ModuleName);
-                cu.Specs.AddEqualCondition(2, (int)SolutionDbBuilder.ObjectsEnum.ImageLibrary);
+                cu.Specs.AddEqualCondition(2, (int)Velvizo.Execution.Server.Front.UserObjectType.ImageLib);
                 cu.Open();
                 if (cu.Next())
                 {

@@ -164,7 +164,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
         internal static bool CheckSolution(string name, ITransaction tx)
         {
             bool result;
-            long tableId = (long)(TableId.Solutions);
+            long tableId = (long)(MasterDbBuilder.TablesEnum.Solution);
             using (ICursor cursor = tx.Parent.CreateCursor(tableId, 0, 1))
             {
                 cursor.Specs.AddField((int)SolutionStructure.Id);
@@ -183,7 +183,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
                 
         private long CreateSolutionRecord(ITransaction tx, string name)
         {
-            int tableId = (int)(TableId.Solutions);
+            int tableId = (int)(MasterDbBuilder.TablesEnum.Solution);
             Dictionary<int, Extensibility.Operation.Cell> insert =
                 new Dictionary<int, Extensibility.Operation.Cell>
                 {

@@ -63,7 +63,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
 
         private void DropEnvironmentRecord(ITransaction tx, long envId)
         {
-            long tableId = (long)(TableId.Environments);
+            long tableId = (long)(MasterDbBuilder.TablesEnum.Environment);
             Dictionary<int, Extensibility.Operation.Cell> where =
                 new Dictionary<int, Extensibility.Operation.Cell>
                 {

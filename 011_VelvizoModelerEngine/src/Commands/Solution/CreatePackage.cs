@@ -3,7 +3,7 @@ using Velvizo.Database.Interfaces;
 using Velvizo.Database.Structure;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Front;
-using Velvizo.ModelerEngine.Recursos.Textos;
+using Velvizo.ModelerEngine.Recursos;
 using Velvizo.ModelerEngine.Transport;
 
 namespace Velvizo.ModelerEngine.Commands.Solution

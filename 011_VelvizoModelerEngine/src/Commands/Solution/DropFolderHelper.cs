@@ -1,7 +1,7 @@
 using System;
 using Velvizo.Database.Interfaces;
 using Velvizo.ModelerEngine.Modules;
-using Velvizo.ModelerEngine.Recursos.Textos;
+using Velvizo.ModelerEngine.Recursos;
 using Velvizo.ModelerEngine.Transport;
 
 namespace Velvizo.ModelerEngine.Commands.Solution

@@ -8,7 +8,7 @@ using Velvizo.ModelerEngine.Forms;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Images;
 using Velvizo.ModelerEngine.Modules;
-using Velvizo.ModelerEngine.Recursos.Textos;
+using Velvizo.ModelerEngine.Recursos;
 using Velvizo.ModelerEngine.Styles;
 using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Transport;

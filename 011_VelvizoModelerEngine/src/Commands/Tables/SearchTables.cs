@@ -71,13 +71,13 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 
         private void InitializeCursor(string term, ICursor cursor)
         {
-            cursor.Specs.AddField((int)SolutionDbBuilder.Object.ObjectId_);
-            cursor.Specs.AddField((int)SolutionDbBuilder.Object.PackageId_);
-            cursor.Specs.AddField((int)SolutionDbBuilder.Object.ObjectName_);
-            cursor.Specs.AddField((int)SolutionDbBuilder.Object.Description_);
+            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.ObjectId);
+            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.PackageId);
+            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.Name);
+            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.Description);
 
-            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.Object.PackageId_, Request.PackageId);
-            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.Object.ObjectType_, (int)Velvizo.Execution.Server.Front.UserObjectType.Table);
+            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.ObjectFields.PackageId, Request.PackageId);
+            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.ObjectFields.ObjectType, (int)Velvizo.Execution.Server.Front.UserObjectType.Table);
             // Field 9 is compared against the upper-cased term with a trailing wildcard, so this
             // is a prefix match; for "cust" the pattern is "CUST%".
             cursor.Specs.AddCondition(9, Velvizo.Database.Operation.CursorConditionOperator.Like, term.ToUpperInvariant() + "%");
@@ -88,8 +88,8 @@ namespace Velvizo.ModelerEngine.Commands.Tables
         private void ProcessRow(ICursor cursor, System.Collections.Generic.HashSet<long> tablesFound)
         {
             long objectId = 0;
-            // Read indexes are 1-based and follow the AddField order: 1 ObjectId_, 2 PackageId_, 3
-            // ObjectName_, 4 Description_.
+            // Read indexes are 1-based and follow the AddField order: 1 ObjectId, 2 PackageId, 3
+            // Name, 4 Description.
             cursor.Read(1, ref objectId);
 
             // Checked before the other reads so a row found by an earlier term costs only one

@@ -16,7 +16,9 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
         #endregion
 
         public async Task Execute () {
-            await Execute(@"https://www.velvizo.co.uk/version.txt");
+            // The address is outside this machine; the appSettings key "UpdateCheckAddress"
+            // replaces it.
+            await Execute(System.Configuration.ConfigurationManager.AppSettings["UpdateCheckAddress"] ?? @"https://www.velvizo.co.uk/version.txt");
         }
 
         internal async Task Execute (string address) {

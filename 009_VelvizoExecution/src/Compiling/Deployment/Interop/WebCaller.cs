@@ -7,6 +7,18 @@ namespace Velvizo.Execution.Compiling.Deployment.Interop
 
 	public sealed partial class WebCaller
 	{
+		#region Constants
+		/// <summary>
+		/// The usage beacon posts to BeaconEndpoint + service + "/" + DefaultVersion. The address
+		/// is outside this machine; the appSettings key "BeaconEndpoint" replaces it.
+		/// </summary>
+		public static readonly string BeaconEndpoint = System.Configuration.ConfigurationManager.AppSettings["BeaconEndpoint"] ?? "https://www.velvizo.co.uk/beacon/";
+		public const string IDEService = "ide";
+		public const string BuildService = "build";
+		public const string DefaultVersion = "v1";
+		public const string ContentTypeJSON = "application/json";
+		public const string MethodPOST = "post";
+		#endregion
 		public sealed class Parameters
 		{
 			#region Constructors
