@@ -10,6 +10,7 @@ using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Transport;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using static ErrorMessages;
 
   // This command allows the front program to modify the name of a modeled table,
   // modify the name and properties of its fields, and modify its primary key, indexes and foreign keys.
