@@ -131,8 +131,9 @@ namespace Velvizo.ModelerEngine.Transport
 
         /// <summary>
         /// Environment(): 1 id, 2 name, 3 solution id, 4 adapter id, 5 server (100 characters),
-        /// 7 user (50) and 8 password (500, encrypted); 6 is the integrated-login flag, as
-        /// EnvironmentRecord reads it.
+        /// 7 user (50) and 8 password (500, encrypted); 6 is the integrated-login flag that
+        /// EnvironmentRecord and ModifyEnvironment read and write, though Environment() declares
+        /// it a DateTime.
         /// </summary>
         public enum EnvironmentTableFields
         {
@@ -147,7 +148,8 @@ namespace Velvizo.ModelerEngine.Transport
         }
 
         /// <summary>
-        /// Environment(): 1 id; 9, the source time, is the time of the last impact.
+        /// Environment(): 1 id; 9, the source time (declared Real), is the time of the last
+        /// impact.
         /// </summary>
         public static class EnvironmentFields
         {
