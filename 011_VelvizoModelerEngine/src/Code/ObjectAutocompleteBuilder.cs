@@ -72,7 +72,7 @@ namespace Velvizo.ModelerEngine.Code {
     public static bool TryGetObjectId(Front.Service service, long packageId, string objectName, out long objectId, out UserObjectType type) {
       using (var db = service.OpenSolution()) {
         var table = (Transport.SolutionDbBuilder.GetTableId(Transport.SolutionDbBuilder.TablesEnum.Object));
-        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.ObjectFields.Package, Transport.SolutionDbBuilder.IndexesEnum.ObjectLocator))) {
+        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.IndexesEnum.ObjectLocator, 1))) {
           cursor.Specs.AddFieldRange(Transport.SolutionDbBuilder.ObjectFields.ObjectId, Transport.SolutionDbBuilder.ObjectFields.Type);
           cursor.Specs.AddEqualCondition(Transport.SolutionDbBuilder.ObjectFields.Package, packageId);
           cursor.Specs.AddEqualCondition(Transport.SolutionDbBuilder.ObjectFields.Name, objectName);

@@ -36,7 +36,7 @@ namespace Velvizo.ModelerEngine.Code {
     private void PopulatePackageMembers(long packageId, string prefix) {
       var table = (Transport.SolutionDbBuilder.GetTableId(Transport.SolutionDbBuilder.TablesEnum.Object));
       using (var db = _service.OpenSolution()) {
-        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.ObjectFields.Package, Transport.SolutionDbBuilder.IndexesEnum.Default))) {
+        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.IndexesEnum.Default, 0))) {
           cursor.Specs.AddField(Transport.SolutionDbBuilder.ObjectFields.Type);
           cursor.Specs.AddField(Transport.SolutionDbBuilder.ObjectFields.Name);
           cursor.Specs.AddEqualCondition(Transport.SolutionDbBuilder.ObjectFields.Package, packageId);
@@ -50,12 +50,12 @@ namespace Velvizo.ModelerEngine.Code {
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private void PopulateRow(string prefix, Database.Interfaces.ICursor cursor) {
       int type;
-      cursor.Read(Transport.SolutionDbBuilder.ObjectFields.Type, out type);
+      cursor.Read(1, out type);
       var entryType = BuildAutocompleteList.GetEntryType((Velvizo.Execution.Server.Front.UserObjectType)type);
       if (entryType != AutocompleteEntryType.None)
       {
         string name;
-        cursor.Read(Transport.SolutionDbBuilder.ObjectFields.Name, out name);
+        cursor.Read(2, out name);
         // Add throws on a duplicate key, so two objects whose prefixed names match, or one that
         // matches a standard-library name, would fail here.
         _set.Add(prefix + name, entryType);

@@ -24,7 +24,7 @@ namespace Velvizo.ModelerEngine.Styles
 				cursor.Specs.AddField(2);
 				// Field 5 of the joined binary object row holds the compressed content, read as
 				// column 1 ahead of the name.
-				cursor.Specs.BaseView.AddForeignKey((short)SolutionDbBuilder.ViewsEnum.BinaryObject, 1).Fields.Add(5);
+				cursor.Specs.BaseView.AddForeignKey(nameof(SolutionDbBuilder.ViewsEnum.BinaryObject), 1).Fields.Add(5);
 				cursor.Open();
 				CommonTools.CursorNextRequired(cursor, "No Style found with ID '{0}'.", styleId);
 				cursor.Read(1, out data);

@@ -169,7 +169,7 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                 curEnv.Specs.AddEqualCondition (MasterDbBuilder.EnvironmentFields.EnvironmentId, environmentId);
                 curEnv.Open ();
                 if (curEnv.Next ()) {
-                    curEnv.Read (MasterDbBuilder.EnvironmentFields.LastImpact, ref result);
+                    curEnv.Read (MasterDbBuilder.EnvironmentFields.LastImpact, out result);
                     return result;
                 }
                 // An environment row with no record yields this fixed early date, so every
@@ -316,8 +316,8 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                 curPkg.Open ();
 
                 while (curPkg.Next ()) {
-                    curPkg.Read (SolutionDbBuilder.PackageFields.PackageId, ref packageId);
-                    curPkg.Read (SolutionDbBuilder.PackageFields.PackageName, ref packageName);
+                    curPkg.Read (SolutionDbBuilder.PackageFields.PackageId, out packageId);
+                    curPkg.Read (SolutionDbBuilder.PackageFields.PackageName, out packageName);
                     dbSpecs.AddPackage (packageId, packageName);
                 }
             }
@@ -351,7 +351,7 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                 curPkg.Open ();
 
                 while (curPkg.Next ()) {
-                    curPkg.Read (SolutionDbBuilder.TableFields.TableId, ref tableIdObject);
+                    curPkg.Read (SolutionDbBuilder.TableFields.TableId, out tableIdObject);
                     result.Add (tableIdObject);
                 }
             }
