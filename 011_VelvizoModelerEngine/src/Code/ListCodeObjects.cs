@@ -1,5 +1,4 @@
 using Velvizo.Execution.Server.Front;
-using Velvizo.Execution.Server.Front.Argument;
 using Velvizo.ModelerEngine.Transport;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;
@@ -52,7 +51,7 @@ namespace Velvizo.ModelerEngine.Code
         {
             var tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
 
-            using (var cursor = db.CreateCursor(tableId, indexId: 1))
+            using (var cursor = db.CreateCursor(tableId, indexId: 1, maxRows: 0))
             {
                 PrepareCursor(cursor);
 
@@ -82,9 +81,9 @@ namespace Velvizo.ModelerEngine.Code
             }
 
             //We filter out document types we dont care about. We want forms, classes, xml docs and reports
-            cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqualTo, (int)UserObjectType.Form);
-            cursor.Specs.AddCondition(2, CursorConditionOperator.LesserThanOrEqualTo, (int)UserObjectType.Report);
-            cursor.Specs.AddCondition(2, CursorConditionOperator.NotEqualTo, (int)UserObjectType.Library);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, (int)UserObjectType.Module);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.LowerOrEqual, (int)UserObjectType.Form);
+            cursor.Specs.AddCondition(2, CursorConditionOperator.Different, (int)UserObjectType.Style);
 
             cursor.Open();
         }
@@ -92,10 +91,10 @@ namespace Velvizo.ModelerEngine.Code
         private void CollectRecord(ICursor cursor, HashSet<long> openDocs, DocumentBucket bucket)
         {
             long id = default(long);
-            cursor.Read(1, ref id);
+            cursor.Read(1, out id);
 
             int type = default(int);
-            cursor.Read(2, ref type);
+            cursor.Read(2, out type);
 
             // Open documents are left out because only closed ones are listed here.
             if (!openDocs.Contains(id))

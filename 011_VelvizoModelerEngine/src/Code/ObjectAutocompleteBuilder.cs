@@ -3,7 +3,7 @@ namespace Velvizo.ModelerEngine.Code {
   using System;
   using System.Collections.Generic;
   using Database.Interfaces;
-  using Execution.Server.Front;
+  using Velvizo.Execution.Server.Front;
   using Forms;
 
   /// <summary>
@@ -24,7 +24,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    public void Build(IConnection db, Execution.Compiling.Deployment.Common.Descriptor descriptor, long packageId) {
+    public void Build(IConnection db, Velvizo.Execution.Compiling.Deployment.Common.Descriptor descriptor, long packageId) {
       // The module being edited is matched by name first, so its unsaved source is used even if a
       // stored object has the same name.
       if (descriptor.ModuleName == _request.ModuleName)
@@ -44,7 +44,7 @@ namespace Velvizo.ModelerEngine.Code {
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-    private void LoadStandardLibraryFunctions(Execution.Compiling.Deployment.Common.Descriptor descriptor) {
+    private void LoadStandardLibraryFunctions(Velvizo.Execution.Compiling.Deployment.Common.Descriptor descriptor) {
       var builder = (new StandardLibraryBuilder(descriptor));
       builder.Build(_response.List);
     }
@@ -56,9 +56,9 @@ namespace Velvizo.ModelerEngine.Code {
         LoadModuleMembers(db, objectId);
       else if (type == UserObjectType.Form)
         LoadFormMembers(db, objectId);
-      else if (type == UserObjectType.RelationalTable)
+      else if (type == UserObjectType.Table)
         LoadTableMembers(db, objectId);
-      else if (type == UserObjectType.CustomImageLibrary)
+      else if (type == UserObjectType.ImageLib)
         LoadImages(db, objectId);
     }
 
@@ -72,7 +72,7 @@ namespace Velvizo.ModelerEngine.Code {
     public static bool TryGetObjectId(Front.Service service, long packageId, string objectName, out long objectId, out UserObjectType type) {
       using (var db = service.OpenSolution()) {
         var table = (Transport.SolutionDbBuilder.GetTableId(Transport.SolutionDbBuilder.TablesEnum.Object));
-        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.ObjectFields.Package, Transport.SolutionDbBuilder.IndexesEnum.ObjectLocator))) {
+        using (var cursor = (db.CreateCursor(table, Transport.SolutionDbBuilder.IndexesEnum.ObjectLocator, 1))) {
           cursor.Specs.AddFieldRange(Transport.SolutionDbBuilder.ObjectFields.ObjectId, Transport.SolutionDbBuilder.ObjectFields.Type);
           cursor.Specs.AddEqualCondition(Transport.SolutionDbBuilder.ObjectFields.Package, packageId);
           cursor.Specs.AddEqualCondition(Transport.SolutionDbBuilder.ObjectFields.Name, objectName);

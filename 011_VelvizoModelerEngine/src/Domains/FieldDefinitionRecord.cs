@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Velvizo.Database.Interfaces;
-using Velvizo.Execution.Server.Utils;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Transport;
@@ -115,7 +114,7 @@ namespace Velvizo.ModelerEngine.Domains
                 return false;
             }
             // Text needs a positive length; other types may keep zero.
-            if (DataType == DBDataTypes.Text && MaxLen == 0)
+            if (DataType == DBDataTypes.DBTypeString && MaxLen == 0)
             {
                 errorMessage = Resource.Msg00009;
                 return false;
@@ -238,7 +237,7 @@ namespace Velvizo.ModelerEngine.Domains
             bool isCategory;
 
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.FieldDefinition);
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 1))
             {
                 // Only one row is read; CursorNextRequired stops here when no row matches the id.
                 cursor.Specs.AddFieldRange(1, 6);
@@ -272,7 +271,7 @@ namespace Velvizo.ModelerEngine.Domains
             // The list is replaced rather than appended to, and rows are added in cursor order.
             CategoryValues = new List<CategoryValue>();
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.CategoryValue);
-            using (ICursor cursor = db.CreateCursor(tableId))
+            using (ICursor cursor = db.CreateCursor(tableId, 0, 0))
             {
                 cursor.Specs.AddFieldRange(1, 4);
                 cursor.Specs.AddEqualCondition(1, fieldDefId);
@@ -315,22 +314,22 @@ namespace Velvizo.ModelerEngine.Domains
         {
             switch (dataType)
             {
-                case DBDataTypes.Bool:
+                case DBDataTypes.DBTypeBool:
                     return "BOOL";
-                case DBDataTypes.Date:
+                case DBDataTypes.DBTypeDate:
                     return "DATE";
-                case DBDataTypes.DateTime:
+                case DBDataTypes.DBTypeInstant:
                     return "DATE TIME";
-                case DBDataTypes.Numeric:
+                case DBDataTypes.DBTypeNumeric:
                     return "NUMERIC";
-                case DBDataTypes.Raw:
+                case DBDataTypes.DBTypeBinary:
                     return "RAW";
-                case DBDataTypes.Text:
+                case DBDataTypes.DBTypeString:
                     return "TEXT";
                 default:
                     // Any type without a name here must be Unknown; the check is made against that
                     // value before returning the fallback text.
-                    Cell.CheckExpectedValue(DBDataTypes.Unknown, dataType);
+                    Cell.CheckExpectedValue(default(DBDataTypes), dataType);
                     return "UNKOWN";
             }
         }

@@ -4,7 +4,6 @@ using Velvizo.Database.Interfaces;
 using Velvizo.Database.Manager;
 using Velvizo.Execution.Compiling;
 using Velvizo.Execution.Compiling.Deployment.Blocks;
-using Velvizo.Execution.Compiling.Elements;
 using Velvizo.Execution.Node;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Server.Front;
@@ -127,7 +126,7 @@ namespace Velvizo.ModelerEngine.Execution
             var runResult = _launcher.RunAndCatch();
             // Non-error results leave the error properties untouched. Values from an earlier
             // failed run therefore stay visible.
-            if (runResult.ResultType == ExecutionResultType.Error)
+            if (runResult.ResultType == ExecutionResultType.Exception)
             {
                 ErrorFound = true;
                 ErrorMessage = runResult.ErrorMessage;

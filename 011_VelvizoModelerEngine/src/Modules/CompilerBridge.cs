@@ -11,7 +11,6 @@ using Velvizo.Execution.Compiling.Deployment.Common;
 using Velvizo.Execution.Compiling.Deployment.Database;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.Parsing;
-using Velvizo.Execution.Parsing.Exceptions;
 using Velvizo.Execution.Persistence;
 using Velvizo.Execution.Server.Front;
 using Velvizo.Execution.SyntaxTree.Blocks;
@@ -88,7 +87,7 @@ namespace Velvizo.ModelerEngine.Modules
                 ObjectRecord record = ObjectRecord.LoadFromSolution(tx.Parent, objecId);
                 switch(record.ObjectType)
                 {
-                    case UserObjectType.EmptyFile:
+                    case UserObjectType.Domain:
                         CompileEmpty(tx, record);
                         break;
                     case UserObjectType.Table:
@@ -107,7 +106,7 @@ namespace Velvizo.ModelerEngine.Modules
                         ParseForm(tx.Parent, record);
                         callBack = false;
                         break;
-                    case UserObjectType.ImageLibrary:
+                    case UserObjectType.ImageLib:
                         CompileImageLib(tx, record.Id);
                         break;
                 }

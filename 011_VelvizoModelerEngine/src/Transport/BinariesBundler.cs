@@ -1,14 +1,9 @@
 using Velvizo.Database.Impact;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;
-using Velvizo.Database.Project;
-using Velvizo.Database.Relational;
-using Velvizo.Database.Types;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Common;
-using Velvizo.ModelerEngine.MasterData;
 using Velvizo.ModelerEngine.Node;
-using Velvizo.ModelerEngine.Project;
 using System;
 
 namespace Velvizo.ModelerEngine.Transport
@@ -49,18 +44,18 @@ namespace Velvizo.ModelerEngine.Transport
         private void DeleteBinaries(ITransaction solutionTx)
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.DroppedObject);
-            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1))
+            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1, 0))
             {
                 long objectId = 0;
 
                 cursor.Specs.AddField(1);
                 // The >= comparison includes rows stamped exactly at the last impact, so the
                 // boundary is read again rather than missed.
-                cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqual, _lastImpact);
+                cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, _lastImpact);
                 cursor.Open();
                 while (cursor.Next())
                 {
-                    cursor.Read(1, ref objectId);
+                    cursor.Read(1, out objectId);
                     Bundle.Deleted.Add(objectId);
                 }
             }
@@ -71,7 +66,7 @@ namespace Velvizo.ModelerEngine.Transport
         private void InstallBinaries(ITransaction solutionTx)
         {
             long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
-            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1))
+            using (var cursor = solutionTx.Parent.CreateCursor(tableId, 1, 0))
             {
                 long objectId = 0;
                 byte[] bytecode = null;
@@ -83,7 +78,7 @@ namespace Velvizo.ModelerEngine.Transport
                 // Package fields 2, 3 and 5 become columns 5, 6 and 7, and PackageName field 2
                 // becomes column 8. Lines 350 to 355 depend on this numbering.
                 cursor.Specs.AddFieldRange(1, 4);
-                cursor.Specs.AddCondition(2, CursorConditionOperator.GreaterThanOrEqual, _lastImpact);
+                cursor.Specs.AddCondition(2, CursorConditionOperator.EqualOrHigher, _lastImpact);
                 // Only rows whose field 4 is false are installed.
                 cursor.Specs.AddEqualCondition(4, false);
                 var packageView = cursor.Specs.BaseView.AddForeignKey("Package", 1);
@@ -95,12 +90,12 @@ namespace Velvizo.ModelerEngine.Transport
                 cursor.Open();
                 while (cursor.Next())
                 {
-                    cursor.Read(1, ref objectId);
-                    cursor.Read(3, ref bytecode);
-                    cursor.Read(5, ref objectTypeId);
-                    cursor.Read(6, ref packageId);
-                    cursor.Read(7, ref objectName);
-                    cursor.Read(8, ref packageName);
+                    cursor.Read(1, out objectId);
+                    cursor.Read(3, out bytecode);
+                    cursor.Read(5, out objectTypeId);
+                    cursor.Read(6, out packageId);
+                    cursor.Read(7, out objectName);
+                    cursor.Read(8, out packageName);
                     // Bundle is never cleared, so running RunUpdate twice on the same bundler adds
                     // every item a second time.
                     Bundle.Items.Add(new CompiledItem { ObjectId = objectId, ObjectTypeId = objectTypeId, PackageId = packageId, Bytecode = bytecode, ObjectName = objectName, PackageName = packageName });

@@ -48,7 +48,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
       // These defaults describe a 30-character text field with no decimals, no format and no
       // category flag; Execute does not call this, so the caller must call it before filling in
       // the request if these values are wanted.
-      Request.Definition.DataType = DBDataTypes.Character;
+      Request.Definition.DataType = DBDataTypes.DBTypeString;
       Request.Definition.MaxLen = 30;
       Request.Definition.Decimals = 0;
       Request.Definition.Format = "";
@@ -133,7 +133,7 @@ namespace Velvizo.ModelerEngine.Commands.Domains
       // The id of the inserted domain row is written to newRecordId but is not used after the
       // insert.
       long newRecordId = 0;
-      ((IEditor)tx.GetTable(tableId).Editor).Insert(values, ref newRecordId);
+      ((IEditor)tx.GetTable(tableId).Editor).Insert(values, out newRecordId);
     }//SaveDomainRecord
 
     /// <summary>Returns the command response.</summary>

@@ -6,9 +6,7 @@ using Velvizo.Database.Impact;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Commands.Solution;
 using Velvizo.ModelerEngine.Commands.Forms;
-using Velvizo.ModelerEngine.Dao;
 using Velvizo.ModelerEngine.Front;
-using Velvizo.ModelerEngine.Migration;
 using Velvizo.ModelerEngine.Transport;
 
 namespace Velvizo.ModelerEngine.Commands.Master
@@ -166,7 +164,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
         internal static bool CheckSolution(string name, ITransaction tx)
         {
             bool result;
-            long tableId = (long)(TableId.Solutions);
+            long tableId = (long)(MasterDbBuilder.TablesEnum.Solution);
             using (ICursor cursor = tx.Parent.CreateCursor(tableId, 0, 1))
             {
                 cursor.Specs.AddField((int)SolutionStructure.Id);
@@ -185,7 +183,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
                 
         private long CreateSolutionRecord(ITransaction tx, string name)
         {
-            int tableId = (int)(TableId.Solutions);
+            int tableId = (int)(MasterDbBuilder.TablesEnum.Solution);
             Dictionary<int, Extensibility.Operation.Cell> insert =
                 new Dictionary<int, Extensibility.Operation.Cell>
                 {
@@ -196,7 +194,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             tableEditor = tx.GetTable(tableId).Editor;
             // The insert fills result with the new row's id, which becomes the solution id
             // returned to the caller.
-            tableEditor.Insert(insert, ref result);
+            tableEditor.Insert(insert, out result);
             return result;
         }
         
@@ -261,7 +259,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             Commands.Domains.CreateDomain command;
 
             command = _service.CommandFactory.CreateDomain();
-            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBLong;
+            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBTypeNumeric;
             // The id domain is a long with a length of 8. The name domain below is a string
             // limited to 30.
             command.Request.Definition.MaxLen = 8;
@@ -280,7 +278,7 @@ namespace Velvizo.ModelerEngine.Commands.Master
             Commands.Domains.CreateDomain command;
 
             command = _service.CommandFactory.CreateDomain();
-            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBString;
+            command.Request.Definition.DataType = Extensibility.Operation.DBDataTypes.DBTypeString;
             command.Request.Definition.MaxLen = 30;
             command.Request.ObjectInfo.Description = 
                 LibraryMng.Instance.GetLiteral(15654);
@@ -338,14 +336,14 @@ namespace Velvizo.ModelerEngine.Commands.Master
         {
             // The availability of environment names is checked against an adapter for the
             // requested environment database type. The environment itself is still created with
-            // the MySql adapter id.
+            // the Firebird adapter id.
             IAdapter localAdapter = DatabaseManager.CreateAdapter(
                 _service.Node, Request.EnvironmentDatabase);
 
             if (GetEnvironmentName(localAdapter, out string environmentName))
             {
                 CreateEnvironment command = _service.CommandFactory.CreateEnvironment();
-                command.Request.AdapterId = DatabaseAdapterType.MySql;
+                command.Request.AdapterId = DatabaseAdapterType.Firebird;
                 command.Request.Integrated = true;
                 command.Request.Name = environmentName;
                 command.Request.SolutionId = solutionId;

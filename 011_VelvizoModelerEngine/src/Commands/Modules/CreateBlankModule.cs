@@ -59,7 +59,7 @@ public sealed class CreateBlankModule : ICommand {
     }
 
     private long CreateObjectRecord(ITransaction tx) {
-        return Request.ObjectInfo.SaveAsNewRecord(tx, Execution.Server.Front.UserObjectType.Module);
+        return Request.ObjectInfo.SaveAsNewRecord(tx, Velvizo.Execution.Server.Front.UserObjectType.Module);
     }
 
     private void CreateModuleRecord(ITransaction tx, long objectId) {
@@ -70,11 +70,11 @@ public sealed class CreateBlankModule : ICommand {
         long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Module);
         // Receives the new row's id from the insert; it is not used afterwards.
         long id = 0;
-        tx.GetTable(tableId).Editor.Insert(row, ref id);
+        tx.GetTable(tableId).Editor.Insert(row, out id);
     }
 
     public class RequestInfo {
-        public Solution.CreateObjectRequest ObjectInfo { get; private set; }
+        public ModelerEngine.Solution.CreateObjectRequest ObjectInfo { get; private set; }
 
         public RequestInfo() {
             ObjectInfo = new CreateObjectRequest();

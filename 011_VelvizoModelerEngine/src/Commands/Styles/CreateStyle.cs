@@ -84,14 +84,14 @@ namespace Velvizo.ModelerEngine.Commands.Styles
         {
             var fieldSet = new Dictionary<int, Velvizo.Extensibility.Operation.Cell>
             {
-                { (int)SolutionDbBuilder.Style.ObjectId_, objectId },
+                { (int)SolutionDbBuilder.StyleFields.ObjectId, objectId },
             };
 
             var tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Style);
             long insertedId = 0;
             // insertedId is required by the Insert signature but not used; the style is identified
             // by objectId.
-            tx.GetTable(tableId).Editor.Insert(fieldSet, ref insertedId);
+            tx.GetTable(tableId).Editor.Insert(fieldSet, out insertedId);
         }
 
         public class RequestInfo

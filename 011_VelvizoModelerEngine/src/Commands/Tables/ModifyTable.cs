@@ -1,6 +1,5 @@
 namespace Velvizo.ModelerEngine.Commands.Tables
 {
-using Velvizo.Common;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Structure;
 using Velvizo.Execution;
@@ -11,7 +10,6 @@ using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Transport;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Localization;
 using static ErrorMessages;
 
   // This command allows the front program to modify the name of a modeled table,
@@ -85,7 +83,7 @@ using static ErrorMessages;
       GetObjectNames.GetObjectData(db, Request.ObjectInfo.Id, out string _, out long namespaceId, out string description);
       return CreateTable.BuildStubDatabaseSpecs(db, modelTableId, Request.ObjectInfo.Name, namespaceId,
         description, Request.TableInfo, out IDatabaseSpecs dbSpecs, out ITableSpecs tableSpecs, out errorMessage)
-        && tableSpecs.IsValid(dbSpecs, ref errorMessage)
+        && tableSpecs.IsValid(dbSpecs, out errorMessage)
         && (!PrimaryKeyModified(current, tableSpecs)
             || CanModifyPrimaryKey(db, modelTableId, out errorMessage));
     }
@@ -123,7 +121,7 @@ using static ErrorMessages;
       // The model table cannot be referenced by another model table via a foreign key.
       long fkeyTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.ForeignKey);
       int fkeyNbr = 0;
-      using (ICursor fkey = db.CreateCursor(fkeyTableId, lev: 1, pri: 1))
+      using (ICursor fkey = db.CreateCursor(fkeyTableId, indexId: 1, maxRows: 1))
       {
         const int fkeyPosition = 1;
         const int fkeyModelTableId = 3;
@@ -135,7 +133,7 @@ using static ErrorMessages;
         fkey.Open();
         if (fkey.Next())
         {
-          fkey.Read(fkeyPosition, ref fkeyNbr);
+          fkey.Read(fkeyPosition, out fkeyNbr);
           string fkeyTableName = TableInfoReader.GetTableName(db, fkeyNbr, out long _, out string _);
           errorMessage = string.Format(MODIFY_TABLE_USED_BY_FOREIGN_KEY_cBcccBc, fkeyTableName);
           return false;
@@ -162,14 +160,14 @@ using static ErrorMessages;
       // Compilation runs inside the same transaction, after every record is written, so it sees
       // the final table definition and its work is rolled back with the rest if anything throws
       // before the commit.
-      Modules.CompilerBridge.CompileSingleObject(tx, modelTableId);
+      ModelerEngine.Modules.CompilerBridge.CompileSingleObject(tx, modelTableId);
       CreateTable.SaveDependencies(tx, modelTableId, Request.TableInfo);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void UpdateObjectRecord(ITransaction tx)
     {
-      _ = Request.ObjectInfo.SaveUpdate(tx);
+      Request.ObjectInfo.SaveUpdate(tx);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -196,7 +194,7 @@ using static ErrorMessages;
     private int GetLastFieldNbr(ITransaction tx, long modelTableId)
     {
       long tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Table);
-      using (ICursor cursor = tx.Parent.CreateCursor(tableId, lev: 0, pri: 1))
+      using (ICursor cursor = tx.Parent.CreateCursor(tableId, indexId: 0, maxRows: 1))
       {
         const int lastFieldNbrPos = 2;
         cursor.Specs.AddField(lastFieldNbrPos);
@@ -204,7 +202,7 @@ using static ErrorMessages;
         cursor.Open();
         int lastFieldNbr = 0;
         if (cursor.Next())
-          cursor.Read(1, ref lastFieldNbr);
+          cursor.Read(1, out lastFieldNbr);
         return lastFieldNbr;
       }
     }
@@ -285,7 +283,7 @@ using static ErrorMessages;
     {
       long fieldId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Field);
       long? previousDefId = null;
-      using (ICursor cursor = tx.Parent.CreateCursor(fieldId, lev: 0, pri: 1))
+      using (ICursor cursor = tx.Parent.CreateCursor(fieldId, indexId: 0, maxRows: 1))
       {
         const int fieldDefPosition = 5;
         cursor.Specs.AddField(fieldDefPosition);
@@ -295,7 +293,7 @@ using static ErrorMessages;
         // When no field record matches, the read leaves the id null and the field is treated as
         // having no previous definition.
         cursor.Next();
-        cursor.Read(1, ref previousDefId);
+        cursor.Read(1, out previousDefId);
         return previousDefId;
       }
     }

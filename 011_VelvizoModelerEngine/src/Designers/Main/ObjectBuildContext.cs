@@ -6,7 +6,6 @@ using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Tables;
 
 using Velvizo.Execution.Lexing;
-using Velvizo.Execution.Parsing.Syntax;
 using Velvizo.Execution.Server.Css;
 using Velvizo.Execution.Server.Front;
 
@@ -152,7 +151,7 @@ internal sealed class ObjectBuildContext : IObjectBuildContext {
     public bool TryGetStyleId(long packageId, string name, out long styleId) {
         SearchByName command = _service.CommandFactory.SearchByName();
         command.Request.CurrentPackage = packageId;
-        command.Request.FilterByType = UserObjectType.CSS;
+        command.Request.FilterByType = UserObjectType.Style;
         // An empty name must not match every stylesheet.
         command.Request.SearchEmptyString = false;
         command.Request.ExactMatch = true;
