@@ -39,6 +39,7 @@ namespace Velvizo.Service.Main
         [MethodImpl(MethodImplOptions.NoInlining)]
 		static void Start()
         {
+            ServiceBase.Run(new VelvizoService());
         }
     }
 }

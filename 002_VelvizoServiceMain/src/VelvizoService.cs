@@ -51,8 +51,8 @@ namespace Velvizo.Service.Main
         [MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnStop()
         {
-            // This assumes OnStart completed; if it did not, _host is null and Close throws.
-            _host.Close();
+            // _host is null when OnStart failed before building it.
+            _host?.Close();
             _host = null;
         }
         
