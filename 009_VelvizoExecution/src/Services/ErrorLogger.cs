@@ -8,7 +8,7 @@ namespace Velvizo.Execution.Services
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Log(string message)
 		{
-			// Falls back to the Application source when no Velvizo source is registered; 500
+			// Falls back to the Application source when no Nodohost source is registered; 500
 			// is the event id.
 			EventLog.WriteEntry(GetEventSource(), message, EventLogEntryType.Error, 500);
 		}
@@ -17,9 +17,9 @@ namespace Velvizo.Execution.Services
 		private static string GetEventSource()
 		{
 			// SourceExists may need rights to search every log, and this runs on each call.
-			if (EventLog.SourceExists("Velvizo"))
+			if (EventLog.SourceExists("Nodohost"))
 			{
-				return "Velvizo";
+				return "Nodohost";
 			}
 
 			return "Application";

@@ -133,7 +133,7 @@ namespace Velvizo.Execution.Server.Front
 			}
 			catch(Exception e)
 			{
-				WebServiceError(e, Execution.UnloadStackDump());
+				WebServiceError(e, Execution?.UnloadStackDump() ?? new List<string>());
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace Velvizo.Execution.Server.Front
 			}
 			catch(Exception e)
 			{
-				PageGetError(e, Execution.UnloadStackDump());
+				PageGetError(e, Execution?.UnloadStackDump() ?? new List<string>());
 			}
 		}
 
@@ -257,7 +257,7 @@ namespace Velvizo.Execution.Server.Front
 			}
 			catch(Exception e)
 			{
-				PostEventError(e, Execution.UnloadStackDump());
+				PostEventError(e, Execution?.UnloadStackDump() ?? new List<string>());
 			}
 		}
 

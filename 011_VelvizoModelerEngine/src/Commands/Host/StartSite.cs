@@ -170,6 +170,12 @@ namespace Velvizo.ModelerEngine.Commands.Host
     private void Launch()
     {
       _runner.LaunchBackground();
+      // The launcher catches its failures; the runner reports them.
+      if (_runner.ErrorFound)
+      {
+        _runner.Dispose();
+        throw _platform.BuildFaultException(_runner.ErrorMessage);
+      }
     }
 
     private void SaveSettings()

@@ -126,7 +126,7 @@ namespace Velvizo.ModelerEngine.Commands.Host
     {
       // Only bindings with the app id set at start are removed; other bindings on the endpoint are
       // left alone.
-      return binding.AppId.ToString() == "{4e8c2a52-713b-4782-b6e3-9bc4154becfe}" && !BindingInUse(binding);
+      return binding.AppId.ToString("B") == "{4e8c2a52-713b-4782-b6e3-9bc4154becfe}" && !BindingInUse(binding);
     }
 
     private bool BindingInUse(ICertificateBinding binding)

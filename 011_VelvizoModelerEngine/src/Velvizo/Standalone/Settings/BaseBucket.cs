@@ -53,7 +53,7 @@ namespace Velvizo.Standalone.Settings
         {
             Bucket.Protocol = SiteProtocol.Http;
             Bucket.Port = 80;
-            Bucket.Address = "";
+            Bucket.Address = "*";
         }
 
         /// <summary>

@@ -8,7 +8,8 @@ namespace Velvizo.Standalone.Settings
     public sealed class VelvizoSettings : IExtensibleDataObject
     {
         // Constant
-        public const string StorageKey = "settings";
+        // Not "Settings", SetupInfo's key: on Windows both would be one file.
+        public const string StorageKey = "sites";
 
         // Properties 
         [DataMember(IsRequired = true, Name = "Buckets")]
