@@ -273,7 +273,7 @@ namespace Velvizo.Adapters.Firebird
             {
                 if(condition.Operator == CursorConditionOperator.Equal)
                     _builder.Append(" IS NULL");
-                else if (condition.Operator == CursorConditionOperator.NotEqual)
+                else if (condition.Operator == CursorConditionOperator.Different)
                     _builder.Append(" IS NOT NULL");
                 else
                 { 
@@ -344,17 +344,22 @@ namespace Velvizo.Adapters.Firebird
                     return "<";
                 case CursorConditionOperator.LowerOrEqual:
                     return "<=";
-                case CursorConditionOperator.Greater:
+                case CursorConditionOperator.Higher:
                     return ">";
-                case CursorConditionOperator.GreaterOrEqual:
+                case CursorConditionOperator.EqualOrHigher:
                     return ">=";
-                case CursorConditionOperator.NotEqual:
+                case CursorConditionOperator.Different:
                     return "<>";
+                case CursorConditionOperator.BeginWith:
+                case CursorConditionOperator.EndWith:
+                    return " LIKE ";
+                case CursorConditionOperator.Contains:
+                    return " CONTAINING ";
                 default:
                     // Only LIKE reaches this branch. Any other unhandled operator is passed to the
                     // check.
                     Cell.CheckExpectedValue(CursorConditionOperator.Like, oper);
-                    return " CONTAINING ";
+                    return " LIKE ";
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

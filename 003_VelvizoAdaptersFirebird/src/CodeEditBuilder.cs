@@ -36,9 +36,9 @@ namespace Velvizo.Adapters.Firebird
 
 		void AppendDeleteHeader(ITable table)
 		{
-			_builder.Append("delete from \"");
+			_builder.Append("delete from ");
 			_builder.Append(FireTable.Firename(table.TableSpecs));
-			_builder.AppendLine("\"");
+			_builder.AppendLine();
 		}
 
 		// ---- UPDATE ---------------------------------------------------------
@@ -58,9 +58,9 @@ namespace Velvizo.Adapters.Firebird
 
 		void AppendUpdateHeader(ITable table)
 		{
-			_builder.Append("update \"");
+			_builder.Append("update ");
 			_builder.Append(FireTable.Firename(table.TableSpecs));
-			_builder.AppendLine("\"");
+			_builder.AppendLine();
 		}
 
 		void AppendSetClause(FbCommand cmd, IReadOnlyDictionary<int, Cell> assignments, ITable table)
@@ -125,9 +125,9 @@ namespace Velvizo.Adapters.Firebird
 
 		void AppendInsertHeader(ITable table)
 		{
-			_builder.Append("insert into \"");
+			_builder.Append("insert into ");
 			_builder.Append(FireTable.Firename(table.TableSpecs));
-			_builder.Append("\" ");
+			_builder.Append(" ");
 		}
 
 		void AppendInsertValues(FbCommand cmd, IReadOnlyDictionary<int, Cell> values, ITable table)
@@ -211,10 +211,10 @@ namespace Velvizo.Adapters.Firebird
 		{
 			switch (operation)
 			{
-				case CursorConditionOperator.NotEqual: return "<>";
+				case CursorConditionOperator.Different: return "<>";
 				case CursorConditionOperator.Equal: return "=";
-				case CursorConditionOperator.GreaterThan: return ">";
-				case CursorConditionOperator.LessThan: return "<";
+				case CursorConditionOperator.Higher: return ">";
+				case CursorConditionOperator.Lower: return "<";
 				// Word operators carry their own surrounding spaces; symbol operators need none to
 				// separate the name from the parameter.
 				case CursorConditionOperator.BeginWith: return " like ";
@@ -232,7 +232,7 @@ namespace Velvizo.Adapters.Firebird
 		object GetParameterValue(IFieldSpecs field, Cell value)
 		{
 			// A missing cell and a cell of type Null both bind as DBNull.
-			if (value is null || value.Type == CellDataTypeEnum.Null) return Convert.DBNull;
+			if (value is null || value.Type == CellDataTypeEnum.DataTypeNone) return Convert.DBNull;
 			return ForceDataType(field.DataType, value);
 		}
 
@@ -240,18 +240,18 @@ namespace Velvizo.Adapters.Firebird
 		{
 			switch (type)
 			{
-				case DBDataTypes.Binary: return (byte[])value;
-				case DBDataTypes.Boolean: return (bool)value;
-				case DBDataTypes.DateTime:
-				case DBDataTypes.Date:
+				case DBDataTypes.DBTypeBinary: return (byte[])value;
+				case DBDataTypes.DBTypeBool: return (bool)value;
+				case DBDataTypes.DBTypeInstant:
+				case DBDataTypes.DBTypeDate:
 					return (DateTime)value;
-				case DBDataTypes.Timespan: return (TimeSpan)value;
+				case DBDataTypes.DBTypeTime: return (TimeSpan)value;
 				// Float columns are bound as decimal.
-				case DBDataTypes.Float: return (decimal)value;
+				case DBDataTypes.DBTypeNumeric: return (decimal)value;
 				default:
 					// Any type not listed above must be Varchar, and the value is bound as a
 					// string.
-					Cell.CheckExpectedValue(DBDataTypes.Varchar, type);
+					Cell.CheckExpectedValue(DBDataTypes.DBTypeString, type);
 					return (string)value;
 			}
 		}

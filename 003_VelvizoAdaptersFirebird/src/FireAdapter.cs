@@ -109,7 +109,7 @@ namespace Velvizo.Adapters.Firebird
         {
             // The false argument means an existing file is not overwritten, so creating a name
             // that already exists fails here.
-            FbConnection.CreateDatabase(CodeBuilder.GetConnectionString(name), false);
+            FbConnection.CreateDatabase(CodeBuilder.GetConnectionString(name), overwrite: false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -263,16 +263,16 @@ namespace Velvizo.Adapters.Firebird
       {
          switch (dataType)
          {
-            case DBDataTypes.AnsiString : return (string)_data.Rows[_currentRow][columnIndex];
-            case DBDataTypes.Bit:         return (bool?)(bool)_data.Rows[_currentRow][columnIndex];
-            case DBDataTypes.Date:        return (DateTime?)Convert.ToDateTime(_data.Rows[_currentRow][columnIndex]);
-            case DBDataTypes.DateTime:    return (DateTime?)Convert.ToDateTime(_data.Rows[_currentRow][columnIndex]);
-            case DBDataTypes.Decimal:     return (decimal?)Convert.ToDecimal(_data.Rows[_currentRow][columnIndex]);
-            case DBDataTypes.Time:        return (TimeSpan?)(TimeSpan)_data.Rows[_currentRow][columnIndex];
+            case DBDataTypes.DBTypeString: return (string)_data.Rows[_currentRow][columnIndex];
+            case DBDataTypes.DBTypeBool:         return (bool?)(bool)_data.Rows[_currentRow][columnIndex];
+            case DBDataTypes.DBTypeDate:        return (DateTime?)Convert.ToDateTime(_data.Rows[_currentRow][columnIndex]);
+            case DBDataTypes.DBTypeInstant:    return (DateTime?)Convert.ToDateTime(_data.Rows[_currentRow][columnIndex]);
+            case DBDataTypes.DBTypeNumeric:     return (decimal?)Convert.ToDecimal(_data.Rows[_currentRow][columnIndex]);
+            case DBDataTypes.DBTypeTime:        return (TimeSpan?)(TimeSpan)_data.Rows[_currentRow][columnIndex];
             // Every other type is treated as Binary after CheckExpectedValue checks the requested
             // type.
             default:
-               Cell.CheckExpectedValue(DBDataTypes.Binary, dataType);
+               Cell.CheckExpectedValue(DBDataTypes.DBTypeBinary, dataType);
                return (byte[])_data.Rows[_currentRow][columnIndex];
          }
       }

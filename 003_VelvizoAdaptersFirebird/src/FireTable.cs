@@ -126,7 +126,7 @@ namespace Velvizo.Adapters.Firebird
         /// </summary>
         public static string Firename(long tableId)
         {
-            return "_" + tableId.ToString(CultureInfo.InvariantCulture);
+            return "\"_" + tableId.ToString(CultureInfo.InvariantCulture) + "\"";
         }
 
         public void ModifyField(IFieldSpecs fieldSpecs)

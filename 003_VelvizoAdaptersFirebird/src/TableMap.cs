@@ -29,13 +29,17 @@ namespace Velvizo.Adapters.Firebird
         {
             this._builder.Append("CREATE TABLE tablesmap (");
 
-            this._builder.Append("id NUMERIC(6) NOT NULL,");
+            this._builder.Append("tableId NUMERIC(6) NOT NULL,");
 
             this._builder.Append("name VARCHAR(50) NOT NULL,");
 
             this._builder.Append("packageId NUMERIC(6) NOT NULL,");
 
-            this._builder.Append("PRIMARY KEY (id))");
+            this._builder.Append("PRIMARY KEY (tableId))");
+
+            this._builder.Append("; CREATE TABLE packagesmap (id NUMERIC(6) NOT NULL, name VARCHAR(50) NOT NULL, PRIMARY KEY (id))");
+
+            this._builder.Append("; CREATE TABLE binaries (id NUMERIC(10) NOT NULL PRIMARY KEY, type NUMERIC(6) NOT NULL, packageId NUMERIC(6) NOT NULL, name VARCHAR(60) NOT NULL, data BLOB SUB_TYPE 0)");
 
             this._builder.Append("; CREATE TABLE fieldsmap (");
 
@@ -64,7 +68,7 @@ namespace Velvizo.Adapters.Firebird
 
             this._builder.Append("name VARCHAR(50) NOT NULL,");
 
-            this._builder.Append("unique NUMERIC(1) NOT NULL,");
+            this._builder.Append("\"unique\" NUMERIC(1) NOT NULL,");
 
             this._builder.Append("CONSTRAINT idxMapPrimaryKey PRIMARY KEY (tableId, id))");
 
@@ -161,7 +165,6 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("INSERT INTO packagesmap ");
             this._builder.AppendLine("(id, name) VALUES (");
 
-            this._builder.Append("38");
             this._builder.Append(ConvertToSql(packageId));
             this._builder.Append(", '");
             this._builder.Append(EscapeSql(packageName));
@@ -195,8 +198,7 @@ namespace Velvizo.Adapters.Firebird
         {
             this._builder.Append("INSERT INTO ");
             this._builder.Append("tablesmap ");
-            this._builder.AppendLine("(id, packageId, name) VALUES (");
-            this._builder.Append("38");
+            this._builder.AppendLine("(tableId, packageId, name) VALUES (");
             this._builder.Append(ConvertToSql(tableId));
             this._builder.Append(", ");
             this._builder.Append(ConvertToSql(packageId));
@@ -278,7 +280,7 @@ namespace Velvizo.Adapters.Firebird
 
         private void WhereTable(long tableId)
         {
-            this._builder.Append(" WHERE id=");
+            this._builder.Append(" WHERE tableId=");
             this._builder.Append(ConvertToSql(tableId));
         }
 
@@ -293,7 +295,6 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("fieldsmap ");
             this._builder.AppendLine("(tableId, id, name, type, len, decimals, allowNulls, autoNumber, autoStart) VALUES (");
 
-            this._builder.Append("38");
             this._builder.Append(ConvertToSql(tableId));
             this._builder.Append(", ");
             this._builder.Append(ConvertToSql(fieldId));
@@ -382,7 +383,7 @@ namespace Velvizo.Adapters.Firebird
 
         public void ReadTableMap()
         {
-            this._builder.Append("SELECT id, packageId, name FROM ");
+            this._builder.Append("SELECT tableId, name, packageId FROM ");
             this._builder.Append("tablesmap ");
             this._builder.AppendLine("; ");
         }
@@ -402,9 +403,8 @@ namespace Velvizo.Adapters.Firebird
         {
             this._builder.Append("INSERT INTO ");
             this._builder.Append("indexesmap ");
-            this._builder.AppendLine("(tableId, id, name, unique) VALUES (");
+            this._builder.AppendLine("(tableId, id, name, \"unique\") VALUES (");
 
-            this._builder.Append("38");
             this._builder.Append(ConvertToSql(tableId));
             this._builder.Append(", ");
             this._builder.Append(ConvertToSql(indexId));
@@ -436,7 +436,7 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("DELETE FROM ");
             this._builder.Append("indexpositions ");
             WhereTable(tableId);
-            this._builder.Append(" AND id=");
+            this._builder.Append(" AND indexId=");
             this._builder.Append(ConvertToSql(indexId));
             this._builder.AppendLine("; ");
 
@@ -538,7 +538,7 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("relationsmap ");
             this._builder.Append("WHERE tableIdFrom=");
             this._builder.Append(ConvertToSql(tableIdFrom));
-            this._builder.Append(" AND relationId=");
+            this._builder.Append(" AND id=");
             this._builder.Append(ConvertToSql(fkId));
             this._builder.AppendLine("; ");
         }
@@ -577,7 +577,7 @@ namespace Velvizo.Adapters.Firebird
 
         public void ReadIndexes(long tableId)
         {
-            this._builder.Append("SELECT id, name, unique FROM ");
+            this._builder.Append("SELECT id, name, \"unique\" FROM ");
             this._builder.Append("indexesmap ");
             WhereTable(tableId);
             this._builder.AppendLine(" ORDER BY id;");
@@ -588,7 +588,7 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("SELECT indexId, pos, fieldId, descending FROM ");
             this._builder.Append("indexpositions ");
             WhereTable(tableId);
-            this._builder.AppendLine(" ORDER BY id;");
+            this._builder.AppendLine(" ORDER BY indexId, pos;");
         }
 
         public void ReadForeignKeys(long tableId)
@@ -627,53 +627,45 @@ namespace Velvizo.Adapters.Firebird
         }
 
         /// <summary>
-        /// The table name is the primary key, so there is at most one binary row per name. data is
-        /// BLOB SUB_TYPE 0, which holds raw bytes rather than text.
+        /// The id is the primary key, so there is at most one binary row per compiled object. data
+        /// is BLOB SUB_TYPE 0, which holds raw bytes rather than text.
         /// </summary>
         public void CopyBinaries()
         {
-            this._builder.Append("CREATE TABLE ");
-            this._builder.Append("binaries ");
-            this._builder.AppendLine("(tableName VARCHAR(60) NOT NULL " +
-                "PRIMARY KEY, data BLOB SUB_TYPE 0); ");
-
-            this._builder.AppendLine("INPUT " + Constants.DataBin + "; ");
+            this._builder.AppendLine("INSERT INTO binaries (id, type, packageId, name, data) " +
+                "VALUES (@id, @cmplType, @pkgId, @name, @byteCode); ");
         }
 
-        /// <summary>
-        /// Has no WHERE clause, so it empties the whole binaries table.
-        /// </summary>
         public void DeleteBinaries()
         {
             this._builder.Append("DELETE FROM ");
             this._builder.Append("binaries ");
-            this._builder.AppendLine("; ");
+            this._builder.AppendLine("WHERE id=@id; ");
         }
 
         public void ReadBinaries()
         {
             ReadBinaryHeader();
-            this._builder.AppendLine("FROM ReadBlobHexString (:data) ;");
+            this._builder.AppendLine("WHERE id=@Id ;");
         }
 
         /// <summary>
-        /// coalesce turns a null bytes value into 0, so callers get a number even when no size is
-        /// set. This adds no terminator; the caller completes the statement.
+        /// This adds no terminator; the caller completes the statement.
         /// </summary>
         private void ReadBinaryHeader()
         {
-            this._builder.AppendLine("SELECT coalesce(bytes, 0) AS bytes, data ");
+            this._builder.AppendLine("SELECT id, type, packageId, name, data ");
             this._builder.Append("FROM binaries ");
         }
 
         /// <summary>
         /// Compares both sides in upper case, so the package lookup ignores letter case.
-        /// :objectName is a parameter the caller must bind.
+        /// @Name is a parameter the caller must bind.
         /// </summary>
         public void FindPackage()
         {
             this._builder.Append("SELECT id FROM ");
-            this._builder.AppendLine("packagesmap WHERE UPPER(name)=UPPER(:objectName) ;");
+            this._builder.AppendLine("packagesmap WHERE UPPER(name)=UPPER(@Name) ;");
         }
 
         /// <summary>
@@ -686,13 +678,13 @@ namespace Velvizo.Adapters.Firebird
         }
 
         /// <summary>
-        /// An exact, case-sensitive match on tableName. :tableName is a parameter the caller must
-        /// bind.
+        /// An exact, case-sensitive match on the name within a package. @PackageId and @Name are
+        /// parameters the caller must bind.
         /// </summary>
         public void FindObject()
         {
-            this._builder.Append("SELECT data FROM ");
-            this._builder.AppendLine("binaries WHERE tableName=:tableName ;");
+            this._builder.Append("SELECT id FROM ");
+            this._builder.AppendLine("binaries WHERE packageId=@PackageId AND name=@Name ;");
         }
     }
 }
