@@ -66,7 +66,7 @@ namespace Velvizo.Adapters.Firebird
 			_builder.AppendLine(" (");
 
 			// Every table gets RS$ID ahead of the user fields.
-			_builder.AppendLine(@"RS$ID integer not null, ");
+			_builder.AppendLine(@"RS$ID integer default 0 not null, ");
 			CreateTableFieldsSql(specs);
 			CreateTablePrimaryKey(specs);
 			if (includeFKs)
@@ -169,8 +169,7 @@ namespace Velvizo.Adapters.Firebird
 		
 		private void CreateTablePrimaryKey(ITableSpecs specs)
 		{
-			// The comma separates the last column from the primary key constraint.
-			_builder.Append(","); // foreign keys are appended foolowing this pk definition
+			// The last column's trailing comma separates it from the primary key constraint.
 			AddPrimaryKey(specs, specs.PrimaryKey);
 		}
 
@@ -234,7 +233,6 @@ namespace Velvizo.Adapters.Firebird
         {
             _builder.AppendLine(",");
             // foreign keys follow primary key so we can simply add constraint to table builder
-            _builder.Append(",");
             AddForeignKey(specs, foreignSpecs, tableToSpecs);
         }
         
@@ -534,9 +532,9 @@ namespace Velvizo.Adapters.Firebird
             _builder.Append(FireTable.Firename(tableSpecs));
 		   	_builder.AppendLine(); 
 		   	
-		   	_builder.Append("add "); 
+		   	_builder.Append("add \""); 
 		   	_builder.Append(fieldSpecs.Name);
-			_builder.Append(@" ");
+			_builder.Append("\" ");
 		   	AddFieldDefinition(tableSpecs.Id,  fieldSpecs, "add ");
 			_builder.AppendLine(";"); 
 			
