@@ -558,6 +558,9 @@ namespace Velvizo.Adapters.Firebird
 		public void DropForeignKey(long tableId, int fkId, string tableFullName)
 		{
 			string fkName = ForeignKeyName(tableId, fkId);
+			// The block's own ';' would end the statement in the script splitter, so the
+			// block runs under another terminator.
+			_builder.AppendLine("set term ^ ;");
 			_builder.AppendLine("execute block");
 			_builder.AppendLine("as");
 			_builder.AppendLine("begin");
@@ -575,7 +578,8 @@ namespace Velvizo.Adapters.Firebird
 			_builder.AppendLine("';");
 			_builder.AppendLine("end");
 			_builder.AppendLine("end");
-			_builder.AppendLine(";");
+			_builder.AppendLine("^");
+			_builder.AppendLine("set term ; ^");
 			
 			_map.RemoveForeignKey(tableId, fkId);
 		}
@@ -592,9 +596,9 @@ namespace Velvizo.Adapters.Firebird
 			_builder.Append(@"alter table ");
 			_builder.Append(tableFullName);
 			_builder.AppendLine();
-			_builder.Append(@"drop ");
+			_builder.Append(@"drop """);
 			_builder.Append(fieldName);
-			_builder.AppendLine(";");
+			_builder.AppendLine(@""";");
 		}
 
         private void DropFieldMappings(long tableId, int fieldId)
@@ -637,7 +641,7 @@ namespace Velvizo.Adapters.Firebird
 		                         string tableFullName, string oldName, string newName)
 		{
 			_builder.AppendLine(string.Format(CultureInfo.InvariantCulture,
-				@"alter table {0} alter column {1} to {2};", 
+				@"alter table {0} alter column ""{1}"" to ""{2}"";", 
 			                      tableFullName, oldName, newName));
 			_map.RenameField(tableId, fieldId, newName);
 		}
@@ -659,6 +663,7 @@ namespace Velvizo.Adapters.Firebird
 			// nulls are barred, the default is set before the check is added.
 			if (fieldSpecs.AllowNulls && !oldSpecs.AllowNulls)
 			{
+				_builder.AppendLine(string.Format(CultureInfo.InvariantCulture, @"alter table {0} alter ""{1}"" drop not null;", tableFullName, fieldSpecs.Name));
 				DropDefaultConstraint(tableFullName, fieldSpecs.Name);
 				DropNotNullConstraint(tableId, tableFullName, fieldSpecs);
 				
@@ -675,7 +680,7 @@ namespace Velvizo.Adapters.Firebird
 		private void DropDefaultConstraint(string tableFullName, string name)
 		{
 			string statement = string.Format(CultureInfo.InvariantCulture,
-			                                 @"alter table {0} alter {1} drop default;", 
+			                                 @"alter table {0} alter ""{1}"" drop default;", 
 			                                 tableFullName, name);
 			_builder.AppendLine(statement);
 		}
@@ -683,7 +688,7 @@ namespace Velvizo.Adapters.Firebird
 		private void AddDefaultConstraint(string tableFullName, IFieldSpecs fieldSpecs)
 		{
 			string statement = string.Format(CultureInfo.InvariantCulture,
-			                                 @"alter table {0} alter {1} set default {2};", 
+			                                 @"alter table {0} alter ""{1}"" set default {2};", 
 			                                 tableFullName, fieldSpecs.Name,
 			                                 DataTypeDefault(fieldSpecs.DataType));
 			_builder.AppendLine(statement);
@@ -693,7 +698,7 @@ namespace Velvizo.Adapters.Firebird
 		{
 			string constraintName = GetNameConstraintNotNull(tableId, fieldSpecs.Id);
 			string statement = string.Format(CultureInfo.InvariantCulture,
-			                                 @"alter table {0} add constraint {1} check ({2} is not null);", 
+			                                 @"alter table {0} add constraint {1} check (""{2}"" is not null);", 
 			                                 tableFullName, constraintName,
 			                                 fieldSpecs.Name);
 			_builder.AppendLine(statement);
@@ -726,6 +731,13 @@ namespace Velvizo.Adapters.Firebird
 		
 		public void CreatePrimaryKey(ITableSpecs tableSpecs, IPrimaryKeySpecs newSpecs)
 		{
+			// Firebird takes a primary key only over columns declared not null, and an existing
+			// column's not-null rule is a check constraint.
+			foreach (IIndexPositionSpecs position in newSpecs.Positions)
+			{
+				_builder.AppendLine(string.Format(CultureInfo.InvariantCulture, @"alter table {0} alter ""{1}"" set not null;",
+					FireTable.Firename(tableSpecs), tableSpecs.Fields[position.FieldId].Name));
+			}
 			_builder.Append(@"alter table ");
 			_builder.Append(FireTable.Firename(tableSpecs));
 			_builder.AppendLine(); 
@@ -756,9 +768,9 @@ namespace Velvizo.Adapters.Firebird
 			_builder.Append(@"alter table ");
 			_builder.Append(tableFullName);
 			_builder.AppendLine();
-			_builder.Append(@"alter ");
+			_builder.Append(@"alter """);
 			_builder.Append(fieldSpecs.Name);
-			_builder.Append(@" ");
+			_builder.Append(@""" ");
 			string typeName = FieldTypeName(fieldSpecs);
 			_builder.Append(@" type ");
 			_builder.Append(typeName);

@@ -136,9 +136,12 @@ namespace Velvizo.Adapters.Firebird
 
         public void MoveTable(long tableId, long newPackageId)
         {
-            // Only the preview records the new package; cached full specs keep their old
-            // PackageId.
+            // Cached full specs move too, as RenameTable renames them.
             _tablesPreview[tableId].PackageId = newPackageId;
+            if (_tables.ContainsKey(tableId))
+            {
+                _tables[tableId].PackageId = newPackageId;
+            }
         }
 
         public void RenamePackage(long packageId, string newName)

@@ -123,6 +123,7 @@ namespace Velvizo.Tests.P008_Velvizo
 
         [Theory]
         [InlineData(DatabaseAdapterType.MemoryDB)]
+        [InlineData(DatabaseAdapterType.Firebird)]
         public void CalculatorFindsEveryKindOfChange(DatabaseAdapterType type)
         {
             IConnection cnx = Before(type, "p008calc");
@@ -138,6 +139,7 @@ namespace Velvizo.Tests.P008_Velvizo
 
         [Theory]
         [InlineData(DatabaseAdapterType.MemoryDB)]
+        [InlineData(DatabaseAdapterType.Firebird)]
         public void EngineOrdersAndRunsTheStepsKeepingTheRows(DatabaseAdapterType type)
         {
             IConnection cnx = Before(type, "p008run");
