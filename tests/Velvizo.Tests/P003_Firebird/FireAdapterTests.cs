@@ -3,30 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Velvizo.Adapters.Firebird;
-using Velvizo.CommonUI;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;
 using Velvizo.Database.Structure;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Windows;
 using Xunit;
 
 namespace Velvizo.Tests.P003_Firebird
 {
-    /// <summary>The node of 002 is not built yet; no tested path reaches it.</summary>
-    internal sealed class NoNode : ICommonNode
-    {
-        public void GrantFileAccess(string user, string path) => throw new NotSupportedException();
-        public bool HasRegistry => false;
-        public IEnumerable<string> GetRegistryValueNames(string key) => throw new NotSupportedException();
-        public IEnumerable<string> GetRegistrySubKeys(string key) => throw new NotSupportedException();
-        public object GetRegistryValue(string key, string item) => throw new NotSupportedException();
-        public IEnumerable<string> GetFileProcesses(string path) => throw new NotSupportedException();
-    }
-
     /// <summary>Each test makes its own database file (embedded Firebird) and drops it.</summary>
     public class FireAdapterTests : IDisposable
     {
-        private readonly IAdapter _adapter = FireFactory.CreateAdapter(new NoNode());
+        private readonly IAdapter _adapter = FireFactory.CreateAdapter(new WinPlatform());
         private readonly string _name = "vt_" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public void Dispose()
@@ -110,7 +99,7 @@ namespace Velvizo.Tests.P003_Firebird
             }
             ITableSpecs bill = target.Specs.Tables[20];
             bill.Name = "Bill";
-            IAdapter fresh = FireFactory.CreateAdapter(new NoNode());
+            IAdapter fresh = FireFactory.CreateAdapter(new WinPlatform());
             using (IConnection cnx = fresh.OpenDatabase(_name))
             {
                 Assert.Equal("Sales", cnx.PackageNames[1]);

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Configuration;
 using Npgsql;
 using Velvizo.Adapters.PostgreSql;
-using Velvizo.CommonUI;
 using Velvizo.Database.Interfaces;
 using Velvizo.Database.Operation;
 using Velvizo.Database.Structure;
 using Velvizo.Extensibility.Operation;
+using Velvizo.Windows;
 using Xunit;
 
 namespace Velvizo.Tests.P004_PostgreSql
@@ -21,20 +21,9 @@ namespace Velvizo.Tests.P004_PostgreSql
         static readonly string User = ConfigurationManager.AppSettings["PostgresUser"];
         static readonly string Password = ConfigurationManager.AppSettings["PostgresPassword"];
 
-        /// <summary>The platform's node, which no part implements yet; the adapter only asks for the registry.</summary>
-        internal sealed class TestNode : ICommonNode
-        {
-            public bool HasRegistry => false;
-            public void GrantFileAccess(string user, string path) => throw new NotSupportedException();
-            public IEnumerable<string> GetRegistryValueNames(string key) => throw new NotSupportedException();
-            public IEnumerable<string> GetRegistrySubKeys(string key) => throw new NotSupportedException();
-            public object GetRegistryValue(string key, string item) => throw new NotSupportedException();
-            public IEnumerable<string> GetFileProcesses(string path) => throw new NotSupportedException();
-        }
-
         static IAdapter NewAdapter(string user = null, string password = null)
         {
-            IAdapter adapter = PostgresFactory.CreateAdapter(new TestNode());
+            IAdapter adapter = PostgresFactory.CreateAdapter(new WinPlatform());
             adapter.SetConnectionData(Server, false, user ?? User, password ?? Password);
             return adapter;
         }
@@ -64,7 +53,7 @@ namespace Velvizo.Tests.P004_PostgreSql
         [Fact]
         public void ConnectionNeedsUserAndRightPassword()
         {
-            IAdapter adapter = PostgresFactory.CreateAdapter(new TestNode());
+            IAdapter adapter = PostgresFactory.CreateAdapter(new WinPlatform());
             Assert.Throws<ArgumentException>(() => adapter.SetConnectionData(Server, true, null, null));
             var login = Assert.Throws<PostgresException>(() => NewAdapter(password: Password + "x").CheckDatabase("postgres"));
             Assert.Equal("28P01", login.SqlState);

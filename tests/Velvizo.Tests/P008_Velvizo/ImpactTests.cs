@@ -7,7 +7,7 @@ using Velvizo.Database.Manager;
 using Velvizo.Database.Structure;
 using Velvizo.Extensibility.Operation;
 using Xunit;
-using Node = Velvizo.Tests.P004_PostgreSql.PostgresTests.TestNode;
+using Node = Velvizo.Windows.WinPlatform;
 
 namespace Velvizo.Tests.P008_Velvizo
 {
