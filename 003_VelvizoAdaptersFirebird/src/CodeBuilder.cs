@@ -66,7 +66,7 @@ namespace Velvizo.Adapters.Firebird
 			_builder.AppendLine(" (");
 
 			// Every table gets RS$ID ahead of the user fields.
-			_builder.AppendLine(@"RS$ID integer not null, ");
+			_builder.AppendLine(@"RS$ID integer, ");
 			CreateTableFieldsSql(specs);
 			CreateTablePrimaryKey(specs);
 			if (includeFKs)
@@ -169,8 +169,7 @@ namespace Velvizo.Adapters.Firebird
 		
 		private void CreateTablePrimaryKey(ITableSpecs specs)
 		{
-			// The comma separates the last column from the primary key constraint.
-			_builder.Append(","); // foreign keys are appended foolowing this pk definition
+			// The comma after the last column separates it from the primary key constraint.
 			AddPrimaryKey(specs, specs.PrimaryKey);
 		}
 
@@ -232,7 +231,6 @@ namespace Velvizo.Adapters.Firebird
         private void CreateTableForeignKey(ITableSpecs specs, 
                                       IForeignKeySpecs foreignSpecs, ITableSpecs tableToSpecs)
         {
-            _builder.AppendLine(",");
             // foreign keys follow primary key so we can simply add constraint to table builder
             _builder.Append(",");
             AddForeignKey(specs, foreignSpecs, tableToSpecs);
