@@ -73,17 +73,17 @@ namespace Velvizo.ModelerEngine.Transport
 
             _builder.AddTable(packageId, _t.SD_Parameter, 1L);
 
-            _builder.AddField(packageId, 1, _t.SD_AdaptersMdb_AdapterId, DBDataTypes.DBTypeNumeric, 8, 0, false, true, 1001);
+            _builder.AddField(packageId, 1, _t.SD_EnvironmentId, DBDataTypes.DBTypeNumeric, 8, 0, false, true, 1001);
             _builder.AddField(packageId, 2, _t.SD_AdaptersMdb_AdapterType, DBDataTypes.DBTypeString, MaxLenNames, 0, false);
             // Field 3 holds the owning solution's id and field 4 the adapter id; both are targets
             // of the foreign keys below.
             _builder.AddField(packageId, 3, _t.SD_CategoryId, DBDataTypes.DBTypeNumeric, 8, 0, false);
             _builder.AddField(packageId, 4, _t.SD_AdaptersMdb_AdapterId, DBDataTypes.DBTypeNumeric, 2, 0, false);
             _builder.AddField(packageId, 5, _t.SD_CommonUserId, DBDataTypes.DBTypeString, 100, 0, false);
-            _builder.AddField(packageId, 6, _t.SD_CreationDateAndTime, DBDataTypes.DBTypeInstant, 0, 0, false);
+            _builder.AddField(packageId, 6, _t.SD_CreationDateAndTime, DBDataTypes.DBTypeBool, 0, 0, false);
             _builder.AddField(packageId, 7, _t.Generic_Name, DBDataTypes.DBTypeString, 50, 0, false);
             _builder.AddField(packageId, 8, _t.Generic_Description, DBDataTypes.DBTypeString, 500, 0, false);
-            _builder.AddField(packageId, 9, _t.Generic_SourceTime, DBDataTypes.DBTypeNumeric, 0, 0, false);
+            _builder.AddField(packageId, 9, _t.Generic_SourceTime, DBDataTypes.DBTypeInstant, 0, 0, false);
 
             _builder.AddPrimaryKeyPosition(packageId, 1);
 
@@ -131,9 +131,7 @@ namespace Velvizo.ModelerEngine.Transport
 
         /// <summary>
         /// Environment(): 1 id, 2 name, 3 solution id, 4 adapter id, 5 server (100 characters),
-        /// 7 user (50) and 8 password (500, encrypted); 6 is the integrated-login flag that
-        /// EnvironmentRecord and ModifyEnvironment read and write, though Environment() declares
-        /// it a DateTime.
+        /// 6 the integrated-login flag, 7 user (50) and 8 password (500, encrypted).
         /// </summary>
         public enum EnvironmentTableFields
         {
@@ -148,8 +146,7 @@ namespace Velvizo.ModelerEngine.Transport
         }
 
         /// <summary>
-        /// Environment(): 1 id; 9, the source time (declared Real), is the time of the last
-        /// impact.
+        /// Environment(): 1 id; 9, the source time, is the time of the last impact.
         /// </summary>
         public static class EnvironmentFields
         {
@@ -157,9 +154,6 @@ namespace Velvizo.ModelerEngine.Transport
             public const int LastImpact = 9;
         }
 
-        public const string PostgreSQLAdapterDatabaseName = "PostgreSQL";
-        public const string MariaDBAdapterDatabaseName = "MariaDB";
-        public const string MySQLAdapterDatabaseName = "MySQL";
 
         /// <summary>
         /// Names of the master package, its tables, fields and indexes.
@@ -169,6 +163,7 @@ namespace Velvizo.ModelerEngine.Transport
             public const string Engine_MasterDatabasePackageName = "Master";
             public const string SD_Table = "Table";
             public const string SD_AdaptersMdb_AdapterId = "AdapterId";
+            public const string SD_EnvironmentId = "EnvironmentId";
             public const string SD_AdaptersMdb_AdapterType = "AdapterType";
             public const string SD_Category = "Category";
             public const string SD_UniqueName = "UniqueName";

@@ -87,6 +87,8 @@ namespace Velvizo.ModelerEngine.Commands.Forms
         FormId = objectId,
         BodyOuterHtml = FormRecord.DefaultBodyOuterHtml,
         SourceCode = "",
+        Title = "",
+        Favicon = "",
       };
 
       record.SaveNewRecord(tx);

@@ -201,9 +201,9 @@ public sealed class CreateEnvironment : ICommand
             { (int)MasterDbBuilder.EnvironmentTableFields.Name, Request.Name },
             { (int)MasterDbBuilder.EnvironmentTableFields.SolutionId, Request.SolutionId },
             { (int)MasterDbBuilder.EnvironmentTableFields.AdapterId, (int)Request.AdapterId },
-            { (int)MasterDbBuilder.EnvironmentTableFields.ServerName, Request.ServerName },
+            { (int)MasterDbBuilder.EnvironmentTableFields.ServerName, Request.ServerName ?? "" },
             { (int)MasterDbBuilder.EnvironmentTableFields.Integrated, Request.Integrated },
-            { (int)MasterDbBuilder.EnvironmentTableFields.UserName, Request.UserName },
+            { (int)MasterDbBuilder.EnvironmentTableFields.UserName, Request.UserName ?? "" },
             { (int)MasterDbBuilder.EnvironmentTableFields.Password, password },
         };
         var tableId = MasterDbBuilder.GetTableId(MasterDbBuilder.TablesEnum.Environment);

@@ -264,10 +264,10 @@ namespace Velvizo.ModelerEngine.Commands.Master
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void FillData(ITransaction tx)
     {
-      // Adapter ids 1 to 3 are fixed values written as field 1.
-      InsertAdapter(tx, 1, MasterDbBuilder.PostgreSQLAdapterDatabaseName);
-      InsertAdapter(tx, 2, MasterDbBuilder.MariaDBAdapterDatabaseName);
-      InsertAdapter(tx, 3, MasterDbBuilder.MySQLAdapterDatabaseName);
+      // Adapter ids 1 to 3 are the DatabaseAdapterType values, written as field 1.
+      InsertAdapter(tx, 1, GetAdapterName(_node, DatabaseAdapterType.SqlServer));
+      InsertAdapter(tx, 2, GetAdapterName(_node, DatabaseAdapterType.PostgreSQL));
+      InsertAdapter(tx, 3, GetAdapterName(_node, DatabaseAdapterType.Firebird));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -169,7 +169,7 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                 curEnv.Specs.AddEqualCondition (MasterDbBuilder.EnvironmentFields.EnvironmentId, environmentId);
                 curEnv.Open ();
                 if (curEnv.Next ()) {
-                    curEnv.Read (MasterDbBuilder.EnvironmentFields.LastImpact, out result);
+                    curEnv.Read (1, out result);
                     return result;
                 }
                 // An environment row with no record yields this fixed early date, so every
