@@ -25,9 +25,14 @@ namespace Velvizo.Example
             if (!response.Success) System.Environment.Exit(1);
         }
 
+        // Arguments: [name] [port] [--host]; by default the solution "Shop", its master database
+        // "ShopMaster", and the site on http://127.0.0.1:8090/.
         static void Main(string[] args)
         {
+            bool inProcess = Array.IndexOf(args, "--host") >= 0;
+            args = Array.FindAll(args, a => a != "--host");
             string name = args.Length > 0 ? args[0] : "Shop";
+            int port = args.Length > 1 ? int.Parse(args[1]) : 8090;
             var node = new WinPlatform();
 
             var info = new SetupInfo { MasterDbType = DatabaseAdapterType.Firebird, ServerName = "", MasterDbName = name + "Master" };
@@ -110,10 +115,10 @@ namespace Velvizo.Example
             // The service's host (mono-service, see the README) publishes the environment's main
             // form; with "--host" the example hosts it in this process instead.
             VelvizoHost host = null;
-            if (Array.IndexOf(args, "--host") >= 0) { host = new VelvizoHost(node); host.Open(); }
+            if (inProcess) { host = new VelvizoHost(node); host.Open(); }
             var site = SiteRecord.CreateEmptyRecord();
             site.Bucket.Address = "127.0.0.1";
-            site.Bucket.Port = 8090;
+            site.Bucket.Port = port;
             site.Environment.ServerType = DatabaseAdapterType.Firebird;
             site.Environment.DatabaseName = environments.Response.Environments[0].Name;
             site.MainForm.PackageName = "Main";
@@ -121,9 +126,15 @@ namespace Velvizo.Example
             IHostProxy proxy = node.CreateHostProxy();
             proxy.AddBucket(site);
             proxy.Start(site.GetPrefix());
+            Console.WriteLine("GET " + site.GetPrefix());
             Console.WriteLine(new WebClient().DownloadString(site.GetPrefix()));
             host?.Close();
-            Console.WriteLine("done");
+
+            // The Firebird client pools connections, and under Mono a pooled connection left at
+            // exit can hang the process: the example's databases are released before it ends.
+            var firebird = DatabaseManager.CreateAdapter(node, DatabaseAdapterType.Firebird);
+            foreach (string database in new[] { info.MasterDbName, name, site.Environment.DatabaseName })
+                firebird.ClearConnectionPool(database);
         }
     }
 }
