@@ -65,8 +65,8 @@ namespace Velvizo.ModelerEngine.Commands.Images
     private bool ParseDescriptor(string identifier, out Descriptor descriptor)
     {
       // Dashes and slashes are both turned into dots, so "a-b/c" and "a.b.c" resolve alike. The
-      // "#." prefix is added before parsing.
-      return Descriptor.TryParse("#." + identifier.Replace('-', '.').Replace('/', '.'), out descriptor);
+      // "$$" prefix is added before parsing, so the first name is the package.
+      return Descriptor.TryParse("$$" + identifier.Replace('-', '.').Replace('/', '.'), out descriptor);
     }
     private bool GetLibrary(IConnection db, long packageId, string name, out long libraryId)
     {
