@@ -1,7 +1,12 @@
 using System.Linq;
 using Velvizo.CommonUI.Reference;
 using Velvizo.Execution.Compiling.Deployment.Common;
+using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Commands.Styles;
+using Velvizo.ModelerEngine.Designers.DataEntry;
+using Velvizo.ModelerEngine.Designers.Main;
+using Velvizo.ModelerEngine.Solution;
+using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Front;
 using Velvizo.ModelerEngine.Modules;
@@ -32,7 +37,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             return _f.Run(p).Response.PackageId;
         }
 
-        static void In(Velvizo.ModelerEngine.Solution.CreateObjectRequest info, long package, string name)
+        static void In(CreateObjectRequest info, long package, string name)
         {
             info.Name = name;
             info.ParentId = package;
@@ -49,7 +54,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             long form = _f.Run(create).Response.FormId;
             var again = C.CreateForm();
             In(again.Request.ObjectInfo, package, "Page");
-            Assert.Equal(Velvizo.ModelerEngine.Solution.CreateObjectRequest.NameTaken, Refused(again));
+            Assert.Equal(CreateObjectRequest.NameTaken, Refused(again));
 
             const string body = "<body><p id=\"msg\">String</p><button id=\"go\">Go</button></body>";
             const string code = "var n;\nevent onLoad() { n = 1; }\nevent go.OnClick(sender, args) { msg.text = \"hi\"; }";
@@ -93,6 +98,45 @@ namespace Velvizo.Tests.P011_ModelerEngine
 
             var mains = _f.Run(C.ListMainPrograms()).Response.Results;
             Assert.Contains(mains, r => r.ObjectId == form && r.ObjectName == "Page" && r.PackageName == "Fsi");
+        }
+
+        // The IDE's wizard: its builder runs DataEntryBuilder on the context DesignFactory gives it.
+        sealed class Wizard : IObjectBuilder, IDesignFactoryClient
+        {
+            public long Package, Table;
+            public string BuilderName => "Data entry";
+            public string BuilderDescription => "";
+            public long GetCurrentPackageId() => Package;
+            public long Run(IObjectBuildContext context)
+            {
+                var parameters = new DataEntryParameters { Confirmed = true, BaseTableId = Table };
+                parameters.Sequence.Add(new FieldEntry { FieldNbr = 1, Name = "Id" });
+                parameters.Sequence.Add(new FieldEntry { FieldNbr = 2, Name = "Name" });
+                return new DataEntryBuilder(context, parameters).Run();
+            }
+        }
+
+        [Fact]
+        public void DataEntryWizardBuildsAFormThatCompiles()
+        {
+            var wizard = new Wizard { Package = Package("Wsi") };
+            var table = C.CreateTable();
+            table.BlankValues();
+            new TableInfoBuilder(table.Request.TableInfo).AddFieldSelf(2, "Name", DBDataTypes.DBTypeString, 30, 0);
+            In(table.Request.ObjectInfo, wizard.Package, "Client");
+            wizard.Table = _f.Run(table).Response.TableId;
+
+            var record = new ObjectRecord { PackageId = wizard.Package, Name = "ClientEntry", Description = "" };
+            var factory = new DesignFactory(wizard, _f.Service);
+            factory.BuildError += (s, e) => Assert.Fail(e.Title + ": " + e.Message);
+            long form = factory.Run(wizard, record);
+            var load = C.LoadForm();
+            load.Request.FormId = form;
+            var style = Assert.Single(_f.Run(load).Response.Styles);
+            Assert.Equal(DataEntryBuilder.StyleName, style.StyleName);
+            var errors = C.GetFormErrors();
+            errors.Request.FormId = form;
+            Assert.Empty(_f.Run(errors).Response.Messages.Select(m => m.ToString()));
         }
 
         [Fact]

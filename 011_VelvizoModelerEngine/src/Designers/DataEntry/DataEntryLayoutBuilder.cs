@@ -163,7 +163,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         {
             // The button id comes from the namer, not from the BtConfirm constant, so it can
             // differ from that constant when the namer adjusts names.
-            string btId = _namer.GetIdentifier("var", "", "bt_confirm");
+            string btId = _namer.GetIdentifier("var", "", BtConfirm);
             
             _builder.Append(@"<div class=""col-12 centered"">" + "\r\n");
             _builder.Append(@"<button id=""");
@@ -177,7 +177,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         private void ErrorSection()
         {
             // The message span id is likewise generated rather than taken from SpanMessage.
-            string btId = _namer.GetIdentifier("var", "", "span_message");
+            string btId = _namer.GetIdentifier("var", "", SpanMessage);
 
             _builder.Append("<div class=\"resultfield\">");
             _builder.Append("<span class=\"message-item\" id=\"");

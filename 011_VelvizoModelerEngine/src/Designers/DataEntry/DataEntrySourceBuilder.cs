@@ -346,7 +346,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         private void ShowMessages()
         {
             // One Local identifier is used as the text variable in all three message functions.
-            var strParam = _namer.GetIdentifier(ReservedIdentifier.Local, "", "str");
+            var strParam = _namer.GetIdentifier(ReservedIdentifier.Local, "", DataEntryLayoutBuilder.SpanMessage);
 
             _builder.Append(DataEntryTokens.FUNCTION);
             _builder.Append(_showError);

@@ -92,7 +92,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         public const string Entry = "entry";
         // The confirm button: the same name and bucket (ReservedIdentifier.Local) as the button
         // that DataEntryLayoutBuilder draws, so both get the same id.
-        public const string Confirm = "bt_confirm";
+        public const string Confirm = DataEntryLayoutBuilder.BtConfirm;
         public const string SetDefaultValues = "setDefaultValues";
         public const string LoadData = "loadData";
         public const string ConfirmInsert = "confirmInsert";

@@ -37,13 +37,13 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
 
             _context.Source.Indent(1);
             sb.Append(_elementId);
-            sb.Append(".maxLength = ");
-            // The maximum length is read at run time from a property of the table identifier named
-            // after the field, rather than written into the script as a constant.
+            sb.Append(".maxlength = $Core.fieldlength(");
+            // The maximum length is the field's, which the compiler reads from the table named
+            // here.
             sb.Append(_context.Source.TableIdentifier);
             sb.Append('.');
             sb.Append(_field.Name);
-            sb.AppendLine(";");
+            sb.AppendLine(");");
         }
 
         public void Draw()
@@ -100,7 +100,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
             sb.Append(_field.Name);
             sb.Append(" = ");
             sb.Append(_elementId);
-            sb.Append(".value;");
+            sb.Append(".value");
             // Registering the field here is what makes NeedSave return false for it on later
             // checks.
             _context.RegisterSavedField(_field.FieldNbr);

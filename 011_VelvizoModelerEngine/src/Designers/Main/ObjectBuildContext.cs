@@ -88,6 +88,8 @@ internal sealed class ObjectBuildContext : IObjectBuildContext {
         command.Request.SkipObjectInfo = true;
         command.Request.BodyOuterHtml = specs.BodyOuterHtml;
         command.Request.Code = specs.Source;
+        command.Request.Title = "";
+        command.Request.Favicon = "";
         foreach (long value in specs.StyleIds) {
             command.Request.Styles.Add(value);
         }
