@@ -66,7 +66,7 @@ namespace Velvizo.Adapters.Firebird
 			_builder.AppendLine(" (");
 
 			// Every table gets RS$ID ahead of the user fields.
-			_builder.AppendLine(@"RS$ID integer, ");
+			_builder.AppendLine(@"RS$ID integer default 0 not null, ");
 			CreateTableFieldsSql(specs);
 			CreateTablePrimaryKey(specs);
 			if (includeFKs)
@@ -169,7 +169,7 @@ namespace Velvizo.Adapters.Firebird
 		
 		private void CreateTablePrimaryKey(ITableSpecs specs)
 		{
-			// The comma after the last column separates it from the primary key constraint.
+			// The last column's trailing comma separates it from the primary key constraint.
 			AddPrimaryKey(specs, specs.PrimaryKey);
 		}
 
@@ -231,8 +231,8 @@ namespace Velvizo.Adapters.Firebird
         private void CreateTableForeignKey(ITableSpecs specs, 
                                       IForeignKeySpecs foreignSpecs, ITableSpecs tableToSpecs)
         {
+            _builder.AppendLine(",");
             // foreign keys follow primary key so we can simply add constraint to table builder
-            _builder.Append(",");
             AddForeignKey(specs, foreignSpecs, tableToSpecs);
         }
         
@@ -532,9 +532,9 @@ namespace Velvizo.Adapters.Firebird
             _builder.Append(FireTable.Firename(tableSpecs));
 		   	_builder.AppendLine(); 
 		   	
-		   	_builder.Append("add "); 
+		   	_builder.Append("add \""); 
 		   	_builder.Append(fieldSpecs.Name);
-			_builder.Append(@" ");
+			_builder.Append("\" ");
 		   	AddFieldDefinition(tableSpecs.Id,  fieldSpecs, "add ");
 			_builder.AppendLine(";"); 
 			
