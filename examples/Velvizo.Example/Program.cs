@@ -129,12 +129,6 @@ namespace Velvizo.Example
             Console.WriteLine("GET " + site.GetPrefix());
             Console.WriteLine(new WebClient().DownloadString(site.GetPrefix()));
             host?.Close();
-
-            // The Firebird client pools connections, and under Mono a pooled connection left at
-            // exit can hang the process: the example's databases are released before it ends.
-            var firebird = DatabaseManager.CreateAdapter(node, DatabaseAdapterType.Firebird);
-            foreach (string database in new[] { info.MasterDbName, name, site.Environment.DatabaseName })
-                firebird.ClearConnectionPool(database);
         }
     }
 }

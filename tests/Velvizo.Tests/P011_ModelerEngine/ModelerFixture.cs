@@ -24,6 +24,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
         public readonly IService Service;
         public readonly long SolutionId;
         public readonly long EnvironmentId;
+        public readonly string EnvironmentName;
         public string MasterName => Prefix + "m";
         public string SolutionName => Prefix + "s";
         readonly string _oldData = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
@@ -48,6 +49,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             list.Request.SolutionId = SolutionId;
             Run(list);
             EnvironmentId = list.Response.Environments[0].Id;
+            EnvironmentName = list.Response.Environments[0].Name;
             Assert.True(Service.LoginSolution(SolutionId, out error), error);
         }
 
@@ -59,8 +61,16 @@ namespace Velvizo.Tests.P011_ModelerEngine
             return command;
         }
 
-        // The Firebird client pools connections; under Mono a pooled connection left at exit can
-        // hang the process, so the databases are dropped (which clears their pools).
+        // Runs a command that must refuse its input, and gives its message.
+        public string Refused(ICommand command)
+        {
+            Service.ExecuteDebug(command);
+            Assert.False(command.GetResponse().Success);
+            return command.GetResponse().UserErrorMessage;
+        }
+
+        public bool DatabaseExists(string name) => DatabaseManager.CreateAdapter(Node, DatabaseAdapterType.Firebird).CheckDatabase(name);
+
         public void Dispose()
         {
             Service.Dispose();
