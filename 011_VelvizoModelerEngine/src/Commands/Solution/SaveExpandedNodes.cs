@@ -62,8 +62,8 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 					// The selection key is stored as given, with no conversion; a null key is
 					// passed on unchanged.
 					this.SavePreference(iTransaction, UserPreferenceType.SelectedNode, Request.SelectionKey);
-					// Success is never set, so the response reports false even after a commit.
 					iTransaction.Commit();
+					Response.Success = true;
 				}
 			}
 		}

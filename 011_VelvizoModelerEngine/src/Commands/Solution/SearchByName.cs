@@ -111,7 +111,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
         // The text is upper-cased with the invariant culture and a trailing % is added, so "ord"
         // becomes "ORD%"; a null SearchText becomes "%".
         string pattern = (Request.SearchText ?? "").ToUpperInvariant() + "%";
-        cursor.Specs.AddCondition(9, DbOperation.CursorConditionOperator.Contains, pattern);
+        cursor.Specs.AddCondition(9, DbOperation.CursorConditionOperator.Like, pattern);
       }//if-else
 
       // The package name is read through the Package foreign key, so it arrives as the fifth
