@@ -162,10 +162,11 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Equal("Tools", selected.Folders.Single().ObjectName);
 
             var across = Cmd.MoveObject();
-            across.Request.ObjectId = m;
+            across.Request.ObjectId = folder; // with the module inside
             across.Request.TargetType = ContainerType.Package;
             across.Request.TargetId = q;
             _f.Run(across);
+            Assert.Equal(q, _f.Run(info).Response.ObjectRecord.PackageId);
             var dropOne = Cmd.DropObject();
             dropOne.Request.ObjectId = m;
             _f.Run(dropOne);

@@ -85,9 +85,14 @@ namespace Velvizo.Tests.P011_ModelerEngine
         public void TablesWithForeignKeysAndRecompiledDependents()
         {
             long p = Package("Orders");
+            var code = Cmd.CreateDomain();
+            code.BlankValues();
+            Place(code.Request.ObjectInfo, "Code", p);
+            long domain = _f.Run(code).Response.DomainId;
             var customers = Cmd.CreateTable();
             customers.BlankValues();
             new TableInfoBuilder(customers.Request.TableInfo).AddFieldSelf(2, "Name", DBDataTypes.DBTypeString, 30, 0);
+            new TableInfoBuilder(customers.Request.TableInfo).AddFieldDomain(3, "Code", domain, true, false, 0);
             Place(customers.Request.ObjectInfo, "Customers", p);
             long c = _f.Run(customers).Response.TableId;
             var again = Cmd.CreateTable();
@@ -128,6 +133,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             var info = Cmd.GetObjectInfo();
             info.Request.ObjectId = c;
             var table = _f.Run(info).Response.TableInfo;
+            Assert.Equal(new object[] { "Code", 30 }, new object[] { table.Fields[3].DomainName, table.Fields[3].DomainFieldDefinition.MaxLen });
             table.Fields[2].Name = "FullName";
             var modify = Cmd.ModifyTable();
             modify.Request.ObjectInfo.Id = c;
@@ -137,6 +143,8 @@ namespace Velvizo.Tests.P011_ModelerEngine
             _f.Run(modify);
             compile = _f.Run(Cmd.Compile());
             Assert.Contains(compile.Response.Messages, e => e.ObjectId == m); // r.Name is gone
+            drop.Request.ObjectId = m; // leaves no errors to the other tests' compiles
+            _f.Run(drop);
         }
 
         [Fact]
