@@ -114,6 +114,8 @@ namespace Velvizo.Tests.P011_ModelerEngine
             free.Request.ObjectInfo.ParentType = ContainerType.Package;
             free.Request.ObjectInfo.ParentId = q;
             _f.Run(free);
+            free.Request.ObjectInfo.Name = "Core"; // a library's name
+            Refused(free);
 
             var move = Cmd.MoveObject();
             move.Request.ObjectId = m;
