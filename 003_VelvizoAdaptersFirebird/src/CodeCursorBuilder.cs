@@ -132,10 +132,11 @@ namespace Velvizo.Adapters.Firebird
             _builder.Append('.');
             _builder.Append('"');
             _builder.Append(fieldName);
-            _builder.Append("\" AS ");
+            _builder.Append("\" AS \"");
             // Aliases must be unique across joined tables, so they combine view name and field id.
             // For example, field 3 of view BASE becomes BASE_3.
             _builder.Append(GetColumnName(view.ViewName, fieldId));
+            _builder.Append('"');
             return hasFirst;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

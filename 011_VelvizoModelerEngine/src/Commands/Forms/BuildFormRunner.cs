@@ -82,10 +82,10 @@ namespace Velvizo.ModelerEngine.Commands.Forms {
 			cursor.Open();
 			// Throws rather than returning false when the compile id is absent, so Execute does
 			// not turn this case into UserErrorMessage.
-			CommonTools.CursorNextRequired(cursor, "El compilado configurado con id {1} no se pudo encontrar en la solución.", compileId);
-			cursor.Read((int) SolutionCompiledTable.DateModified, out DateTime dateModified);
-			cursor.Read((int) SolutionCompiledTable.HasErrors, out bool hasErrors);
-			cursor.Read((int) SolutionCompiledTable.Main, out bool main);
+			CommonTools.CursorNextRequired(cursor, "El compilado configurado con id {0} no se pudo encontrar en la solución.", compileId);
+			cursor.Read(1, out DateTime dateModified);
+			cursor.Read(2, out bool hasErrors);
+			cursor.Read(3, out bool main);
 			return new CompileRecord(compileId, dateModified) {
 				HasErrors = hasErrors,
 				Main = main,
@@ -107,6 +107,9 @@ namespace Velvizo.ModelerEngine.Commands.Forms {
 			// before _system is handed to the Runner.
 			BuildStubSystem(db, adapter);
 			ObjectRecord main = ObjectRecord.LoadFromSolution(db, Request.MainObjectId);
+			// The node picks a free port; the launcher's own server then listens on that prefix,
+			// which also starts the launch address.
+			Request.Node.CreateRandomPortServer(out string prefix).Dispose();
 			Runner runner = new Runner(new RunnerParameters() {
 				Node = Request.Node,
 				EnvironmentAdapter = adapter,
@@ -117,8 +120,8 @@ namespace Velvizo.ModelerEngine.Commands.Forms {
 				ObjectName = main.Name,
 				PackageId = main.PackageId,
 				PackageName = main.PackageName,
-				BaseURL = "",
-				Prefix = "",
+				BaseURL = prefix,
+				Prefix = prefix,
 				Delay = Request.Delay,
 				DebugMode = true,
 			});
@@ -172,7 +175,7 @@ namespace Velvizo.ModelerEngine.Commands.Forms {
 				while(cursor.Next()) {
 					// Read as int although ids are long elsewhere; it widens implicitly for the
 					// set.
-					cursor.Read((int) SolutionDependencyTable.DependsCompileId, out int dependencyId);
+					cursor.Read(1, out int dependencyId);
 					// The resolved set keeps shared or cyclic dependencies from being queued
 					// twice. For example, A→B, A→C, B→C yields {A, B, C}, with C queried once.
 					if(!resolved.Contains(dependencyId)) {

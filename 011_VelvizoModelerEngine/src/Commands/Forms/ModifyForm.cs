@@ -181,7 +181,7 @@ namespace Velvizo.ModelerEngine.Commands.Forms
         }
         private string TrimBodyHtml(string original)
         {
-            int startAt = original.IndexOf("".GetType().Name);
+            int startAt = original.IndexOf("<body");
             int endAt = original.LastIndexOf("</body>");
             string result = original;
             if (startAt > -1 && endAt > 1)
