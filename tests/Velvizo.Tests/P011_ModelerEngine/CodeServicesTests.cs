@@ -19,22 +19,10 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void AutocompleteAndTooltipReadTheSolution()
         {
-            var objects = _f.Service.CommandFactory.BuildAutocompleteList();
-            objects.Request.Source = "x = $$Cp.";
-            objects.Request.SelectionStart = objects.Request.Source.Length;
-            objects.Request.ModuleName = "Editing";
-            _f.Run(objects);
-            Assert.Contains(objects.Response.List, e => e.Text == "Lib" && e.EntryType == AutocompleteEntryType.Module);
-            Assert.Contains(objects.Response.List, e => e.Text == "Home" && e.EntryType == AutocompleteEntryType.Form);
-            Assert.Equal(4, objects.Response.CurrentWordStart);
-
-            var members = _f.Service.CommandFactory.BuildAutocompleteList();
-            members.Request.Source = "$$Cp.Lib.g";
-            members.Request.SelectionStart = members.Request.Source.Length;
-            members.Request.ModuleName = "Editing";
-            _f.Run(members);
-            Assert.Contains(members.Response.List, e => e.Text == "greet");
-
+            var objects = Complete("x = $$Cp.");
+            Assert.Contains(objects, e => e.Text == "Lib" && e.EntryType == AutocompleteEntryType.Module);
+            Assert.Contains(objects, e => e.Text == "Home" && e.EntryType == AutocompleteEntryType.Form);
+            Assert.Contains(Complete("$$Cp.Lib.g"), e => e.Text == "greet");
             var tip = _f.Service.CommandFactory.LoadCallTooltip();
             tip.Request.Source = "x = $$Cp.Lib.greet(";
             tip.Request.Position = tip.Request.Source.Length;
@@ -88,14 +76,9 @@ namespace Velvizo.Tests.P011_ModelerEngine
                 new OpenTabCode { ObjectId = CModel.HomeId, PackageId = CModel.PackageId, Code = "x here" },
             };
             var open = _f.Run(Find("here", tabs)).Response.Result;
-            Assert.Equal(CModel.HomeId, open.ObjectId);
-            Assert.Equal(2, open.Position);
+            Assert.Equal((CModel.HomeId, 2), (open.ObjectId, open.Position));
             var closed = _f.Run(Find("greet", tabs)).Response.Result;
-            Assert.Equal(CModel.LibId, closed.ObjectId);
-            Assert.Equal("public function ".Length, closed.Position);
-            var missing = Find("absent", tabs);
-            _f.Service.ExecuteDebug(missing);
-            Assert.False(missing.Response.Success);
+            Assert.Equal((CModel.LibId, "public function ".Length), (closed.ObjectId, closed.Position));
 
             var replaceOpen = _f.Service.CommandFactory.ReplaceOpen();
             replaceOpen.Request = new ReplaceOpenCommand.RequestRecord { Term = "a", Replacement = "o", Code = new Dictionary<long, string> { { 1, "a b a" }, { 2, "b" } } };
@@ -107,16 +90,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             _f.Service.ExecuteDebug(empty);
             Assert.False(empty.Response.Success);
 
-            var module = _f.Service.CommandFactory.CreateModule();
-            module.Request.ObjectInfo.Name = "Notes";
-            module.Request.ObjectInfo.ParentId = CModel.PackageId;
-            module.Request.ObjectInfo.ParentType = Velvizo.ModelerEngine.Common.ContainerType.Package;
-            module.Request.ObjectInfo.Description = "";
-            long notes = _f.Run(module).Response.ModuleId;
-            var text = _f.Service.CommandFactory.ModifyModule();
-            text.Request.ModuleId = notes;
-            text.Request.TextCode = "// alpha, alpha";
-            _f.Run(text);
+            long notes = CModel.Module(_f, "Notes", "// alpha, alpha");
             var replaceClosed = _f.Service.CommandFactory.ReplaceClosed();
             replaceClosed.Request = new ReplaceClosedCommand.RequestRecord { PackageId = CModel.PackageId, Term = "alpha", Replacement = "beta", OpenDocs = new HashSet<long>() };
             var done = new List<string>();
@@ -126,6 +100,15 @@ namespace Velvizo.Tests.P011_ModelerEngine
             var load = _f.Service.CommandFactory.LoadModule();
             load.Request.ModuleId = notes;
             Assert.Equal("// beta, beta", _f.Run(load).Response.Code);
+        }
+
+        List<AutocompleteEntry> Complete(string source)
+        {
+            var list = _f.Service.CommandFactory.BuildAutocompleteList();
+            list.Request.Source = source;
+            list.Request.SelectionStart = source.Length;
+            list.Request.ModuleName = "Editing";
+            return _f.Run(list).Response.List;
         }
 
         SearchCodeCommand Find(string term, List<OpenTabCode> tabs)

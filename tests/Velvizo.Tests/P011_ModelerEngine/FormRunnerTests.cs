@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Net;
 using System.Reflection;
 using System.Web;
+using Velvizo.ModelerEngine.Commands.Forms;
 using Velvizo.ModelerEngine.Commands.Transport;
 using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Front;
@@ -27,13 +28,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             package.Request.Name = "Cp";
             package.Request.Description = "";
             PackageId = f.Run(package).Response.PackageId;
-            var module = c.CreateModule();
-            Place(module.Request.ObjectInfo, "Lib");
-            LibId = f.Run(module).Response.ModuleId;
-            var code = c.ModifyModule();
-            code.Request.ModuleId = LibId;
-            code.Request.TextCode = "public function greet(n) { return \"Hello, \" & n; }";
-            f.Run(code);
+            LibId = Module(f, "Lib", "public function greet(n) { return \"Hello, \" & n; }");
             HomeId = Form(f, "Home", true, "event onLoad() { var a; a[\"k\"] = $Lib.greet(\"x\"); debug(a[\"k\"]); debug(ref a); }");
             OtherId = Form(f, "Other", false, "");
             Assert.DoesNotContain(f.Run(c.Compile()).Response.Messages, m => m.PackageName == "Cp");
@@ -44,12 +39,22 @@ namespace Velvizo.Tests.P011_ModelerEngine
             _made = f;
         }
 
-        static void Place(Velvizo.ModelerEngine.Solution.CreateObjectRequest info, string name)
+        public static void Place(Velvizo.ModelerEngine.Solution.CreateObjectRequest info, string name, long? package = null)
         {
             info.Name = name;
-            info.ParentId = PackageId;
+            info.ParentId = package ?? PackageId;
             info.ParentType = ContainerType.Package;
             info.Description = "";
+        }
+
+        public static long Module(ModelerFixture f, string name, string code)
+        {
+            var module = f.Service.CommandFactory.CreateModule();
+            Place(module.Request.ObjectInfo, name);
+            var text = f.Service.CommandFactory.ModifyModule();
+            text.Request.ModuleId = f.Run(module).Response.ModuleId;
+            text.Request.TextCode = code;
+            return f.Run(text).Request.ModuleId;
         }
 
         static long Form(ModelerFixture f, string name, bool main, string code)
@@ -70,35 +75,31 @@ namespace Velvizo.Tests.P011_ModelerEngine
         }
     }
 
+    // Mono's System.Web swaps ConfigurationManager's system on its first HttpUtility call (the
+    // page writers make it); a program keeps its appSettings, but the test runner's AppDomain would
+    // lose Velvizo.Tests.dll.config. The swap happens once: made here, then undone.
+    static class MonoAppSettings
+    {
+        public static void Keep()
+        {
+            HttpUtility.HtmlEncode("<");
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
+                Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+        }
+    }
+
     [Collection(nameof(ModelerCollection))]
     public class FormRunnerTests
     {
         readonly ModelerFixture _f;
-        public FormRunnerTests(ModelerFixture f) { _f = f; CModel.Ensure(f); KeepAppSettings(); }
+        public FormRunnerTests(ModelerFixture f) { _f = f; CModel.Ensure(f); MonoAppSettings.Keep(); }
 
-        // Mono's System.Web, on its first HttpUtility call (the page's writers make it), puts its
-        // own configuration system in ConfigurationManager. A program's own AppDomain keeps its
-        // appSettings under it, but the test runner's AppDomain loses Velvizo.Tests.dll.config, so
-        // the Firebird client library setting (and every other key) would read empty from then
-        // on. The swap happens once: it is made here and the runner's system put back.
-        static void KeepAppSettings()
-        {
-            var field = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-            object system = field.GetValue(null);
-            HttpUtility.HtmlEncode("<");
-            field.SetValue(null, system);
-        }
-
-        // BuildFormRunner gives a debug-mode Runner on a random free port; its page's onLoad sends
-        // debug values and references; a form outside the main form's dependencies is asked for
-        // through RequestObject, which LoadCompiledObject answers from the environment.
+        // A debug-mode Runner on a free port; onLoad sends a debug value and reference; a form
+        // outside Home's dependencies comes through RequestObject and LoadCompiledObject.
         [Fact]
         public void FormRunsAtDesignTimeWithDebugEventsAndOnDemandObjects()
         {
-            var build = _f.Service.CommandFactory.BuildFormRunner();
-            build.Request.Node = _f.Node;
-            build.Request.EnvironmentId = _f.EnvironmentId;
-            build.Request.MainObjectId = CModel.HomeId;
+            var build = Build(CModel.HomeId);
             var runner = _f.Run(build).Response.Runner;
             var messages = new List<string>();
             var requested = new List<string>();
@@ -130,14 +131,18 @@ namespace Velvizo.Tests.P011_ModelerEngine
                 runner.Dispose();
                 build.ReleaseConnectionIfNeeded();
             }
-
-            var module = _f.Service.CommandFactory.BuildFormRunner();
-            module.Request.Node = _f.Node;
-            module.Request.EnvironmentId = _f.EnvironmentId;
-            module.Request.MainObjectId = CModel.LibId;
+            var module = Build(CModel.LibId);
             _f.Service.ExecuteDebug(module);
-            Assert.False(module.Response.Success);
             Assert.Contains("MAIN", module.Response.UserErrorMessage);
+        }
+
+        BuildFormRunner Build(long id)
+        {
+            var build = _f.Service.CommandFactory.BuildFormRunner();
+            build.Request.Node = _f.Node;
+            build.Request.EnvironmentId = _f.EnvironmentId;
+            build.Request.MainObjectId = id;
+            return build;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Velvizo.Database.Manager;
-using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Front;
 using Xunit;
 
@@ -44,10 +43,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
                 package.Request.Description = "";
                 session.ExecuteDebug(package);
                 var folder = session.CommandFactory.CreateFolder();
-                folder.Request.ObjectInfo.Name = "Lib";
-                folder.Request.ObjectInfo.ParentId = package.Response.PackageId;
-                folder.Request.ObjectInfo.ParentType = ContainerType.Package;
-                folder.Request.ObjectInfo.Description = "";
+                CModel.Place(folder.Request.ObjectInfo, "Lib", package.Response.PackageId);
                 session.ExecuteDebug(folder);
                 Assert.True(folder.Response.Success, folder.Response.UserErrorMessage);
 

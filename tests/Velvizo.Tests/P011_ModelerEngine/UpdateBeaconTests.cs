@@ -10,9 +10,8 @@ using Xunit;
 
 namespace Velvizo.Tests.P011_ModelerEngine
 {
-    // App.config's UpdateCheckAddress and BeaconEndpoint point at the listener this test runs on
-    // 127.0.0.1:47613. In the modeler's collection, so the beacon's stored GUID goes to the
-    // fixture's temporary settings folder.
+    // App.config's UpdateCheckAddress and BeaconEndpoint point at this listener; in the modeler's
+    // collection, so the beacon's stored GUID goes to the fixture's temporary settings folder.
     [Collection(nameof(ModelerCollection))]
     public class UpdateBeaconTests
     {
