@@ -632,7 +632,7 @@ namespace Velvizo.Adapters.Firebird
         /// </summary>
         public void CopyBinaries()
         {
-            this._builder.AppendLine("INSERT INTO binaries (id, type, packageId, name, data) " +
+            this._builder.AppendLine("UPDATE OR INSERT INTO binaries (id, type, packageId, name, data) " +
                 "VALUES (@id, @cmplType, @pkgId, @name, @byteCode); ");
         }
 

@@ -2,7 +2,6 @@ using System.Linq;
 using Velvizo.Database.Manager;
 using Velvizo.Extensibility.Operation;
 using Velvizo.ModelerEngine.Commands.Transport;
-using Velvizo.ModelerEngine.Common;
 using Velvizo.ModelerEngine.Tables;
 using Xunit;
 
@@ -18,23 +17,14 @@ namespace Velvizo.Tests.P011_ModelerEngine
         public void DeployCalculatesThenExecutesTheImpact()
         {
             var f = _f.Service.CommandFactory;
-            var package = f.CreatePackage();
-            package.Request.Name = "Deploy";
-            package.Request.Description = "";
-            long packageId = _f.Run(package).Response.PackageId;
+            long packageId = _f.Package("Deploy");
             var table = f.CreateTable();
             table.BlankValues();
             new TableInfoBuilder(table.Request.TableInfo).AddFieldSelf(2, "Item", DBDataTypes.DBTypeString, 30, 0);
-            table.Request.ObjectInfo.Name = "Orders";
-            table.Request.ObjectInfo.ParentId = packageId;
-            table.Request.ObjectInfo.ParentType = ContainerType.Package;
-            table.Request.ObjectInfo.Description = "";
+            CModel.Place(table.Request.ObjectInfo, "Orders", packageId);
             _f.Run(table);
             var module = f.CreateModule();
-            module.Request.ObjectInfo.Name = "Calc";
-            module.Request.ObjectInfo.ParentId = packageId;
-            module.Request.ObjectInfo.ParentType = ContainerType.Package;
-            module.Request.ObjectInfo.Description = "";
+            CModel.Place(module.Request.ObjectInfo, "Calc", packageId);
             _f.Run(module);
 
             var adapter = DatabaseManager.CreateAdapter(_f.Node, DatabaseAdapterType.Firebird);

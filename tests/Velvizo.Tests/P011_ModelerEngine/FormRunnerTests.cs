@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Net;
-using System.Reflection;
-using System.Web;
 using Velvizo.ModelerEngine.Commands.Forms;
 using Velvizo.ModelerEngine.Commands.Transport;
 using Velvizo.ModelerEngine.Common;
@@ -24,10 +21,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
         {
             if (_made == f) return;
             var c = f.Service.CommandFactory;
-            var package = c.CreatePackage();
-            package.Request.Name = "Cp";
-            package.Request.Description = "";
-            PackageId = f.Run(package).Response.PackageId;
+            PackageId = f.Package("Cp");
             LibId = Module(f, "Lib", "public function greet(n) { return \"Hello, \" & n; }");
             HomeId = Form(f, "Home", true, "event onLoad() { var a; a[\"k\"] = $Lib.greet(\"x\"); debug(a[\"k\"]); debug(ref a); }");
             OtherId = Form(f, "Other", false, "");
@@ -75,24 +69,11 @@ namespace Velvizo.Tests.P011_ModelerEngine
         }
     }
 
-    // Mono's System.Web swaps ConfigurationManager's system on its first HttpUtility call (the
-    // page writers make it); a program keeps its appSettings, but the test runner's AppDomain would
-    // lose Velvizo.Tests.dll.config. The swap happens once: made here, then undone.
-    static class MonoAppSettings
-    {
-        public static void Keep()
-        {
-            HttpUtility.HtmlEncode("<");
-            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
-                Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-        }
-    }
-
     [Collection(nameof(ModelerCollection))]
     public class FormRunnerTests
     {
         readonly ModelerFixture _f;
-        public FormRunnerTests(ModelerFixture f) { _f = f; CModel.Ensure(f); MonoAppSettings.Keep(); }
+        public FormRunnerTests(ModelerFixture f) { _f = f; CModel.Ensure(f); }
 
         // A debug-mode Runner on a free port; onLoad sends a debug value and reference; a form
         // outside Home's dependencies comes through RequestObject and LoadCompiledObject.

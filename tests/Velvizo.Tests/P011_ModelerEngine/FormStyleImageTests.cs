@@ -22,39 +22,16 @@ namespace Velvizo.Tests.P011_ModelerEngine
         public FormStyleImageTests(ModelerFixture f) { _f = f; }
         Factory C => _f.Service.CommandFactory;
 
-        string Refused(ICommand command)
-        {
-            _f.Service.ExecuteDebug(command);
-            Assert.False(command.GetResponse().Success);
-            return command.GetResponse().UserErrorMessage;
-        }
-
-        long Package(string name)
-        {
-            var p = C.CreatePackage();
-            p.Request.Name = name;
-            p.Request.Description = "";
-            return _f.Run(p).Response.PackageId;
-        }
-
-        static void In(CreateObjectRequest info, long package, string name)
-        {
-            info.Name = name;
-            info.ParentId = package;
-            info.ParentType = ContainerType.Package;
-            info.Description = "";
-        }
-
         [Fact]
         public void FormIsCreatedModifiedLoadedAndChecked()
         {
-            long package = Package("Fsi");
+            long package = _f.Package("Fsi");
             var create = C.CreateForm();
-            In(create.Request.ObjectInfo, package, "Page");
+            CModel.Place(create.Request.ObjectInfo, "Page", package);
             long form = _f.Run(create).Response.FormId;
             var again = C.CreateForm();
-            In(again.Request.ObjectInfo, package, "Page");
-            Assert.Equal(CreateObjectRequest.NameTaken, Refused(again));
+            CModel.Place(again.Request.ObjectInfo, "Page", package);
+            Assert.Equal(CreateObjectRequest.NameTaken, _f.Refused(again));
 
             const string body = "<body><p id=\"msg\">String</p><button id=\"go\">Go</button></body>";
             const string code = "var n;\nevent onLoad() { n = 1; }\nevent go.OnClick(sender, args) { msg.text = \"hi\"; }";
@@ -68,7 +45,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             modify.Request.Favicon = "";
             Assert.Empty(_f.Run(modify).Response.Messages);
             modify.Request.ObjectInfo.Id = form + 1000;
-            Refused(modify);
+            _f.Refused(modify);
 
             var load = C.LoadForm();
             load.Request.FormId = form;
@@ -119,11 +96,11 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void DataEntryWizardBuildsAFormThatCompiles()
         {
-            var wizard = new Wizard { Package = Package("Wsi") };
+            var wizard = new Wizard { Package = _f.Package("Wsi") };
             var table = C.CreateTable();
             table.BlankValues();
             new TableInfoBuilder(table.Request.TableInfo).AddFieldSelf(2, "Name", DBDataTypes.DBTypeString, 30, 0);
-            In(table.Request.ObjectInfo, wizard.Package, "Client");
+            CModel.Place(table.Request.ObjectInfo, "Client", wizard.Package);
             wizard.Table = _f.Run(table).Response.TableId;
 
             var record = new ObjectRecord { PackageId = wizard.Package, Name = "ClientEntry", Description = "" };
@@ -142,7 +119,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void StyleIsCreatedModifiedLoadedAndPreviewed()
         {
-            long package = Package("Ssi");
+            long package = _f.Package("Ssi");
             var parse = Factory.ParseStyle();
             parse.Request = new ParseStyle.RequestRecord { Source = "p { color: red; nosuch: 1; } div { p { opacity: 0.5; } }" };
             _f.Run(parse);
@@ -151,11 +128,11 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Equal("red", parse.Response.Style.Selectors[0].Values[CssProperty.Color]);
 
             var create = C.CreateStyle();
-            In(create.Request.ObjectInfo, package, "Look");
+            CModel.Place(create.Request.ObjectInfo, "Look", package);
             long style = _f.Run(create).Response.StyleId;
             var empty = C.CreateStyle();
-            In(empty.Request.ObjectInfo, package, "");
-            Refused(empty);
+            CModel.Place(empty.Request.ObjectInfo, "", package);
+            _f.Refused(empty);
 
             var modify = C.ModifyStyle();
             modify.Request.ObjectInfo.Id = style;
@@ -168,10 +145,10 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Contains("red", _f.Run(load).Response.Style.ToCSS());
             load = C.LoadStyle();
             load.Request.StyleId = style + 1000;
-            Refused(load);
+            _f.Refused(load);
 
             var form = C.CreateForm();
-            In(form.Request.ObjectInfo, package, "Styled");
+            CModel.Place(form.Request.ObjectInfo, "Styled", package);
             _f.Run(form);
             var preview = C.LoadStylePreview();
             preview.Request.FormId = form.Response.FormId;
@@ -186,9 +163,9 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void ImagesAreImportedListedLoadedAndResolved()
         {
-            long package = Package("Isi");
+            long package = _f.Package("Isi");
             var create = C.CreateImageLib();
-            In(create.Request.ObjectInfo, package, "Icons");
+            CModel.Place(create.Request.ObjectInfo, "Icons", package);
             long lib = _f.Run(create).Response.ImageLibId;
 
             var import = C.ImportImage();
@@ -197,7 +174,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             import.Request.Type = CompiledImageType.Png;
             import.Request.Data = new byte[] { 1, 2, 3 };
             Assert.Equal(1, _f.Run(import).Response.ImageNbr);
-            Refused(import);
+            _f.Refused(import);
 
             var modify = C.ModifyImageLib();
             modify.Request.ImageLibId = lib;
@@ -207,7 +184,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             var dup = C.ModifyImageLib();
             dup.Request.ImageLibId = lib;
             dup.Request.Rename[2] = "store";
-            Refused(dup);
+            _f.Refused(dup);
 
             var tree = C.LoadImageLibTree();
             tree.Request.ImageLibId = lib;
@@ -229,7 +206,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Equal(new byte[] { 4 }, _f.Run(resolve).Response.ImageData);
             resolve = C.ResolveImage();
             resolve.Request = new Velvizo.ModelerEngine.Commands.Images.ResolveImage.RequestRecord { Identifier = "Isi-Icons-nosuch" };
-            Refused(resolve);
+            _f.Refused(resolve);
         }
     }
 }

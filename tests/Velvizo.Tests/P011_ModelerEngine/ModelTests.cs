@@ -18,16 +18,6 @@ namespace Velvizo.Tests.P011_ModelerEngine
         Factory Cmd => _f.Service.CommandFactory;
         public ModelTests(ModelerFixture f) { _f = f; }
 
-        void Refused(ICommand c) { _f.Service.ExecuteDebug(c); Assert.False(c.GetResponse().Success); }
-
-        long Package(string name)
-        {
-            var c = Cmd.CreatePackage();
-            c.Request.Name = name;
-            c.Request.Description = "";
-            return _f.Run(c).Response.PackageId;
-        }
-
         long Folder(string name, ContainerType type, long parent)
         {
             var c = Cmd.CreateFolder();
@@ -51,13 +41,13 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void PackagesFoldersAndTheTree()
         {
-            long p = Package("Sales");
+            long p = _f.Package("Sales");
             var dup = Cmd.CreatePackage();
             dup.Request.Name = "Sales";
-            Refused(dup);
+            _f.Refused(dup);
             var empty = Cmd.CreatePackage();
             empty.Request.Name = "";
-            Refused(empty);
+            _f.Refused(empty);
 
             var modify = Cmd.ModifyPackage();
             modify.Request.Id = p;
@@ -92,14 +82,14 @@ namespace Velvizo.Tests.P011_ModelerEngine
 
             var drop = Cmd.DropPackage();
             drop.Request.PackageId = p;
-            Refused(drop); // it holds folders
+            _f.Refused(drop); // it holds folders
         }
 
         [Fact]
         public void ObjectsMovedRenamedFoundAndDropped()
         {
-            long p = Package("Stock");
-            long q = Package("Spare");
+            long p = _f.Package("Stock");
+            long q = _f.Package("Spare");
             long folder = Folder("Tools", ContainerType.Package, p);
             long m = Module("Counter", p);
             long other = Module("Other", p);
@@ -108,14 +98,14 @@ namespace Velvizo.Tests.P011_ModelerEngine
             taken.Request.ObjectInfo.Name = "Counter";
             taken.Request.ObjectInfo.ParentType = ContainerType.Package;
             taken.Request.ObjectInfo.ParentId = p;
-            Refused(taken);
+            _f.Refused(taken);
             var free = Cmd.IsNameAvailable();
             free.Request.ObjectInfo.Name = "Counter";
             free.Request.ObjectInfo.ParentType = ContainerType.Package;
             free.Request.ObjectInfo.ParentId = q;
             _f.Run(free);
             free.Request.ObjectInfo.Name = "Core"; // a library's name
-            Refused(free);
+            _f.Refused(free);
 
             var move = Cmd.MoveObject();
             move.Request.ObjectId = m;
@@ -130,12 +120,12 @@ namespace Velvizo.Tests.P011_ModelerEngine
             loop.Request.ObjectId = folder;
             loop.Request.TargetType = ContainerType.Folder;
             loop.Request.TargetId = folder;
-            Refused(loop);
+            _f.Refused(loop);
 
             var clash = Cmd.RenameObject();
             clash.Request.ObjectId = m;
             clash.Request.Name = "Other";
-            Refused(clash);
+            _f.Refused(clash);
             var rename = Cmd.RenameObject();
             rename.Request.ObjectId = m;
             rename.Request.Name = "Tally";
@@ -172,7 +162,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             var dropOne = Cmd.DropObject();
             dropOne.Request.ObjectId = m;
             _f.Run(dropOne);
-            Refused(dropOne); // gone
+            _f.Refused(dropOne); // gone
             var dropMany = Cmd.DropObjects();
             dropMany.Request.Objects.AddRange(new[] { other, folder });
             dropMany.Request.Packages.AddRange(new[] { p, q });

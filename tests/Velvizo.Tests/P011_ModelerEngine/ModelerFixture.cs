@@ -69,6 +69,14 @@ namespace Velvizo.Tests.P011_ModelerEngine
             return command.GetResponse().UserErrorMessage;
         }
 
+        public long Package(string name)
+        {
+            var package = Service.CommandFactory.CreatePackage();
+            package.Request.Name = name;
+            package.Request.Description = "";
+            return Run(package).Response.PackageId;
+        }
+
         public bool DatabaseExists(string name) => DatabaseManager.CreateAdapter(Node, DatabaseAdapterType.Firebird).CheckDatabase(name);
 
         public void Dispose()

@@ -19,28 +19,10 @@ namespace Velvizo.Tests.P011_ModelerEngine
         Factory Cmd => _f.Service.CommandFactory;
         public TableModuleTests(ModelerFixture f) { _f = f; }
 
-        void Refused(ICommand c) { _f.Service.ExecuteDebug(c); Assert.False(c.GetResponse().Success); }
-
-        long Package(string name)
-        {
-            var c = Cmd.CreatePackage();
-            c.Request.Name = name;
-            c.Request.Description = "";
-            return _f.Run(c).Response.PackageId;
-        }
-
-        static void Place(Velvizo.ModelerEngine.Solution.CreateObjectRequest o, string name, long package)
-        {
-            o.Name = name;
-            o.ParentType = ContainerType.Package;
-            o.ParentId = package;
-            o.Description = "";
-        }
-
         long Module(string name, long package, string code)
         {
             var c = Cmd.CreateModule();
-            Place(c.Request.ObjectInfo, name, package);
+            CModel.Place(c.Request.ObjectInfo, name, package);
             long id = _f.Run(c).Response.ModuleId;
             var m = Cmd.ModifyModule();
             m.Request.ModuleId = id;
@@ -52,17 +34,17 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void DomainsAreCreatedListedAndModified()
         {
-            long p = Package("Codes");
+            long p = _f.Package("Codes");
             var create = Cmd.CreateDomain();
             create.BlankValues();
-            Place(create.Request.ObjectInfo, "Sku", p);
+            CModel.Place(create.Request.ObjectInfo, "Sku", p);
             create.Request.Definition.MaxLen = 10;
             long domain = _f.Run(create).Response.DomainId;
             var bad = Cmd.CreateDomain();
             bad.BlankValues();
-            Place(bad.Request.ObjectInfo, "Empty", p);
+            CModel.Place(bad.Request.ObjectInfo, "Empty", p);
             bad.Request.Definition.MaxLen = 0; // text needs a length
-            Refused(bad);
+            _f.Refused(bad);
 
             var list = Cmd.ListDomains();
             list.Request.CurrentPackageId = p;
@@ -84,21 +66,21 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void TablesWithForeignKeysAndRecompiledDependents()
         {
-            long p = Package("Orders");
+            long p = _f.Package("Orders");
             var code = Cmd.CreateDomain();
             code.BlankValues();
-            Place(code.Request.ObjectInfo, "Code", p);
+            CModel.Place(code.Request.ObjectInfo, "Code", p);
             long domain = _f.Run(code).Response.DomainId;
             var customers = Cmd.CreateTable();
             customers.BlankValues();
             new TableInfoBuilder(customers.Request.TableInfo).AddFieldSelf(2, "Name", DBDataTypes.DBTypeString, 30, 0);
             new TableInfoBuilder(customers.Request.TableInfo).AddFieldDomain(3, "Code", domain, true, false, 0);
-            Place(customers.Request.ObjectInfo, "Customers", p);
+            CModel.Place(customers.Request.ObjectInfo, "Customers", p);
             long c = _f.Run(customers).Response.TableId;
             var again = Cmd.CreateTable();
             again.BlankValues();
-            Place(again.Request.ObjectInfo, "Customers", p);
-            Refused(again);
+            CModel.Place(again.Request.ObjectInfo, "Customers", p);
+            _f.Refused(again);
 
             var orders = Cmd.CreateTable();
             orders.BlankValues();
@@ -106,7 +88,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             b.AddFieldSelf(2, "Customer", DBDataTypes.DBTypeNumeric, 8, 0);
             b.AddForeignKey(1, "Buyer", c);
             b.AddForeignKeyPosition(1, 2);
-            Place(orders.Request.ObjectInfo, "Purchases", p);
+            CModel.Place(orders.Request.ObjectInfo, "Purchases", p);
             long o = _f.Run(orders).Response.TableId;
 
             var inbound = Cmd.ListInboundForeignKeys();
@@ -119,7 +101,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Equal(c, _f.Run(search).Response.Results.Single().TableId);
             var drop = Cmd.DropObject();
             drop.Request.ObjectId = c;
-            Refused(drop); // Purchases' key points at it
+            _f.Refused(drop); // Purchases' key points at it
             drop.Request.ObjectId = o;
             _f.Run(drop);
             var after = Cmd.ListInboundForeignKeys();
@@ -150,10 +132,10 @@ namespace Velvizo.Tests.P011_ModelerEngine
         [Fact]
         public void ModulesCompileAndDeploy()
         {
-            long p = Package("Tools");
+            long p = _f.Package("Tools");
             var blank = Cmd.CreateModule();
-            Place(blank.Request.ObjectInfo, "", p);
-            Refused(blank);
+            CModel.Place(blank.Request.ObjectInfo, "", p);
+            _f.Refused(blank);
             const string code = "public function twice(x) { return x * 2; }";
             long m = Module("Maths", p, code);
             var load = Cmd.LoadModule();
@@ -188,7 +170,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             _f.Run(compiled);
             Assert.True(compiled.Request.System.Packages.GetFromName("Tools").Modules.ContainsName("Maths"));
             compiled.Request.ModuleName = "Missing";
-            Refused(compiled);
+            _f.Refused(compiled);
         }
     }
 }
