@@ -132,6 +132,8 @@ namespace Velvizo.Tests.P002_ServiceMain
                 // Without the session's cookie the page is not found.
                 Assert.Equal(HttpStatusCode.NotFound, Send(post, null, arrow).StatusCode);
                 Assert.Equal(HttpStatusCode.NotFound, Send(prefix + "Main/Nothing", cookies).StatusCode);
+                // The page's scripts come from static/ beside the program.
+                Assert.Contains("GT.Document", Read(Send(prefix + "gtscripts/gt/main.js?v=1")));
                 // The keep-alive handler writes no reply; the server closes it.
                 Assert.Equal(HttpStatusCode.OK, Send(document + "&p=_live", cookies, "").StatusCode);
             }
