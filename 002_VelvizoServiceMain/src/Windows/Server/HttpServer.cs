@@ -46,9 +46,9 @@ namespace Velvizo.Windows.Server
                 {
                     context = _listener.GetContext();
                 }
-                catch (Exception) when (!_listener.IsListening)
+                catch (Exception)
                 {
-                    // Close ends the wait with an exception.
+                    // Close ends the wait with an exception; nothing else may escape this thread.
                     return;
                 }
                 ThreadPool.QueueUserWorkItem(_ => Serve(context));
