@@ -18,6 +18,7 @@ using Velvizo.Execution.Persistence;
 using Velvizo.Execution.Running;
 using Velvizo.Execution.Server.Front;
 using Velvizo.MemoryDB.Adapter;
+using Velvizo.ModelerEngine.Node;
 using Velvizo.Standalone.Settings;
 using Velvizo.Windows;
 using Velvizo.Windows.Host;
@@ -216,15 +217,16 @@ namespace Velvizo.Tests.P002_ServiceMain
         [DllImport("libc", EntryPoint = "kill")]
         static extern int Kill(int pid, int signal);
 
-        [Fact]
-        public void ServiceStartsUnderMonoServiceAndStops()
+        // Runs the built service under mono-service, with this test's settings folder, until it answers;
+        // then stops it as the README does.
+        void RunService(Action<IHostProxy> whileRunning)
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             var lockFile = Path.Combine(_dir, "service.lock");
             Directory.CreateDirectory(_dir);
             var start = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + bin + " Velvizo.Service.Main.exe") { UseShellExecute = false };
             start.EnvironmentVariables["HOME"] = _dir;
-            start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(_dir, "data");
+            start.EnvironmentVariables["XDG_DATA_HOME"] = _dir;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(_dir, "config");
             Process.Start(start).WaitForExit();
             var proxy = _platform.CreateHostProxy();
@@ -233,7 +235,7 @@ namespace Velvizo.Tests.P002_ServiceMain
                 try { proxy.Ping(); break; }
                 catch (WebException) when (i < 100) { Thread.Sleep(200); }
             }
-            Assert.Empty(proxy.LoadSettings().Buckets);
+            whileRunning(proxy);
             // mono-service takes SIGTERM (and runs OnStop) once OnStart has returned: wait until the
             // process catches it (bit 15 of SigCgt).
             var pid = File.ReadAllText(lockFile).Trim();
@@ -243,6 +245,12 @@ namespace Velvizo.Tests.P002_ServiceMain
             for (var i = 0; File.Exists(lockFile) && i < 100; i++) Thread.Sleep(200);
             Assert.False(File.Exists(lockFile));
             Assert.Throws<WebException>(() => proxy.Ping());
+        }
+
+        [Fact]
+        public void ServiceStartsUnderMonoServiceAndStops()
+        {
+            RunService(proxy => Assert.Empty(proxy.LoadSettings().Buckets));
         }
 
         [Fact]
