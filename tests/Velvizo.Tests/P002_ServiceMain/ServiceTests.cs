@@ -8,6 +8,8 @@ using System.ServiceModel;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Velvizo.Adapters.Firebird;
+using Velvizo.Database.Interfaces;
 using Velvizo.Database.Manager;
 using Velvizo.Database.Structure;
 using Velvizo.Execution;
@@ -35,7 +37,7 @@ namespace Velvizo.Tests.P002_ServiceMain
     [Collection(nameof(ServiceTests))]
     public class ServiceTests : IDisposable
     {
-        static readonly Lazy<string> Environment = new Lazy<string>(BuildEnvironment);
+        static readonly Lazy<string> Environment = new Lazy<string>(() => SaveForm(MemFactory.CreateAdapter(), "Site" + Guid.NewGuid().ToString("N")));
         readonly string _dir = Path.Combine(Path.GetTempPath(), "velvizo-p002-" + Guid.NewGuid().ToString("N"));
         readonly string _oldData = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         readonly WinPlatform _platform = new WinPlatform();
@@ -48,9 +50,8 @@ namespace Velvizo.Tests.P002_ServiceMain
             if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
         }
 
-        static string BuildEnvironment()
+        static string SaveForm(IAdapter adapter, string name)
         {
-            var name = "Site" + Guid.NewGuid().ToString("N");
             var specs = StructureFactory.CreateDatabaseSpecsBuilder();
             specs.AddPackage(1, "Main");
             var system = new CompiledSystem();
@@ -60,7 +61,7 @@ namespace Velvizo.Tests.P002_ServiceMain
             compiler.AddModule(form);
             compiler.Run();
             Assert.Empty(form.Errors.List);
-            using (var cnx = MemFactory.CreateAdapter().CreateDatabase(name, null))
+            using (var cnx = adapter.CreateDatabase(name, null))
             using (var tx = cnx.BeginTransaction())
             {
                 tx.CreatePackage(specs.Specs, 1);
@@ -217,14 +218,18 @@ namespace Velvizo.Tests.P002_ServiceMain
         [DllImport("libc", EntryPoint = "kill")]
         static extern int Kill(int pid, int signal);
 
-        // Runs the built service under mono-service, with this test's settings folder, until it answers;
-        // then stops it as the README does.
+        // Runs the built service under mono-service, with this test's settings folder and config (HostPort,
+        // FirebirdClientLibrary), until it answers; then stops it as the README does. The service runs from a
+        // folder of its own and finds the other assemblies through MONO_PATH.
         void RunService(Action<IHostProxy> whileRunning)
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             var lockFile = Path.Combine(_dir, "service.lock");
             Directory.CreateDirectory(_dir);
-            var start = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + bin + " Velvizo.Service.Main.exe") { UseShellExecute = false };
+            File.Copy(Path.Combine(bin, "Velvizo.Service.Main.exe"), Path.Combine(_dir, "Velvizo.Service.Main.exe"));
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(_dir, "Velvizo.Service.Main.exe.config"));
+            var start = new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + _dir + " Velvizo.Service.Main.exe") { UseShellExecute = false, WorkingDirectory = _dir };
+            start.EnvironmentVariables["MONO_PATH"] = bin;
             start.EnvironmentVariables["HOME"] = _dir;
             start.EnvironmentVariables["XDG_DATA_HOME"] = _dir;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(_dir, "config");
@@ -242,7 +247,10 @@ namespace Velvizo.Tests.P002_ServiceMain
             while ((Convert.ToUInt64(Regex.Match(File.ReadAllText("/proc/" + pid + "/status"), @"SigCgt:\s*(\w+)").Groups[1].Value, 16) & 0x4000) == 0)
                 Thread.Sleep(100);
             Kill(int.Parse(pid), 15);
-            for (var i = 0; File.Exists(lockFile) && i < 100; i++) Thread.Sleep(200);
+            // It has ended once its /proc entry is gone or a zombie.
+            Func<bool> running = () => File.Exists("/proc/" + pid + "/stat") && !File.ReadAllText("/proc/" + pid + "/stat").Contains(") Z");
+            for (var i = 0; running() && i < 100; i++) Thread.Sleep(200);
+            Assert.False(running());
             Assert.False(File.Exists(lockFile));
             Assert.Throws<WebException>(() => proxy.Ping());
         }
@@ -251,6 +259,27 @@ namespace Velvizo.Tests.P002_ServiceMain
         public void ServiceStartsUnderMonoServiceAndStops()
         {
             RunService(proxy => Assert.Empty(proxy.LoadSettings().Buckets));
+        }
+
+        // The environment is an embedded Firebird database, which the service opens in its own process.
+        [Fact]
+        public void ServiceServesTheMainFormOfASavedFirebirdSite()
+        {
+            var site = Site(FreePort(), "vs" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            site.Environment.ServerType = DatabaseAdapterType.Firebird;
+            site.Enabled = true;
+            var settings = new VelvizoSettings();
+            settings.Buckets[site.GetPrefix()] = site;
+            settings.Save();
+            var adapter = FireFactory.CreateAdapter(_platform);
+            SaveForm(adapter, site.Environment.DatabaseName);
+            adapter.ClearConnectionPool(site.Environment.DatabaseName);
+            try
+            {
+                // A new connection after a page still finds the client library of the appSettings.
+                RunService(proxy => { Assert.Contains("id=\"go\"", Read(Send(site.GetPrefix()))); Assert.True(proxy.TestConnection(site, out string error), error); });
+            }
+            finally { adapter.DropDatabase(site.Environment.DatabaseName); }
         }
 
         [Fact]
