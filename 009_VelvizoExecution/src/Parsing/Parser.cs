@@ -93,6 +93,7 @@ namespace Velvizo.Execution.Parsing
 				else if (_lang.TryReadWebservice(_reader, out var ws))
 				{
 					webServiceCount++;
+					module.ModuleType = ModuleType.WebService;
 					module.WebServices.Add(webServiceCount, ws);
 				}
 				else

@@ -183,7 +183,6 @@ namespace Velvizo.Execution.Compiling.Compilers
 				// OnSearch marks the element with attributes instead of registering a
 				// VirtualEvent.
 				case "OnSearch":
-					element.AddAttribute("id", "true");
 					element.AddAttribute("data-e", "true");
 					break;
 				// These events add nothing to the element.

@@ -102,8 +102,8 @@ namespace Velvizo.Execution.Compiling.Main
 
 		public static int CellParameterCount(HtmlElementType type)
 		{
-			// Select cells take two parameters; every other element type takes none.
-			return type == HtmlElementType.Select ? 2 : 0;
+			// A grid's cell takes two parameters (row, column); every other element type takes none.
+			return type == HtmlElementType.Table ? 2 : 0;
 		}
 
 		public static void CheckParameterCount(ICompileContext context, IToken token, int expected, int actual)

@@ -23,6 +23,8 @@ namespace Velvizo.Execution.Server.Front
 
             var descriptor = new Descriptor();
             var split = absolutePath.Split('/');
+            // A style of another package is linked as /db/<package>/<style> (CompiledStyleReference).
+            if (split.Length is 3 && split[0] == "db") split = new[] { split[1], split[2] };
 
             // One segment, as in "form-x": default package, module "form", tail "x".
             if (split.Length is 1) // It must be from index

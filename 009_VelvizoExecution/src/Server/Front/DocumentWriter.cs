@@ -150,9 +150,9 @@ namespace Velvizo.Execution.Server.Front
             // Declares a global named by the prefix plus the module id, so each module id gives a
             // different variable name.
             builder.Append("=new GT.Document(");
-            // The id is written without quotes, so it is read as a JavaScript literal or name.
+            builder.Append("'");
             builder.Append(_virtualId);
-            builder.Append(",");
+            builder.Append("',");
             builder.Append(interval);
             builder.Append(",");
             builder.Append(BooleanToInt(_afterLoadEvent));

@@ -443,11 +443,13 @@ namespace Velvizo.Execution.Server.Front
 		private void DiscardNotification()
 		{
 			_context.Server.Connections.DiscardNotification(_context.Listener);
+			_context.Listener.Response.Close();
 		}
 
 		private void KeepAliveRequest()
 		{
 			_context.Server.Connections.KeepAliveRequest(_context.Listener);
+			_context.Listener.Response.Close();
 		}
 
 		private bool IsKeepAliveEvent()
@@ -640,7 +642,8 @@ namespace Velvizo.Execution.Server.Front
 			_context.Listener.Response.StatusCode = 498;
 			// Without a redirect the fallback target is the server's default package and form
 			// joined by a slash.
-			_context.Listener.Response.Redirect(GetRedirect(redirect, _context.Server.DefaultPackage + "/" + _context.Server.DefaultForm));
+			_context.Listener.Response.Redirect(GetRedirect(redirect, "/" + _context.Server.DefaultPackage + "/" + _context.Server.DefaultForm));
+			_context.Listener.Response.Close();
 		}
 
 		public static string GetRedirect(string redirect, string defaultRedirect)

@@ -96,9 +96,8 @@ namespace Velvizo.Execution.Server.Front
 			builder.Append("{background-image:url(");
 			// HRef is inserted unquoted and unescaped inside url(...).
 			builder.Append(HRef);
-			// Unlike the link form, nothing here closes the style element and no line break is
-			// added.
-			builder.Append(");}");
+			// Unlike the link form, no line break is added.
+			builder.Append(");}</style>");
 		}
 	}
 }

@@ -25,23 +25,10 @@ namespace Velvizo.Execution.Server.VirtualDom
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Print(StringBuilder builder, int prefix)
         {
-            builder.Append("bindEvent(");
+            // A flag attribute in the start tag, data-gt-<event>, which main.js binds; the page
+            // script finds the element's prefix from its component.
+            builder.Append(" data-gt-");
             builder.Append(EventAttribute);
-            builder.Append(",");
-            builder.Append("function(event)");
-            // A prefix of 0 adds nothing, so the element id is written bare. Any other value is
-            // written in quotes just before the id; a prefix of 3 adds "3".
-            if(prefix != 0)
-            {
-                builder.Append(@"""");
-                builder.Append(prefix.ToString(CultureInfo.InvariantCulture));
-                builder.Append(@"""");
-            }
-            builder.Append(ElementId);
-            builder.Append(@",""");
-            builder.Append(EventAttribute);
-            builder.Append(@""",event");
-            builder.Append("});");
         }
     }
 }

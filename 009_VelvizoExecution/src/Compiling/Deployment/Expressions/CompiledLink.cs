@@ -80,11 +80,11 @@ namespace Velvizo.Execution.Compiling.Deployment.Expressions
 		internal static string RedirectHeader(string packageName, string objectName)
 		{
 			// Without a package name the object name alone is the address; with one it becomes
-			// "debug:Pkg-Obj".
+			// "/Pkg/Obj".
 			if (String.IsNullOrEmpty(packageName))
 				return objectName;
 
-			return "debug:" + packageName + "-" + objectName;
+			return "/" + packageName + "/" + objectName;
 		}
 
 		internal static string GetMainFormSegment(string mainForm)

@@ -108,7 +108,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Interop
 			var sb = new StringBuilder();
 			var printer = new TreeToJsonPrinter(tree, sb, 0);
 			printer.Print();
-			_context.RequestHandler.SendReply(sb.ToString(), "REPLY_TYPE_PLACEHOLDER");
+			_context.RequestHandler.SendReply(sb.ToString(), "application/json; charset=utf-8");
 		}
 		private void ReceiveBackParameter(int index, TreeArray tree)
 		{

@@ -49,7 +49,21 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
         {
             // A cookie already set on the response wins over the one the request sent, so a value
             // written earlier in this run is read back.
-            return response.Cookies.Get( name ) ?? request.Cookies.Get( name );
+            return response.Cookies.Get( name ) ?? GetWrittenCookie( name, response.Headers.Get( "Set-Cookie" ) ) ?? request.Cookies.Get( name );
+        }
+
+        /// <summary>
+        /// CookieWriter writes Set-Cookie headers (joined by commas when there are several), not
+        /// response cookies; the last one of that name wins.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        private static Cookie GetWrittenCookie( string name, string headers )
+        {
+            Cookie found = null;
+            foreach ( var part in ( headers ?? "" ).Split( ',' ) )
+                if ( part.TrimStart().StartsWith( name + "=" ) )
+                    found = new Cookie( name, System.Web.HttpUtility.HtmlDecode( part.TrimStart().Substring( name.Length + 1 ).Split( ';' )[0] ) );
+            return found;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]

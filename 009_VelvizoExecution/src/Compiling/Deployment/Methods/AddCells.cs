@@ -52,7 +52,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Methods
 				// Each pass builds a fresh element, so no node instance is shared between cells.
 				var deltaInsertChild = new DeltaInsertChild {
 					Target = target,
-					Node = new VirtualElement("", controller.Document, "cell"),
+					Node = new VirtualElement("", controller.Document, "td"),
 					Position = -1 
 				};
 
