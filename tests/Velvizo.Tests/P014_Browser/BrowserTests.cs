@@ -251,7 +251,7 @@ namespace Velvizo.Tests.P014_Browser
         public void NavigateOpensTheOtherForm()
         {
             _b.Eval("document.getElementById('next').click()");
-            Assert.True(_b.WaitFor("location.pathname == '/Main/Other' && document.getElementById('t').textContent == 'Other page' && !!window.GT")));
+            Assert.True(_b.WaitFor("location.pathname == '/Main/Other' && document.getElementById('t').textContent == 'Other page' && !!window.GT"));
         }
 
         [Fact]
