@@ -125,7 +125,7 @@ namespace Velvizo.Tests.P002_ServiceMain
                 var page = Read(Send(prefix + "Main/Home", cookies));
                 Assert.Contains("id=\"go\"", page);
                 Assert.NotNull(cookies.GetCookies(new Uri(prefix))[Connections.CookieConnectionId]);
-                var document = prefix + "Main/Home?d=" + Regex.Match(page, @"new GT\.Document\((\w+),").Groups[1].Value;
+                var document = prefix + "Main/Home?d=" + Regex.Match(page, @"new GT\.Document\('(\w+)',").Groups[1].Value;
                 var post = document + "&p=_0_";
                 var arrow = "{\"ElementId\":\"go\",\"EventName\":\"OnClick\",\"Elements\":[]}";
                 var reply = Send(post, cookies, arrow);

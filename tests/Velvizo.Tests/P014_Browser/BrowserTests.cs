@@ -112,7 +112,7 @@ namespace Velvizo.Tests.P014_Browser
         const string HomeCode = "event go.OnClick(x, y) { out.text = \"Hello \" & name.value; }\n" +
             "event add.OnClick(x, y) { grid.addrows(2); }\nevent del.OnClick(x, y) { grid.deleterow(0); }\n" +
             "event fill.OnClick(x, y) { combo.comboadditem(\"k1\", \"One\"); combo.comboadditem(\"k2\", \"Two\"); }\n" +
-            "event next.OnClick(x, y) { navigate(link(Other)); }\nevent dl.OnClick(x, y) { out.text = $Core.filelink(\"{file}\"); }";
+            "event next.OnClick(x, y) { navigate(link($Other)); }\nevent dl.OnClick(x, y) { out.text = $Core.filelink(\"{file}\"); }";
         const string ApiCode = "webservice (\"POST\") add, cookie;\npublic function add(a, b) { return a + b; }\n" +
             "public function cookie() { $Core.setcookie(\"c\", \"v1\"); return $Core.getcookie(\"c\"); }";
         readonly string _db = "vt_" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -247,7 +247,7 @@ namespace Velvizo.Tests.P014_Browser
             Assert.True(_b.WaitFor("$('#combo option').map(function () { return this.value + '=' + this.text; }).get().join() == 'k1=One,k2=Two'"));
         }
 
-        [Fact(Skip = "navigate(link(Other)) runs, but the event's reply is {\"Code\":0,\"List\":[]}: the redirect address is lost (open)")]
+        [Fact]
         public void NavigateOpensTheOtherForm()
         {
             _b.Eval("document.getElementById('next').click()");

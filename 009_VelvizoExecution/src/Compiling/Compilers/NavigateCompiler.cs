@@ -123,7 +123,7 @@ namespace Velvizo.Execution.Compiling.Compilers
       {
         TargetObjectId = _form.Id,
         OptionalPackageName = _descriptor.PackageName,
-        ObjectName = _descriptor.ModuleName,
+        ObjectName = _moduleName,
         AutoDispose = autoDispose
       };
       
