@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using Velvizo.Execution.Node;
 using Velvizo.Execution.Server.Front;
@@ -61,13 +60,6 @@ namespace Velvizo.Windows.Host
         /// </summary>
         public void Close()
         {
-            // Embedded Firebird (3.0.11) retries fstat while errno is EINTR, so its detach and its
-            // shutdown at the process's exit spin for ever on this thread, whose errno the signal that
-            // stops mono-service left at EINTR: clear it first.
-            if (System.Environment.OSVersion.Platform == PlatformID.Unix)
-            {
-                Marshal.WriteInt32(ErrnoLocation(), 0);
-            }
             _endpoint?.Dispose();
             _endpoint = null;
             foreach (IBucketRunner runner in _active.Values)
@@ -77,9 +69,6 @@ namespace Velvizo.Windows.Host
             }
             _active.Clear();
         }
-
-        [DllImport("libc", EntryPoint = "__errno_location")]
-        static extern IntPtr ErrnoLocation();
 
         public void Dispose()
         {
