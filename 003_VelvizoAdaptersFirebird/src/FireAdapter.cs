@@ -120,6 +120,7 @@ namespace Velvizo.Adapters.Firebird
             // not refused for a locked file.
             ClearPool(name);
             File.Delete(path);
+            _tablesCache.Remove(name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
