@@ -38,6 +38,7 @@ namespace Velvizo.Adapters.Firebird
       public void Open()
       {
          Clear();
+         _currentRow = -1;
          _builder.OpenCursor(this.Specs, _db);
          using (var cmd = new FbCommand(_builder.ToString(), _db.GetConnection(), _db.GetFbTransaction()))
          {
