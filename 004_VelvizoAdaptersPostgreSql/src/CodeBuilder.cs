@@ -105,8 +105,8 @@ namespace Velvizo.Adapters.PostgreSql
 
         /// <summary>
         /// Nullable columns get no default and no not-null. Not-null autonumber columns get
-        /// identity. Every other not-null column gets a named default constraint,
-        /// DF_&lt;tableId&gt;_&lt;field&gt;, holding the type's default.
+        /// only not null. Every other not-null column gets a named default constraint,
+        /// DF_&lt;tableId&gt;_&lt;field&gt;, holding the type's default, and not null.
         /// </summary>
         private void AddFieldDefinition(long tableId, IFieldSpecs fieldSpecs)
         {
@@ -115,13 +115,14 @@ namespace Velvizo.Adapters.PostgreSql
             if (!fieldSpecs.AllowNulls)
             {
                 if (fieldSpecs.AutoNumber)
-                    _builder.Append(" identity not null");
+                    _builder.Append(" not null");
                 else
                 {
                     _builder.Append(" constraint ");
                     _builder.Append(FieldDefaultConstraintName(tableId, fieldSpecs.Name));
                     _builder.Append(" default ");
                     _builder.Append(DataTypeDefault(fieldSpecs.DataType));
+                    _builder.Append(" not null");
                 }
             }
         }
@@ -145,7 +146,7 @@ namespace Velvizo.Adapters.PostgreSql
                 case DBDataTypes.DBTypeString:
                     return "''";
                 case DBDataTypes.DBTypeBinary:
-                    return @"0x0";
+                    return "decode('00', 'hex')";
                 case DBDataTypes.DBTypeTime:
                     return "'00:00:00'";
                 default:
@@ -162,8 +163,8 @@ namespace Velvizo.Adapters.PostgreSql
         private void AddPrimaryKey(ITableSpecs tableSpecs, IPrimaryKeySpecs pkSpecs)
         {
             bool first = true;
-            _builder.Append(" primary key");
             _builder.Append(PrimaryKeyName(tableSpecs.Id));
+            _builder.Append(" primary key");
             _builder.Append("(");
             for (int posIx = 0; posIx < pkSpecs.Positions.Count; posIx++)
             {
@@ -550,9 +551,9 @@ namespace Velvizo.Adapters.PostgreSql
         {
             _builder.Append("alter table ");
             _builder.Append(tableFullName);
-            _builder.Append(" drop constraint ");
+            _builder.Append(" drop constraint \"");
             _builder.Append(ForeignKeyName(tableId, fkName));
-            _builder.AppendLine(";");
+            _builder.AppendLine("\";");
             _map.RemoveForeignKey(tableId, fkId);
         }
 
@@ -589,7 +590,7 @@ namespace Velvizo.Adapters.PostgreSql
         {
             string oldFKName = ForeignKeyName(tableId, oldName);
             string newFKName = ForeignKeyName(tableId, newName);
-            _builder.AppendLine(string.Format("alter table {0} rename constraint {1} to {2};", tableFullName, oldFKName, newFKName));
+            _builder.AppendLine(string.Format("alter table {0} rename constraint \"{1}\" to \"{2}\";", tableFullName, oldFKName, newFKName));
             _map.RenameForeignKey(tableId, newName);
         }
 
