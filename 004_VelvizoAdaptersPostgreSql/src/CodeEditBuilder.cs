@@ -141,7 +141,7 @@ namespace Velvizo.Adapters.PostgreSql
         {
             _builder.Append("INSERT INTO \"");
             _builder.Append(table.TableSpecs.FullName);
-            _builder.Append("\" (");
+            _builder.Append("\" ");
         }
 
         private void AppendInsertReturnClause(ITable table)
@@ -165,7 +165,7 @@ namespace Velvizo.Adapters.PostgreSql
             foreach (int fieldId in values.Keys)
             {
                 var field = table.TableSpecs.Fields[fieldId];
-                AppendConditional(ref hasFirst, " ", " ,");
+                AppendConditional(ref hasFirst, "( ", " ,");
                 _builder.Append("\"");
                 _builder.Append(field.Name);
                 _builder.Append("\"");
