@@ -159,6 +159,7 @@ namespace Velvizo.Adapters.PostgreSql
             // Pooled idle connections to the database would keep the drop or rename from running,
             // so the pool is emptied first.
             ClearPool(name);
+            _tablesCache.Remove(name);
             CodeBuilder cb = new CodeBuilder();
             cb.DropDatabase(name);
 
