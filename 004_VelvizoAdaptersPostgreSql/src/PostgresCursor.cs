@@ -42,6 +42,7 @@ namespace Velvizo.Adapters.PostgreSql
 		{
 			// Resets the builder so parameters from a previous Open do not leak into this query.
 			Clear();
+			_currentRow = -1;
 			_builder.OpenCursor(Specs,_db);
 
 			using(var npgSqlCommand = new NpgsqlCommand(_builder.ToString(),_db.GetConnection(),_db.GetSQLTransaction()))
