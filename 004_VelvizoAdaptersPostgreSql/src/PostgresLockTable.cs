@@ -124,7 +124,7 @@ internal sealed class PostgresLockTable : ILockTable
         foreach (var p in parameters)
         {
             p.Value.NotifyLockReleased();
-            _ = _locks.Remove(p.Key);
+            _ = _locks.Remove(p.Value.LockCode);
         }
     }
 
