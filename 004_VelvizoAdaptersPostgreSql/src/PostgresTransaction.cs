@@ -248,6 +248,8 @@ internal sealed class PostgresTransaction : ITransaction
 
         foreach (var p in _tablesInfo.TablesPreview)
         {
+            if (p.Value.PackageId != packageId)
+                continue;
             var oldClass = package + '@' + p.Value.Name;
             builder.RenameTable(p.Key, oldClass, p.Value.Name, newName);
         }
