@@ -143,8 +143,9 @@ sealed class TablesInfo
 
   public void MoveTable(long tableId, long newPackageId)
   {
-    // Cached specs keep the package id and name they were built with; only the preview is updated.
+    // Cached specs are dropped so the next request reloads them with the new package id and name.
     _tablesPreview[tableId].PackageId= newPackageId;
+    _tables.Remove(tableId);
   }
 
   public void RenamePackage(long packageId, string newName)
