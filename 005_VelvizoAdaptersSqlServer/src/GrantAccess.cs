@@ -148,7 +148,7 @@ namespace Velvizo.Adapters.SqlServer
     private void CreateLogin()
       {
       // A backslash marks a Windows account, created FROM WINDOWS with no password.
-      bool isWindowsUser = _user.Contains("\\");
+      bool isWindowsUser = _integrated || _user.Contains("\\");
       _builder.Append("IF NOT EXISTS(SELECT * FROM sys.server_principals ");
       _builder.Append("WHERE name = '");
       _builder.Append(_user);
@@ -188,9 +188,7 @@ namespace Velvizo.Adapters.SqlServer
 
     private void CreateUserDatabase()
       {
-      _builder.Append("IF NOT EXISTS(SELECT * from INFORMATION_SCHEMA.ROUTINES WHERE SPECIFIC_NAME = 'TestBIU");
-      _builder.Append(GetUsertTypeCode());
-      _builder.Append("' AND name = '");
+      _builder.Append("IF NOT EXISTS(SELECT * FROM sys.database_principals WHERE name = '");
       _builder.Append(_user);
       _builder.AppendLine("')");
       _builder.AppendLine("BEGIN");
