@@ -137,6 +137,7 @@ namespace Velvizo.Adapters.SqlServer
       builder.DropTable(tableId, _tablesInfo.GetTableFullName(tableId));
       Execute(builder, true);
       _tablesInfo.DropTable(tableId);
+      _tables.Remove(tableId);
     }
 
     public void MoveTable(long tableId, long newPackageId)
@@ -203,10 +204,12 @@ namespace Velvizo.Adapters.SqlServer
       // it.
       string previousName = _tablesInfo.PackageNames[packageId];
       builder.RenamePackageRecord(packageId, newName);
-      // Every cached table gets a rename statement, not only those in this package; all statements
+      // Every cached table in this package gets a rename statement; all statements
       // run in one batch.
       foreach (KeyValuePair<long, TablePreview> res in _tablesInfo.TablesPreview)
       {
+        if (res.Value.PackageId != packageId)
+          continue;
         string fullName = previousName + "." + res.Value.Name;
         builder.RenameTable(res.Key, fullName, res.Value.Name, newName);
       }
