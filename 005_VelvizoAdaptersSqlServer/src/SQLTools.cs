@@ -17,8 +17,8 @@ namespace Velvizo.Adapters.SqlServer
         /// </summary>
         public static bool RenameDatabase(SqlConnection cnx, string name, string newName, out string errorMessage)
         {
-            // Refuses before any backup is taken. The query below is not filtered by @dbName, so
-            // any session on any user database counts as connected.
+            // Refuses before any backup is taken. The query below counts only sessions on the
+            // database named by @dbName.
             if (UsersConnected(cnx, name, out errorMessage))
                 return false;
 
@@ -55,7 +55,7 @@ namespace Velvizo.Adapters.SqlServer
             var builder = new StringBuilder();
             builder.Append("SELECT  DB_NAME(dbid) as DBName, COUNT(dbid) as NoOfConnections,");
             builder.Append("loginame as LoginName FROM    sys.sysprocesses WHERE   ");
-            builder.Append("dbid > 0 group by dbid, loginame");
+            builder.Append("dbid = DB_ID(@dbName) group by dbid, loginame");
 
             using (var command = new SqlCommand(builder.ToString(), cnx))
             {
@@ -101,7 +101,7 @@ namespace Velvizo.Adapters.SqlServer
         private static string GetDefaultBackupFolder(SqlConnection cnx)
         {
             var builder = new StringBuilder();
-            builder.Append("TRY exec master.dbo.xp_instance_regread ");
+            builder.Append("exec master.dbo.xp_instance_regread ");
             builder.Append("N'HKEY_LOCAL_MACHINE', N'Software\\Microsoft\\MSSQLServer\\MSSQLServer',	N'BackupDirectory'");
             using (var command = new SqlCommand(builder.ToString(), cnx))
             using (var reader = command.ExecuteReader())
