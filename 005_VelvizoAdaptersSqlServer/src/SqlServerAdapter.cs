@@ -121,6 +121,7 @@ namespace Velvizo.Adapters.SqlServer
       // Pooled connections to the database are cleared first, since open sessions can block the
       // drop.
       ClearPool(name);
+      _tablesCache.Remove(name);
 
       CodeBuilder cb = new CodeBuilder();
       cb.DropDatabase(name);
