@@ -42,7 +42,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("CREATE TABLE IndexPositions(tablekey INTEGER NOT NULL CONSTRAINT FK_IndexPositions_Table REFERENCES Tables(key), indexkey INTEGER NOT NULL, position INTEGER NOT NULL, fieldkey INTEGER NOT NULL, descending INTEGER NOT NULL, PRIMARY KEY(tablekey, indexkey, position));");
             _builder.Append("CREATE TABLE PrimaryKeyPositions(tablekey INTEGER NOT NULL CONSTRAINT PK_PrimaryKeyPositions_Table REFERENCES Tables(key), position INTEGER NOT NULL, fieldkey INTEGER NOT NULL, descending INTEGER NOT NULL, PRIMARY KEY(tablekey, position));");
             _builder.Append("CREATE TABLE ForeignKeys(tableFrom INTEGER NOT NULL CONSTRAINT FK_ForeignKeys_TableFrom REFERENCES Tables(key), key INTEGER NOT NULL, name TEXT NOT NULL, tableTo INTEGER NOT NULL CONSTRAINT FK_ForeignKeys_TableTo REFERENCES Tables(key), PRIMARY KEY(tableFrom, key));");
-            _builder.Append("CREATE TABLE ForeignKeysPositions(tableFrom INTEGER NOT NULL CONSTRAINT FK_ForeignKeysPositions_TableFrom REFERENCES Tables(key), foreignkey INTEGER NOT NULL CONSTRAINT FK_ForeignKeysPositions_ForeignKeys REFERENCES ForeignKeys(key), position INTEGER NOT NULL, field INTEGER NOT NULL CONSTRAINT FK_ForeignKeysPositions_Fields REFERENCES Fields(key), PRIMARY KEY(tableFrom, foreignkey, position));");
+            _builder.Append("CREATE TABLE ForeignKeysPositions(tableFrom INTEGER NOT NULL CONSTRAINT FK_ForeignKeysPositions_TableFrom REFERENCES Tables(key), foreignkey INTEGER NOT NULL, position INTEGER NOT NULL, field INTEGER NOT NULL, PRIMARY KEY(tableFrom, foreignkey, position), CONSTRAINT FK_ForeignKeysPositions_ForeignKeys FOREIGN KEY(tableFrom, foreignkey) REFERENCES ForeignKeys(tableFrom, key), CONSTRAINT FK_ForeignKeysPositions_Fields FOREIGN KEY(tableFrom, field) REFERENCES Fields(tablekey, column));");
             // Submodules is the only catalog table whose key is generated on insert. Its rows are
             // found by package, through the database column, rather than by a caller-supplied id.
             _builder.Append("CREATE TABLE Submodules (serno INTEGER PRIMARY KEY AUTOINCREMENT, database INTEGER REFERENCES Databases(key), data BLOB NOT NULL);");
@@ -148,7 +148,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append(" SET name='");
             _builder.Append(this.ConvertToSql(newName));
             _builder.Append("'");
-            this.WhereTable(tableId);
+            _builder.Append(" WHERE key=" + this.ConvertToSql(tableId));
             _builder.AppendLine(";");
         }
 
@@ -158,7 +158,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("Tables");
             _builder.Append(" SET database=");
             _builder.Append(this.ConvertToSql(newPackageId));
-            this.WhereTable(tableId);
+            _builder.Append(" WHERE key=" + this.ConvertToSql(tableId));
             _builder.AppendLine(";");
         }
 
@@ -175,7 +175,7 @@ namespace Velvizo.Adapters.SqlServer
             this.DeleteFromTable("ForeignKeys", "tableFrom", tableId);
             this.DeleteFromTable("PrimaryKeyPositions", "tablekey", tableId);
             this.DeleteFromTable("Fields", "tablekey", tableId);
-            this.DeleteFromTable("Tables", "tablekey", tableId);
+            this.DeleteFromTable("Tables", "key", tableId);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("IndexPositions");
             _builder.Append(" WHERE tablekey=");
             _builder.Append(this.ConvertToSql(tableId));
-            _builder.Append(" AND key=");
+            _builder.Append(" AND indexkey=");
             _builder.Append(this.ConvertToSql(indexId));
             _builder.AppendLine(";");
             _builder.Append("DELETE FROM ");
@@ -440,7 +440,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("ForeignKeys");
             _builder.Append(" WHERE tableFrom=");
             _builder.Append(this.ConvertToSql(tableIdFrom));
-            _builder.Append(" AND foreignkey=");
+            _builder.Append(" AND key=");
             _builder.Append(this.ConvertToSql(fkId));
             _builder.AppendLine(";");
         }
@@ -488,7 +488,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append("IndexPositions");
             _builder.Append(" WHERE tablekey=");
             _builder.Append(this.ConvertToSql(tableId));
-            _builder.AppendLine(" ORDER BY key;");
+            _builder.AppendLine(" ORDER BY indexkey,position;");
         }
 
         public void ReadForeignKeys(long tableId)
@@ -531,14 +531,14 @@ namespace Velvizo.Adapters.SqlServer
             _builder.AppendLine(" SET data=@data");
             _builder.AppendLine("    WHERE serno=(");
             _builder.AppendLine("        SELECT serno FROM Submodules JOIN Databases ON Submodules.database = Databases.key WHERE name=@name");
-            _builder.AppendLine("    )");
+            _builder.AppendLine("    );");
             _builder.Append("INSERT INTO ");
             _builder.Append("Submodules");
-            _builder.AppendLine(" (database,data) VALUES (");
+            _builder.AppendLine(" (database,data) SELECT");
             // If no package has that name, the subquery yields NULL. The database column allows
             // NULL, so the row is still inserted.
             _builder.AppendLine("    (SELECT key FROM Databases WHERE name=@name)");
-            _builder.AppendLine("    ,@data);");
+            _builder.AppendLine("    ,@data WHERE NOT EXISTS (SELECT serno FROM Submodules JOIN Databases ON Submodules.database = Databases.key WHERE name=@name);");
         }
 
         public void DeleteBinaries()
@@ -585,7 +585,7 @@ namespace Velvizo.Adapters.SqlServer
         {
             _builder.Append("SELECT data FROM ");
             _builder.Append("Submodules");
-            _builder.AppendLine(" WHERE name=@name;");
+            _builder.AppendLine(" JOIN Databases ON Submodules.database = Databases.key WHERE name=@name;");
         }
     }
 }
