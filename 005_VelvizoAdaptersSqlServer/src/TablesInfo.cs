@@ -164,6 +164,7 @@ namespace Velvizo.Adapters.SqlServer
         public void MoveTable(long tableId, long newPackageId)
         {
             _tablesPreview[tableId].PackageId = newPackageId;
+            _tables.Remove(tableId);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
