@@ -53,7 +53,8 @@ namespace Velvizo.Database.Operation
 				// Release takes _myLock again; this works because Monitor locks are re-entrant on
 				// the same thread.
 				foreach( var key in enqueued )
-					Release( key );
+					while( _locks.ContainsKey( key ) )
+						Release( key );
 				}
 			}
 
@@ -102,7 +103,7 @@ namespace Velvizo.Database.Operation
 				return new StandardLock( this, lockCode, false );
 				}
 
-			lockEntry = new LockEntry { Connection = _parent, Host = Environment.MachineName, User = Environment.UserDomainName };
+			lockEntry = new LockEntry { Connection = _parent, Host = Environment.MachineName, User = Environment.UserName };
 			lockEntry.Increase();
 			_locks.Add( lockCode, lockEntry );
 
