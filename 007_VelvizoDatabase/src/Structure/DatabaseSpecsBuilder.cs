@@ -13,7 +13,7 @@ namespace Velvizo.Database.Structure
     {
       _packageNames = new Dictionary<long, string>();
       // Clear replaces Specs with a new, empty instance. Package names stored in _packageNames are
-      // kept.
+      // removed.
       Clear();
     }
 
@@ -21,6 +21,7 @@ namespace Velvizo.Database.Structure
     public void Clear()
     {
       Specs = new DatabaseSpecs();
+      _packageNames.Clear();
     }
 
     public IDatabaseSpecs Specs { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
