@@ -161,7 +161,7 @@ namespace Velvizo.Tests.P008_Velvizo
                 // foreign keys first; packages and tables renamed and moved; per table: indexes,
                 // key and fields out, then back in; new tables, then their foreign keys
                 var kinds = seq.Steps.Select(s => s.GetType().Name).Where((k, i) => i == 0 || k != seq.Steps[i - 1].GetType().Name);
-                Assert.Equal("DropForeignKey DropTable RenamePackage CreatePackage MoveTable RenameTable RenameFK DropPackage " +
+                Assert.Equal("DropForeignKey DropTable RenamePackage CreatePackage RenameTable MoveTable RenameFK DropPackage " +
                     "DropIndex RenameIndex DropField AlterField CreateField CreateIndex DropPrimaryKey CreatePrimaryKey CreateTable CreateForeignKey", string.Join(" ", kinds));
                 // the modeler shows each step before it runs (hidden texts give only their markers)
                 var shown = seq.Steps.Select(s => s.GetDescription(tx, after)).ToList();

@@ -45,8 +45,8 @@ public sealed class ImpactSequencer
         RenameDropPackages();
         RenamePackages();
         CreatePackages();
-        MoveTables();
         RenameTables();
+        MoveTables();
         RenameFKs();
         DropPackages();
 
