@@ -212,14 +212,14 @@ namespace Velvizo.Execution.Compiling.Compilers
 				var names = _identifier.Identifier.Split('.');
 				var cursorName = names[0];
 
-				// Once the cursor name matches, this returns true even if MatchCursorExpression
-				// yields null. A bare cursor name or a bad path therefore compiles to null, and
-				// the fallback is skipped.
+				// Once the cursor name matches, this returns true only if MatchCursorExpression
+				// yields an expression. A bare cursor name or a bad path therefore falls through
+				// to the fallback.
 				if (functionContext.TryGetCursor(cursorName, out var cursor))
 				{
 					compiled = MatchCursorExpression(names, cursor);
 
-					return true;
+					return compiled != null;
 				}
 			}
 
