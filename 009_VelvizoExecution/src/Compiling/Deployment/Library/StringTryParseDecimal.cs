@@ -50,19 +50,19 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             // Without a culture name, parsing uses the current thread culture and the default
             // number style of decimal.TryParse.
             if (OptionalCultureName == null)
-                return ExecuteDefaultCulture( context, text );
+                return await ExecuteDefaultCulture( context, text );
             else
                 return await ExecuteSpecificCulture( context, text );
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        Cell ExecuteDefaultCulture( IExecutionContext context, string text )
+        async Task<Cell> ExecuteDefaultCulture( IExecutionContext context, string text )
         {
             // On null or unreadable text TryParse returns false, so the failure branch covers
             // both.
             if (decimal.TryParse( text, out var parsed ))
             {
-                Parsed.SetValue( context, parsed );
+                await Parsed.SetValue( context, parsed );
 
                 return true;
             }
@@ -70,7 +70,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             {
                 // An empty Cell is stored on failure, so Parsed never keeps a value from an
                 // earlier run.
-                Parsed.SetValue( context, new Cell() );
+                await Parsed.SetValue( context, new Cell() );
 
                 return false;
             }
