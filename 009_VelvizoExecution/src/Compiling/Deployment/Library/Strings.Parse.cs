@@ -50,7 +50,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
 			string text = (string)(await Value.Execute(context));
 			if (OptionalCultureName == null)
 			{
-				return ExecuteDefaultCulture(context, text);
+				return await ExecuteDefaultCulture(context, text);
 			}
 			else
 			{
@@ -59,7 +59,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		Cell ExecuteDefaultCulture(IExecutionContext context, string text)
+		async Task<Cell> ExecuteDefaultCulture(IExecutionContext context, string text)
 		{
 			DateTime result;
 			// This overload parses with the current culture, so one input can give different dates
@@ -67,14 +67,14 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
 			// of throwing.
 			if (DateTime.TryParse(text, out result))
 			{
-				Parsed.SetValue(context, result);
+				await Parsed.SetValue(context, result);
 				return (Cell)true;
 			}
 			else
 			{
 				// The target is cleared to an empty cell on failure, so it never keeps a value
 				// from an earlier run.
-				Parsed.SetValue(context, new Cell());
+				await Parsed.SetValue(context, new Cell());
 				return (Cell)false;
 			}
 		}
