@@ -167,7 +167,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
         case CellDataTypeEnum.DataTypeDateTime:
           // Fractional seconds and any time zone are not written, for example
           // "2024-01-31T13:05:09".
-          return ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss");
+          return "\"" + ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "\"";
         case CellDataTypeEnum.DataTypeNone:
           return "null";
         case CellDataTypeEnum.DataTypeTimeSpan:
