@@ -28,10 +28,14 @@ namespace Velvizo.Execution.Compiling.Deployment.Statements
       while ((bool)(await Condition.Execute(context)))
       {
         StatementExecutionResult result = await Block.Execute(context);
-        // Only Return stops the loop and propagates outward; any other block result keeps looping.
+        // Return stops the loop and propagates outward; Break stops the loop here; any other block result keeps looping.
         if (result == StatementExecutionResult.Return)
         {
           return StatementExecutionResult.Return;
+        }
+        if (result == StatementExecutionResult.Break)
+        {
+          break;
         }
       }
       return StatementExecutionResult.None;
