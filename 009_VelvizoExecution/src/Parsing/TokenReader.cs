@@ -153,10 +153,10 @@ namespace Velvizo.Execution.Parsing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsBinaryOperator(int position)
         {
-            // A token at index 0 also counts as binary. Otherwise a sign is binary only if the
-            // previous token is an expression token accepted by Language.IsBinaryOperator; in
-            // every other case it becomes unary.
-            return position == 0 || (_list[position - 1].IsExpressionToken && Language.IsBinaryOperator(_list[position - 1]));
+            // A token at index 0 has no left operand and is never binary. Otherwise a sign is binary
+            // only if the previous token is an expression token accepted by Language.IsBinaryOperator;
+            // in every other case it becomes unary.
+            return position != 0 && (_list[position - 1].IsExpressionToken && Language.IsBinaryOperator(_list[position - 1]));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -235,7 +235,7 @@ namespace Velvizo.Execution.Parsing
                     // A closing brace is consumed only when it closes a block opened inside this
                     // statement; otherwise it is left for the enclosing block parser. For example,
                     // at depth 1 the "}" is left in place.
-                    if (openBrackets > 1)
+                    if (openBrackets > _openBrackets)
                     {
                         position++;
                         openBrackets--;
