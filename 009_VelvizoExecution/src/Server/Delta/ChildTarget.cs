@@ -44,7 +44,7 @@ namespace Velvizo.Execution.Server.Delta
 			{
 				if (Index == -1)
 				{
-					// On an empty parent this passes -1, which fails the count check and reports
+					// On an empty parent this passes -1, which fails the bounds check and reports
 					// not found.
 					return LocateIndex(parent, parent.ChildNodes.Count - 1, out element);
 				}
@@ -60,9 +60,8 @@ namespace Velvizo.Execution.Server.Delta
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool LocateIndex(VirtualElement parent, int position, out VirtualElement element)
 		{
-			// Only the upper bound is checked; an index below -1 is not guarded before it is used
-			// as a position.
-			if (parent.ChildNodes.Count > position)
+			// Both bounds are checked before the index is used as a position.
+			if (position >= 0 && parent.ChildNodes.Count > position)
 			{
 				IVirtualNode child = parent.ChildNodes[position];
 				if (child is VirtualElement childElement)
