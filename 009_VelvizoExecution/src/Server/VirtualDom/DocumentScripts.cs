@@ -39,6 +39,7 @@ namespace Velvizo.Execution.Server.VirtualDom
             _map = new Dictionary<string, Entry>();
         }
 
+        [Serializable]
         public sealed class Entry
         {
             public string Address { get; set; }
