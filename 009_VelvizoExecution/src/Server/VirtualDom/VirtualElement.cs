@@ -770,8 +770,11 @@ namespace Velvizo.Execution.Server.VirtualDom
             VirtualElement firstRow;
             if (TryGetRow(0, out firstRow))
             {
-                // This counts all child nodes of the row, not just TH/TD cells.
-                columns = firstRow.ChildNodes.Count;
+                // Only TH/TD cells of the row are counted.
+                foreach (VirtualElement cell in firstRow.GetCells())
+                {
+                    ++columns;
+                }
             }
             return columns;
         }
