@@ -220,7 +220,7 @@ namespace Velvizo.Execution.Services
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool IsFunctionDeclaration()
 		{
-			return _segment.StartsWith("function ") || _segment.StartsWith("boid function ");
+			return _segment.StartsWith("function ") || _segment.StartsWith("void function ");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
