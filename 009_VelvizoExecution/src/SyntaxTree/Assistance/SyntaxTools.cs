@@ -30,7 +30,7 @@ namespace Velvizo.Execution.SyntaxTree.Assistance
         {
         // A caret in an empty block or before its first statement stays in the enclosing
         // statement.
-        if (block.Statements.Count == 0 || position < block.Statements[0].FirstToken.CharIndex)
+        if (position <= block.ClosingToken.CharIndex && (block.Statements.Count == 0 || position < block.Statements[0].FirstToken.CharIndex))
           return statement;
 
         if (position <= block.ClosingToken.CharIndex)
