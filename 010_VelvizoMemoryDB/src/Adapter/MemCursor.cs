@@ -171,9 +171,9 @@ namespace Velvizo.MemoryDB.Adapter
             var refTable = Parent.Specs.Tables[fkSpecs.TableTo];
 
             var refKeyMatch = record.GetForeignKeyValue(fkSpecs);
-            // A subview with no conditions of its own is accepted without looking up the linked
-            // record, even when the key is null.
-            if (childView.Conditions.Count == 0)
+            // A subview with no conditions of its own or in nested subviews is accepted without
+            // looking up the linked record, even when the key is null.
+            if (!HasConditions(childView))
             {
                 return true; // docking is not related to child table
             }
@@ -194,6 +194,16 @@ namespace Velvizo.MemoryDB.Adapter
             // The linked record is checked against the child view using its own table specs, so
             // nested foreign keys are followed to any depth.
             return RecordMatchesView(refRecord, childView, refTable);
+        }
+
+        private static bool HasConditions(CursorView view)
+        {
+            if (view.Conditions.Count > 0) return true;
+            foreach (var keyView in view.ForeignKeys)
+            {
+                if (HasConditions(keyView.Value)) return true;
+            }
+            return false;
         }
 
         /// <summary>Closes the running process if opened.</summary>
