@@ -207,9 +207,8 @@ namespace Velvizo.MemoryDB.Storage
                 }
                 else
                 {
-                    // Unlike the overload above, this indexer throws when the record has no value
-                    // for the field instead of yielding null.
-                    values[i] = _values[fieldId];
+                    // As in the overload above, a field the record has no value for yields null.
+                    values[i] = GetFieldValue(fieldId);
                 }
             }
             return new DataIndexKey(values);
