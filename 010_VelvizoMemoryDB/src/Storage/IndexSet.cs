@@ -154,7 +154,7 @@ namespace Velvizo.MemoryDB.Storage
 			IList<DataIndexKey> list = _list.Keys;
 
 			// Configure the values for navigation.
-			int min = 0, max = list.Count - 1;
+			int min = 0, max = list.Count;
 			// The loop stops once min meets or passes max, and returns min as a position in the
 			// list.
 			while (min < max)
@@ -166,7 +166,7 @@ namespace Velvizo.MemoryDB.Storage
 				int cmp = _comparer.Compare(key, list[pos]);
 
 				// If the key is lower than or equal to the value at this position, we readjust the upper bound.
-				if (cmp <= 0) { max = pos - 1; }
+				if (cmp <= 0) { max = pos; }
 				// The key is higher than the value at this position, so we readjust the lower bound.
 				else { min = pos + 1; }
 			}
@@ -186,7 +186,7 @@ namespace Velvizo.MemoryDB.Storage
 			IList<DataIndexKey> list = _list.Keys;
 
 			// Configure the values for navigation.
-			int min = 0, max = list.Count - 1;
+			int min = 0, max = list.Count;
 			while (min < max)
 			{
 				// Isolate a point between the top and the bottom (min and max).
@@ -196,13 +196,13 @@ namespace Velvizo.MemoryDB.Storage
 				int cmp = _comparer.Compare(key, list[pos]);
 
 				// If the key is lower than the value at this position, we readjust the upper bound.
-				if (cmp < 0) { max = pos - 1; }
+				if (cmp < 0) { max = pos; }
 				// The key is higher than or equal to the value at this position, so we readjust the lower bound.
 				else { min = pos + 1; }
 			}
 
 			// Return the upper bound location.
-			return min;
+			return min - 1;
 		}
 
 		/// <summary>
