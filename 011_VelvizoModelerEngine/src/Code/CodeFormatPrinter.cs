@@ -156,7 +156,7 @@ namespace Velvizo.ModelerEngine.Code
 
         private void PrintBodyEnd()
         {
-            _builder.AppendLine("}");
+            _builder.AppendLine("}}}");
         }
 
         private void PrintSegments()
