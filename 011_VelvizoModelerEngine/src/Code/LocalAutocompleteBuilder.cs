@@ -96,8 +96,8 @@ namespace Velvizo.ModelerEngine.Code
          _reader.BuildRegularScope();
          
          // Keywords go in first because they are added with SortedDictionary.Add directly; a later
-         // constant, function, variable, cursor or element id with the same name throws
-         // ArgumentException from AddEntry instead of being dropped.
+         // constant, function, variable, cursor or element id with the same name is skipped by
+         // AddEntry.
          AddLanguageKeywords();
          AddConstants();
          AddFunctions();
@@ -200,9 +200,9 @@ namespace Velvizo.ModelerEngine.Code
       /// <param name="type"></param>
       private void AddEntry(string name, AutocompleteEntryType type)
       {
-         // Blank or null names are skipped, but a name already in the set still makes Add throw;
+         // Blank or null names are skipped, and a name already in the set keeps its first entry;
          // duplicates are not merged.
-         if (!String.IsNullOrWhiteSpace(name))
+         if (!String.IsNullOrWhiteSpace(name) && !_set.ContainsKey(name))
          {
             _set.Add(name, type);
          }
