@@ -136,8 +136,8 @@ namespace Velvizo.ModelerEngine.Code
       private string GetCodeSegment()
       {
          // The full text is used only when End is the last index (Length - 1). Otherwise Substring
-         // takes End - Start characters, which leaves out the character at End; with Start 2 and
-         // End 5 that is indexes 2 to 4.
+         // takes End - Start + 1 characters, so the character at End is included; with Start 2 and
+         // End 5 that is indexes 2 to 5.
          bool returnFullCode = Parameters.Start == 0 && Parameters.End == Parameters.Code.Length - 1;
          
          if (returnFullCode)
@@ -146,7 +146,7 @@ namespace Velvizo.ModelerEngine.Code
          }
          else
          {
-            var count = Parameters.End - Parameters.Start;
+            var count = Parameters.End - Parameters.Start + 1;
             return Parameters.Code.Substring(Parameters.Start, count);
          }
       }
@@ -179,8 +179,7 @@ namespace Velvizo.ModelerEngine.Code
          
          char ch = code[index];
          
-         // Only these characters delimit words; tab, carriage return and other punctuation count
-         // as part of a word.
+         // Only these characters delimit words; other punctuation counts as part of a word.
          switch (ch)
          {
             case ' ' :
@@ -190,6 +189,9 @@ namespace Velvizo.ModelerEngine.Code
             case ']' :
             case '(' :
             case ')' :
+            case ';' :
+            case '\t' :
+            case '\r' :
             case '\n' : return true;
             default : return false;
          }

@@ -274,7 +274,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
             var searcher = new LocalSearcher(new DocumentSearchParameters
             {
                 Code = sourceCode,
-                End = sourceCode.Length,
+                End = sourceCode.Length - 1,
                 MatchCase = Request.MatchCase,
                 MatchRegex = Request.MatchRegex,
                 MatchWord = Request.MatchWord,
