@@ -436,6 +436,9 @@ namespace Velvizo.ModelerEngine.Code {
         }
 
         private static void BuildStubParameters(CompiledSignature signature, string parameters) {
+            if (parameters.Length == 0) {
+                return;
+            }
             string[] TParameters = parameters.Split('|');
             foreach (string TParameter in TParameters) {
                 signature.Parameters.Add(ParseParameter(TParameter));
