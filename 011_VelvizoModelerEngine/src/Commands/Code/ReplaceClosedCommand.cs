@@ -61,6 +61,8 @@ namespace Velvizo.ModelerEngine.Commands.Code
         private int _processed;
         private int _total;
         private bool _cancelRequest;
+        // Set when the current object's new text was committed.
+        private bool _saved;
 
         /// <summary>
         /// Initializes a new instance.
@@ -150,7 +152,9 @@ namespace Velvizo.ModelerEngine.Commands.Code
                 // one match was replaced.
                 if (!_cancelRequest && ReplaceCode(record.SourceCode, out string modified, out int count))
                 {
+                    _saved = false;
                     ExecuteForm(db, record, modified);
+                    if (!_saved) return;
                     AggregateCount(count);
                     NotifyDone(record.PackageName, record.Name, count);
                 }
@@ -212,6 +216,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                         // transaction leaves the stored form as it was.
                         tx.Commit();
                     }
+                    _saved = true;
                     return;
                 }
                 // When another holder owns the lock, this object is skipped and a failure is
@@ -235,7 +240,9 @@ namespace Velvizo.ModelerEngine.Commands.Code
                 NotifyProgress(record.PackageName, record.ModuleName);
                 if (!_cancelRequest && ReplaceCode(record.TextCode, out string modified, out int count))
                 {
+                    _saved = false;
                     ExecuteModule(db, record, modified);
+                    if (!_saved) return;
                     AggregateCount(count);
                     NotifyDone(record.PackageName, record.ModuleName, count);
                 }
@@ -259,6 +266,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                         CompileCommandHelper.StoreModuleRecord(tx, record.Id, modified);
                         tx.Commit();
                     }
+                    _saved = true;
                     return;
                 }
                 ReplaceFail?.Invoke(this, new ReplaceErrorEventArgs
