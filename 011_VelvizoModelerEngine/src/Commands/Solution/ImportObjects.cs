@@ -437,6 +437,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 				using (ITransaction transaction = connection.BeginTransaction())
 				{
 					transaction.GetTable(tableId).Editor.Update(values);
+					transaction.Commit();
 				}
 			}
 		}
