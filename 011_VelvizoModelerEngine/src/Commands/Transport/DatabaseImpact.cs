@@ -131,7 +131,9 @@ namespace Velvizo.ModelerEngine.Commands.Transport {
                     // The new impact time is taken from the master database clock before the
                     // binaries are bundled, so anything changed during this run is picked up again
                     // next time rather than missed.
-                    _newImpactTime = masterTx.Parent.GetCurrentTimeStamp ();
+                    if (RequestIncludesCalculate ()) {
+                        _newImpactTime = masterTx.Parent.GetCurrentTimeStamp ();
+                    }
                     var dbSpecs = GetDatabaseSpecs (db);
                     // Invalid specs stop the request before any binaries are bundled or any target
                     // connection is opened.
