@@ -68,7 +68,9 @@ internal sealed class CheckboxController : IEntryStepController {
         code.Append("_YesNo = ");
         code.Append(_elementId);
         // A set state is stored as a byte, and an unset state stores null.
-        code.Append(".State.HasValue ? Convert.ToByte(g_FormBuilder[this.ElementList.Checkbox1.Id()].State) : $xXx.Null;");
+        code.Append(".State.HasValue ? Convert.ToByte(");
+        code.Append(_elementId);
+        code.Append(".State) : $xXx.Null;");
         // Registering after emitting keeps NeedSave false for any later control on the same field.
         _context.RegisterSavedField(_field.FieldNbr);
     }
@@ -116,7 +118,9 @@ internal sealed class CheckboxController : IEntryStepController {
             code.Append(fieldVariable);
             code.Append(" = ");
             code.Append(_elementId);
-            code.AppendLine(".State.HasValue ? Convert.ToByte(g_FormBuilder[this.ElementList.Checkbox1.Id()].State) : $xXx.Null;");
+            code.Append(".State.HasValue ? Convert.ToByte(");
+            code.Append(_elementId);
+            code.AppendLine(".State) : $xXx.Null;");
         }
     }
 
