@@ -56,7 +56,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void EndBody()
         {
-            _builder.Append("</section></form></div>");
+            _builder.Append("</form>");
         }// end method
 
 
