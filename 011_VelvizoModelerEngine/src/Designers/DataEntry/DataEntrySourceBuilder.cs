@@ -368,7 +368,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
             _builder.AppendLine(DataEntryTokens.CLEAR_ERROR_TEXT);
             Indent(1);
             _builder.Append(strParam);
-            _builder.Append(DataEntryTokens.SHOW__CLEAR_END);
+            _builder.AppendLine(DataEntryTokens.SHOW__CLEAR_END);
             _builder.AppendLine(DataEntryTokens.END);
             _builder.AppendLine();
 
@@ -410,7 +410,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
             _builder.Append(_validateInsert);
             _builder.AppendLine(DataEntryTokens.IS_BEGIN);
             Indent(1);
-            _builder.Append(DataEntryTokens.INSERT_RESULT);
+            _builder.AppendLine(DataEntryTokens.INSERT_RESULT);
             Indent(1);
             _builder.AppendLine(DataEntryTokens.VALIDATE_INSERT);
             Indent(1);
