@@ -279,7 +279,7 @@ internal sealed class LookupEntryController : IEntryStepController
         builder.Append(_elementId);
         builder.Append(" = ");
         builder.Append(composite);
-        builder.Append(", ");
+        builder.Append(", '");
         builder.Append(cursor);
         builder.Append(".");
         builder.Append(description);
