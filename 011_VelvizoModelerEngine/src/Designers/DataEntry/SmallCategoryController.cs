@@ -44,7 +44,7 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
 
             // The reader returns the stored value of the first checked button, or null when none
             // is checked; an empty category list yields only the null branch.
-            sb.Append("async function ");
+            sb.Append("function ");
             sb.Append(_read);
             sb.AppendLine("()");
             int index = 0;
@@ -68,7 +68,8 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
                 index++;
             }
             _context.Source.Indent(1);
-            sb.AppendLine("else");
+            if (index > 0)
+                sb.AppendLine("else");
             _context.Source.Indent(2);
             sb.AppendLine("return null;");
             _context.Source.Indent(1);
