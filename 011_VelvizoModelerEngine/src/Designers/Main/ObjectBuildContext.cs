@@ -77,6 +77,9 @@ internal sealed class ObjectBuildContext : IObjectBuildContext {
         _service.ExecuteDebug(command);
 
         formId = command.Response.FormId;
+        if (!command.Response.Success) {
+            RaiseError(command.Response.UserErrorMessage, "Create Form");
+        }
         return command.Response.Success;
     }
 
