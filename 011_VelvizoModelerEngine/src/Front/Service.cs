@@ -121,7 +121,7 @@ namespace Velvizo.ModelerEngine.Front
         {
             this.Logout();
 
-            // Locks are released only on Dispose; Logout and CloseSolution leave them in place.
+            // Locks are released on Dispose or when another solution opens; Logout and CloseSolution leave them in place.
             if (this._locks is not null)
             {
                 this._locks.Dispose();
@@ -172,8 +172,9 @@ namespace Velvizo.ModelerEngine.Front
             {
                 this.CurrentSolutionId = solutionId;
                 this._solutionName = cmp.Response.SolutionName;
-                // A fresh lock table per opened solution; any previous one is replaced without
-                // being disposed here.
+                // A fresh lock table per opened solution; any previous one is disposed before
+                // being replaced.
+                this._locks?.Dispose();
                 this._locks = new ServiceLocks(this);
 
                 errorMessage = "";
