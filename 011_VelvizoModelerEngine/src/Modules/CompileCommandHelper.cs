@@ -65,9 +65,8 @@ namespace Velvizo.ModelerEngine.Modules
 
             // Read messages
             compiler.GetCompileMessages(db);
-            // Uses the constructor's module id; the moduleId parameter only selects what is added
-            // to the compiler.
-            CopyCompilerMessages(compiler.GetParsedModule(this._moduleId), this._messages);
+            // Uses the moduleId parameter, the same module that was added to the compiler.
+            CopyCompilerMessages(compiler.GetParsedModule(moduleId), this._messages);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
