@@ -30,12 +30,12 @@ namespace Velvizo.ModelerEngine.Styles
 
         private static bool IsPrintable(char c)
         {
-            // Tab, newline and other control characters are escaped, so a newline becomes "\A".
+            // Tab, newline and other control characters are escaped, so a newline becomes "\A ".
             if (c < 0x20) // General Control characters
             {
                 return false;
             }
-            // Any character above Latin-1 is escaped, e.g. U+20AC becomes "\20AC".
+            // Any character above Latin-1 is escaped, e.g. U+20AC becomes "\20AC ".
             if (c > 0xFF) // Outside the Latin-1 Unicode character set
             {
                 return false;
@@ -58,9 +58,10 @@ namespace Velvizo.ModelerEngine.Styles
         {
             builder.Append('\\');
             int unicode = GetUnicodeNumber(c);
-            // No trailing space is written after the hex, so a following hex digit character would
-            // be read as part of the escape.
+            // A trailing space ends the escape, so a following hex digit character is not read
+            // as part of it.
             builder.Append(unicode.ToString("X"));
+            builder.Append(' ');
         }
 
         private static int GetUnicodeNumber(char c)
