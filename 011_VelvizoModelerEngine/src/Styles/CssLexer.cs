@@ -50,10 +50,9 @@ namespace Velvizo.ModelerEngine.Styles
         {
             if (string.IsNullOrEmpty(text))
                 return text;
-            // Removing "\r\n" outright, rather than turning it into "\n", joins the last word of
-            // one line to the first word of the next and stops the line count for CRLF input. A
-            // lone "\n" survives and is counted by AdvanceRowCol.
-            return text.Replace("\r\n", "");
+            // "\r\n" is turned into "\n", so CRLF input keeps its line breaks. Every "\n" is
+            // counted by AdvanceRowCol.
+            return text.Replace("\r\n", "\n");
         }
         /// <summary>
         /// Lexes the remaining, unlexed text as a set of <see cref="CssToken" />s.
@@ -147,7 +146,7 @@ namespace Velvizo.ModelerEngine.Styles
             while (_cursor < _max)
             {
                 // Handle comment skipping
-                if (SkipLineComments() || SkipBlockComments())
+                if (!inDoubleQuotes && (SkipLineComments() || SkipBlockComments()))
                     continue;
 
                 currentChar = _text[_cursor];
