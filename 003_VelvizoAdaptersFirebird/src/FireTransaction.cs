@@ -142,6 +142,7 @@ namespace Velvizo.Adapters.Firebird
       builder.DropTable(tableId);
       Execute(builder, true);
       _tablesInfo.DropTable(tableId);
+      _tables.Remove(tableId);
     }
 
     public void MoveTable(long tableId, long newPackageId)

@@ -165,6 +165,7 @@ internal sealed class PostgresTransaction : ITransaction
 		builder.DropTable(tableId, _tablesInfo.GetTableFullName(tableId));
 		Execute(builder, true);
 		_tablesInfo.DropTable(tableId);
+		_tables.Remove(tableId);
 	}
     //--------------- 
 
