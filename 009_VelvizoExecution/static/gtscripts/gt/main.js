@@ -87,11 +87,11 @@ var GT = (function ($) {
         }
     }
 
-    // As VirtualElement.InsertRow: -1 appends; columns -1 takes the first row's child count.
+    // As VirtualElement.InsertRow: -1 appends; columns -1 takes the first row's TH/TD count.
     function insertRow(table, index, columns) {
         var body = $(table).children('tbody')[0] || table, first = rows(table)[0], tr = document.createElement('tr');
         if (columns === -1) {
-            columns = first ? first.childNodes.length : 0;
+            columns = first ? cells(first).length : 0;
         }
         while (columns-- > 0) {
             tr.appendChild(document.createElement('td'));
