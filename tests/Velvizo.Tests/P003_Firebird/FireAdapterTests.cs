@@ -79,6 +79,13 @@ namespace Velvizo.Tests.P003_Firebird
                 Assert.Empty(cnx.TablesPreview);
             _adapter.DropDatabase(_name + "b");
             Assert.False(_adapter.CheckDatabase(_name + "b"));
+
+            // a dropped name made anew has none of the dropped database's tables
+            CreateWithTables(Build().Specs).Dispose();
+            _adapter.OpenDatabase(_name).Dispose();
+            _adapter.DropDatabase(_name);
+            using (IConnection cnx = _adapter.CreateDatabase(_name, null))
+                Assert.Empty(cnx.TablesPreview);
         }
 
         [Fact]

@@ -116,6 +116,8 @@ namespace Velvizo.Tests.P004_PostgreSql
             {
                 IEditor kinds = tx.GetTable(1).Editor, items = tx.GetTable(2).Editor;
                 kinds.Insert(new Dictionary<int, Cell> { [2] = "tool" }, out long tool);
+                kinds.Insert(new Dictionary<int, Cell>(), out long blank);   // a row of defaults
+                Assert.Equal(tool + 1, blank);
                 foreach (string n in new[] { "axe", "awl", "saw" })
                     items.Insert(new Dictionary<int, Cell> { [2] = n, [3] = tool }, out long _);
                 items.Insert(new Dictionary<int, Cell> { [2] = "ash" }, out long ash);
@@ -139,6 +141,30 @@ namespace Velvizo.Tests.P004_PostgreSql
                     rows.Add(name + ":" + (cursor.IsNull(2) ? "-" : (string)cursor.Value(1, DBDataTypes.DBTypeString)));
                 }
                 Assert.Equal(new[] { "ash:-", "auger:tool" }, rows);
+            }
+        }
+
+        // The create table statement that CreateTable writes first (the maps after it are hidden).
+        [Fact]
+        public void CreateTableStatementRunsWithItsKeyAndNotNullColumns()
+        {
+            IDatabaseSpecsBuilder b = StructureFactory.CreateDatabaseSpecsBuilder();
+            b.AddPackage(1, "p");
+            b.AddTable(1, "kind", 1);
+            b.AddField(1, 1, "id", DBDataTypes.DBTypeNumeric, 9, 0, false, true, 1);
+            b.AddField(1, 2, "name", DBDataTypes.DBTypeString, 9, 0, false);
+            b.AddField(1, 3, "picture", DBDataTypes.DBTypeBinary, 0, 0, false);
+            b.AddPrimaryKeyPosition(1, 1);
+            var code = new CodeBuilder();
+            code.CreateTable(b.Specs, 1, false);
+            string script = code.ToString();
+            using (PostgresConnection cnx = OpenWithTables())
+            using (NpgsqlTransaction tx = cnx.GetConnection().BeginTransaction())
+            {
+                new NpgsqlCommand("create schema p; " + script.Substring(0, script.IndexOf(");") + 2) +
+                    " insert into p.kind default values;", cnx.GetConnection(), tx).ExecuteNonQuery();
+                var refused = Assert.Throws<PostgresException>(() => new NpgsqlCommand("insert into p.kind (name) values (null);", cnx.GetConnection(), tx).ExecuteNonQuery());
+                Assert.Equal("23502", refused.SqlState);
             }
         }
 

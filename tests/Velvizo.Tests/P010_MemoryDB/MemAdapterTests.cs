@@ -177,6 +177,8 @@ namespace Velvizo.Tests.P010_MemoryDB
             Assert.Equal(101L, ed.InsertAsync(Row(2, "Bob")).Result);
             ed.Insert(Row(2, "Cid"), out _);
             tx.GetTable(C).Editor.Insert(Row(2, 101L, 3, 1m), out _);
+            tx.GetTable(C).Editor.Insert(Row(3, 2m), out long orphan);    // no parent: an update of the amount leaves it unset
+            tx.GetTable(C).Editor.Update(Row(1, orphan, 3, 5m));
             Assert.Contains("IxName", Assert.ThrowsAny<Exception>(() => ed.Insert(Row(2, "Ann"), out _)).Message);
             Assert.Contains("FkParent", Assert.ThrowsAny<Exception>(() => tx.GetTable(C).Editor.Insert(Row(2, 7L, 3, 1m), out _)).Message);
             Assert.Contains("inbound", Assert.ThrowsAny<Exception>(() => ed.Delete(Row(1, 101L))).Message);
@@ -220,8 +222,10 @@ namespace Velvizo.Tests.P010_MemoryDB
                 Assert.False(two.LockTable.TryLock("P010Lock").LockAcquired);
                 Assert.True(two.LockTable.TryReadLock("P010Lock", out var details));
                 Assert.Equal(Environment.MachineName, details.Host);
+                Assert.Equal(Environment.UserName, details.User);
             }
             Assert.True(two.LockTable.TryLock("P010Lock").LockAcquired);
+            Assert.True(two.LockTable.TryLock("P010Lock").LockAcquired);   // taken twice, closing still frees it
             two.Close();
             Assert.False(one.LockTable.TryReadLock("P010Lock", out _));
         }

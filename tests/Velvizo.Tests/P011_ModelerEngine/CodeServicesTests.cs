@@ -58,6 +58,7 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.StartsWith(@"{\rtf", rtf.Response.RTF);
             Assert.Contains("note", rtf.Response.RTF);
             Assert.Contains(@"\ul", rtf.Response.RTF);
+            Assert.Equal(rtf.Response.RTF.Count(c => c == '{'), rtf.Response.RTF.Count(c => c == '}'));
         }
 
         // Search in one document, then across open tabs and the solution's closed documents;
@@ -69,6 +70,8 @@ namespace Velvizo.Tests.P011_ModelerEngine
             local.Request.Parameters = new DocumentSearchParameters { Code = "a b a", Term = "a", Start = 0, End = 4 };
             _f.Run(local);
             Assert.Equal(new[] { 0, 4 }, local.Response.Results.Select(r => r.Position));
+            local.Request.Parameters = new DocumentSearchParameters { Code = "a b a", Term = "a", Start = 1, End = 4, MatchRegex = true };
+            Assert.Equal(new[] { 4 }, _f.Run(local).Response.Results.Select(r => r.Position));   // End is inclusive
 
             var tabs = new List<OpenTabCode>
             {

@@ -126,6 +126,11 @@ namespace Velvizo.Tests.P011_ModelerEngine
             Assert.Single(parse.Response.Errors);
             Assert.Equal(new[] { "p", "div" }, parse.Response.Style.Selectors.Select(s => s.Code));
             Assert.Equal("red", parse.Response.Style.Selectors[0].Values[CssProperty.Color]);
+            var crlf = Factory.ParseStyle();
+            crlf.Request = new ParseStyle.RequestRecord { Source = "p {\r\n  margin: 1px\r\n2px;\r\n  background-image: url(\"http://h/a.png\");\r\n}" };
+            _f.Run(crlf);
+            Assert.Empty(crlf.Response.Errors);
+            Assert.Equal("1px 2px|url(\"http://h/a.png\")", string.Join("|", crlf.Response.Style.Selectors[0].Values.Values));
 
             var create = C.CreateStyle();
             CModel.Place(create.Request.ObjectInfo, "Look", package);
