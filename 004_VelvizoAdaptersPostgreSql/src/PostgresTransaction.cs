@@ -165,6 +165,7 @@ internal sealed class PostgresTransaction : ITransaction
 		builder.DropTable(tableId, _tablesInfo.GetTableFullName(tableId));
 		Execute(builder, true);
 		_tablesInfo.DropTable(tableId);
+		_tables.Remove(tableId);
 	}
     //--------------- 
 
@@ -248,6 +249,8 @@ internal sealed class PostgresTransaction : ITransaction
 
         foreach (var p in _tablesInfo.TablesPreview)
         {
+            if (p.Value.PackageId != packageId)
+                continue;
             var oldClass = package + '@' + p.Value.Name;
             builder.RenameTable(p.Key, oldClass, p.Value.Name, newName);
         }
