@@ -90,7 +90,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 {
     internal static class ErrorMessages
     {
-        public const string MODIFY_TABLE_USED_BY_FOREIGN_KEY_cBcccBc = "The primary key cannot change: table {0} refers to this table through a foreign key.";
+        public const string MODIFY_TABLE_USED_BY_FOREIGN_KEY = "The primary key cannot change: table {0} refers to this table through a foreign key.";
     }
 
     internal static class Res

@@ -135,7 +135,7 @@ using static ErrorMessages;
         {
           fkey.Read(fkeyPosition, out fkeyNbr);
           string fkeyTableName = TableInfoReader.GetTableName(db, fkeyNbr, out long _, out string _);
-          errorMessage = string.Format(MODIFY_TABLE_USED_BY_FOREIGN_KEY_cBcccBc, fkeyTableName);
+          errorMessage = string.Format(MODIFY_TABLE_USED_BY_FOREIGN_KEY, fkeyTableName);
           return false;
         }
         errorMessage = "";
