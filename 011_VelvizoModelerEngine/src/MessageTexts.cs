@@ -98,7 +98,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
         /// <summary>
         /// Name of the id field a new table starts with.
         /// </summary>
-        public const string strTableieldsid = "Id";
+        public const string strTableFieldsId = "Id";
     }
 }
 

@@ -321,7 +321,7 @@ namespace Velvizo.ModelerEngine.Code {
         private void AddFocusElements() {
             // These types have no call library in Load. Each one gets a focus-only library through
             // AddFocusElement.
-            var TFocusElements = new List<HtmlElementType> {
+            var focusElements = new List<HtmlElementType> {
                 HtmlElementType.Details,
                 HtmlElementType.Anchor,
                 HtmlElementType.Iframe,
@@ -331,14 +331,14 @@ namespace Velvizo.ModelerEngine.Code {
                 HtmlElementType.Embed,
                 HtmlElementType.Button
             };
-            foreach (HtmlElementType TType in TFocusElements) {
-                AddFocusElement(TType);
+            foreach (HtmlElementType elementType in focusElements) {
+                AddFocusElement(elementType);
             }
         }
 
         private void AddEvents() {
-            foreach (var TPair in _meta.Elements) {
-                AddEvents(TPair.Key, TPair.Value);
+            foreach (var pair in _meta.Elements) {
+                AddEvents(pair.Key, pair.Value);
             }
         }
 
@@ -439,9 +439,9 @@ namespace Velvizo.ModelerEngine.Code {
             if (parameters.Length == 0) {
                 return;
             }
-            string[] TParameters = parameters.Split('|');
-            foreach (string TParameter in TParameters) {
-                signature.Parameters.Add(ParseParameter(TParameter));
+            string[] parameterTexts = parameters.Split('|');
+            foreach (string parameterText in parameterTexts) {
+                signature.Parameters.Add(ParseParameter(parameterText));
             }
         }
 

@@ -44,10 +44,10 @@ namespace Velvizo.Execution.Server.Front
 			// Query values are read by position, not name: document id, bag id, then the
 			// expired-link address.
 			if (queryString.Count >= 3) {
-				const int documentIdStrimg = 0;
+				const int documentIdString = 0;
 				const int parameterBagName = 1;
 				const int redirectExpiredString = 2;
-				string documentId = queryString.Get(documentIdStrimg);
+				string documentId = queryString.Get(documentIdString);
 				string parameterBagId = queryString.Get(parameterBagName);
 				_redirectExpired = queryString.Get(redirectExpiredString);
 				if (_connection.TryGetDocument(documentId, out PageBucket bucket)) {

@@ -70,7 +70,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 		public void BlankValues()
 		{
 			var builder = new TableInfoBuilder(this.Request.TableInfo);
-			builder.AddFieldSelf(1, Res.strTableieldsid, DBDataTypes.DBTypeNumeric, 8, 0, "", false, false, true, 1001);
+			builder.AddFieldSelf(1, Res.strTableFieldsId, DBDataTypes.DBTypeNumeric, 8, 0, "", false, false, true, 1001);
 			builder.AddPrimaryKeyPosition(1);
 		}
 

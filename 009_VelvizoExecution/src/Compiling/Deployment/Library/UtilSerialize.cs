@@ -51,13 +51,13 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
         {
             // The prepared array is fetched first so the variable's current value can be attached
             // as its root; serialization then covers the value and everything nested under it.
-            var vAr = context.GetPrepareArray(VariableId, Local);
+            var array = context.GetPrepareArray(VariableId, Local);
             var vCell = context.GetVariableValue(VariableId, Local);
             // Without this assignment the serialized array would not carry the variable's current
             // value.
-            vAr.RootValue = vCell;
+            array.RootValue = vCell;
             return Task.FromResult(
-                (Cell)ObjectSerializer.Serialize(vAr));
+                (Cell)ObjectSerializer.Serialize(array));
         }
     }
 }
