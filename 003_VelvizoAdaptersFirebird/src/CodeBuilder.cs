@@ -846,7 +846,7 @@ namespace Velvizo.Adapters.Firebird
 			_map.RemovePackage (packageId);
 		}
 		
-		public void GetCurrrentTimeStamp()
+		public void GetCurrentTimeStamp()
 		{
 			_builder.AppendLine("select current_timestamp as tstamp from rdb$database");
 		}

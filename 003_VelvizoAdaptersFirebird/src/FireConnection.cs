@@ -135,7 +135,7 @@ namespace Velvizo.Adapters.Firebird
         public DateTime GetCurrentTimeStamp()
         {
             CodeBuilder code = new CodeBuilder();
-            code.GetCurrrentTimeStamp();
+            code.GetCurrentTimeStamp();
             // Runs inside the current transaction when one exists, otherwise with no transaction.
             using (FbCommand cmd = new FbCommand(code.ToString(), _cnx, GetCurrentFbTransaction()))
             {

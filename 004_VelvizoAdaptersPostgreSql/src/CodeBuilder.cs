@@ -790,7 +790,7 @@ namespace Velvizo.Adapters.PostgreSql
             _map.RemovePackage(packageId);
         }
 
-        public void GetCurrrentTimeStamp()
+        public void GetCurrentTimeStamp()
         {
             _builder.AppendLine("select current_timestamp;");
         }

@@ -161,7 +161,7 @@ namespace Velvizo.Adapters.PostgreSql
         public DateTime GetCurrentTimeStamp()
         {
             CodeBuilder cb = new CodeBuilder();
-            cb.GetCurrrentTimeStamp();
+            cb.GetCurrentTimeStamp();
 
             using (NpgsqlCommand cmd = new NpgsqlCommand(
                 cb.ToString(), _cnx, GetCurrentNpgsqlTransaction()))

@@ -666,7 +666,7 @@ namespace Velvizo.Adapters.SqlServer {
 			_map.RemovePackage(packageId);
 		}
 
-		public void GetCurrrentTimeStamp() {
+		public void GetCurrentTimeStamp() {
 			_builder.AppendLine(@"SELECT CURRENT_TIMESTAMP T");
 		}
 

@@ -121,7 +121,7 @@ namespace Velvizo.Adapters.SqlServer
         public DateTime GetCurrentTimeStamp()
         {
             CodeBuilder code = new CodeBuilder();
-            code.GetCurrrentTimeStamp();
+            code.GetCurrentTimeStamp();
             // Every command passes the current SqlTransaction, because SqlClient rejects a command
             // without it while the connection has a pending transaction.
             using (var cmd = new SqlCommand(code.ToString(), _cnx, GetCurrentSqlTransaction()))

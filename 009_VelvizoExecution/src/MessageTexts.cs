@@ -31,7 +31,7 @@ namespace Velvizo.Execution
 		public const string IdentifierAsExpressionNotRecognized = "This identifier is not recognized as an expression.";
 		public const string IdentifierNameNotRecognized1 = "Identifier '{0}' not recognized.";
 		public const string InvalidTable = "Invalid table.";
-		public const string ParameterSenseMissmatch = "A parameter's sense (in, ref, out) does not match the declaration.";
+		public const string ParameterSenseMismatch = "A parameter's sense (in, ref, out) does not match the declaration.";
 		public const string PrivateCallNotAllowed = "A private function cannot be called from another module.";
 		public const string RepeatedElementId = "Element id '{0}' is repeated.";
 		public const string RoutineNotTakeParameters = "This routine takes no parameters.";

@@ -59,16 +59,16 @@ namespace Velvizo.Execution.Parsing
         {
             Velvizo.Execution.Lexing.IToken fieldToken = _reader.GetToken(0);
             string fieldName;
-            CursorConditionOperator operatr;
+            CursorConditionOperator conditionOperator;
             Velvizo.Execution.SyntaxTree.Interfaces.IExpression value;
             ParseTools.ParseType(_reader, ref error, Velvizo.Execution.Lexing.TokenTypes.TokenOperandIdentifier, "Expected a field name.", out fieldName);
-            operatr = ParseOperator(ref error);
+            conditionOperator = ParseOperator(ref error);
             ParseTools.ParseExpression(_reader, ref error, out value);
             Velvizo.Execution.SyntaxTree.Statements.WhereEntry entry = new Velvizo.Execution.SyntaxTree.Statements.WhereEntry()
             {
                 FieldToken = fieldToken,
                 FieldName = fieldName,
-                Operator = operatr,
+                Operator = conditionOperator,
                 Value = value
             };
             return entry;

@@ -120,7 +120,7 @@ namespace Velvizo.Execution.Services
             {
                 foreach (var parameter in function.Parameters)
                 {
-                    ProcesFunctionParameter(set, parameter);
+                    ProcessFunctionParameter(set, parameter);
                 }
                 foreach (var statement in function.Body.Statements)
                 {
@@ -129,7 +129,7 @@ namespace Velvizo.Execution.Services
             }
         }
 
-        private void ProcesFunctionParameter(HashSet<string> set, IParameter parameter)
+        private void ProcessFunctionParameter(HashSet<string> set, IParameter parameter)
         {
             if (!set.Contains(parameter.Name))
             {

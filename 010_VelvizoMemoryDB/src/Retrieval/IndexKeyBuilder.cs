@@ -66,7 +66,7 @@ sealed class IndexKeyBuilder {
         IIndexPositionSpecs indexPosition = IndexSpecs.Positions[index];
         foreach (CursorCondition condition in CursorSpecs.BaseView.Conditions)
         {
-            if (ComditionBoundsSearch(indexPosition, condition, upperBound))
+            if (ConditionBoundsSearch(indexPosition, condition, upperBound))
             {
                 int cope = GetOperatorPriority(condition.Operator);
                 // Equal is the strongest possible match, so the search ends at once.
@@ -85,7 +85,7 @@ sealed class IndexKeyBuilder {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    bool ComditionBoundsSearch(IIndexPositionSpecs position, CursorCondition condition, bool upperBound)
+    bool ConditionBoundsSearch(IIndexPositionSpecs position, CursorCondition condition, bool upperBound)
     {
         if (condition.FieldId != position.FieldId)
         {

@@ -82,7 +82,7 @@ namespace Velvizo.ModelerEngine.Code
             // Members of the element type, calls before events, take precedence over global calls
             // with the same name.
             return GetElementTypeMethod(out call, reference)
-                || GetGlobalMEthod(out call, reference);
+                || GetGlobalMethod(out call, reference);
         }
 
         private bool GetElementTypeMethod(out FunctionCallMetadata call, StandardLibraryMetadata reference)
@@ -93,7 +93,7 @@ namespace Velvizo.ModelerEngine.Code
                 || element.Events.TryGetValue(_member, out call));
         }
 
-        private bool GetGlobalMEthod(out FunctionCallMetadata call, StandardLibraryMetadata reference)
+        private bool GetGlobalMethod(out FunctionCallMetadata call, StandardLibraryMetadata reference)
         {
             // The indexer throws when the global library is not registered.
             return reference.Libraries[Base.LibraryNames.Global].Calls.TryGetValue(_member, out call);

@@ -79,12 +79,12 @@ namespace Velvizo.ModelerEngine.Modules
             // so the count still ends at the total.
             InitializeProgress(_compileList.Count);
             
-            foreach(long objecId in _compileList)
+            foreach(long objectId in _compileList)
             {
                 // Any object type not listed below is skipped but still counts as a step.
                 bool callBack = true;
 
-                ObjectRecord record = ObjectRecord.LoadFromSolution(tx.Parent, objecId);
+                ObjectRecord record = ObjectRecord.LoadFromSolution(tx.Parent, objectId);
                 switch(record.ObjectType)
                 {
                     case UserObjectType.Domain:

@@ -53,9 +53,9 @@ namespace Velvizo.ModelerEngine.Tables
         /// <summary>
         /// Plain field: empty format, not a category, no nulls, no autonumber.
         /// </summary>
-        public void AddFieldSelf(int fieldNbr, string name, DBDataTypes datatType, int maxLen, int decimals)
+        public void AddFieldSelf(int fieldNbr, string name, DBDataTypes dataType, int maxLen, int decimals)
         {
-            AddFieldSelf(fieldNbr, name, datatType, maxLen, decimals, "", false, false, false, 0);
+            AddFieldSelf(fieldNbr, name, dataType, maxLen, decimals, "", false, false, false, 0);
         }
 
         /// <summary>

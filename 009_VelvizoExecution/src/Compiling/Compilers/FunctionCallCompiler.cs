@@ -233,7 +233,7 @@ namespace Velvizo.Execution.Compiling.Compilers
                 var mustMatchSense = signature.Parameters[i].Sense;
                 if (parameterSense != mustMatchSense)
                 {
-                    _context.Errors.Add(_call.FirstToken, Resources.ParameterSenseMissmatch);
+                    _context.Errors.Add(_call.FirstToken, Resources.ParameterSenseMismatch);
                     match = false;
                 }
             }

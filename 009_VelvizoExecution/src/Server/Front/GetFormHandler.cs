@@ -102,9 +102,9 @@ namespace Velvizo.Execution.Server.Front
 			bool afterLoadHasPending = RootHasAfterLoadPending(form, root);
 			// Changes made while loading are flushed into a script that is sent with the page.
 			string externalScript = _execution.GetDocumentController().FlushChangesSequence(DeltaFlushType.LoadOnly);
-			DocumentWriter writter = new DocumentWriter(form, root, afterLoadHasPending, externalScript);
+			DocumentWriter writer = new DocumentWriter(form, root, afterLoadHasPending, externalScript);
 			root.OnAfterLoadPending = form.HasAfterLoadEvent;
-			string send = writter.WriteForWeb(bodyOuterHtml);
+			string send = writer.WriteForWeb(bodyOuterHtml);
 			_context.RequestHandler.SendReply(send, @"text/html");
 		}
 

@@ -22,7 +22,7 @@ public sealed class SingleIdentifier : IExpression {
     // Compile the expression into intermediate language
     [MethodImpl(MethodImplOptions.NoInlining)] public ICompiledExpression CompileExpression(ICompileContext context) {
         // Begin single identifier compilation
-        SingleIndentifierCompiler compiler = new SingleIndentifierCompiler(context, this);
+        SingleIdentifierCompiler compiler = new SingleIdentifierCompiler(context, this);
         // Runtime lookup of the name is left entirely to the identifier compiler.
         return compiler.Compile();
     }

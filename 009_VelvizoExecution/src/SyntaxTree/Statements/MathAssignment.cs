@@ -84,7 +84,7 @@ namespace Velvizo.Execution.SyntaxTree.Statements
             // Compilar el asignador.
             var left = SetterCompiler.Compile(context, FirstToken);
             // Compilar el lado izquierdo.
-            var adder = new SingleIndentifierCompiler(context, new SingleIdentifier(FirstToken)).Compile();
+            var adder = new SingleIdentifierCompiler(context, new SingleIdentifier(FirstToken)).Compile();
             // Compilar el lado derecho.
             var right = RightSide.CompileExpression(context);
             // Obtener la combinación en una expresión.

@@ -89,7 +89,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
       // in the same request. Deleting an absent number is not an error here.
       SimulateDelete();
       // Short-circuits on the first failure, so only that one error message is reported.
-      return SimlateRename(out error) && SimulateInsert(out error) && this.VerifyDuplicateNames(out error);
+      return SimulateRename(out error) && SimulateInsert(out error) && this.VerifyDuplicateNames(out error);
     }
     private void SimulateDelete()
     {
@@ -98,7 +98,7 @@ namespace Velvizo.ModelerEngine.Commands.Images
         this._previous.Images.Remove(id);
       }
     }
-    private bool SimlateRename(out string error)
+    private bool SimulateRename(out string error)
     {
       foreach (var newEntry in this.Request.Rename)
       {

@@ -157,7 +157,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
 
       GatherObjectConsumers( db, out list );
 
-      return ProcessDepencyList( out errorMessage, list );
+      return ProcessDependencyList( out errorMessage, list );
     }
 
     void GatherObjectConsumers( IConnection db, out List<string> list )
@@ -196,7 +196,7 @@ namespace Velvizo.ModelerEngine.Commands.Solution
       } // using
     }
 
-    static bool ProcessDepencyList( out string errorMessage, List<string> list )
+    static bool ProcessDependencyList( out string errorMessage, List<string> list )
     {
       if( list.Count > 0 )
       {

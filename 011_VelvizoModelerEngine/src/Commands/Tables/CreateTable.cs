@@ -148,7 +148,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 			// Processamento de referências
 			foreach (var fk in tableSpecs.ForeignKeys.Values)
 			{
-				if (!BuildStubFofeignKey(db, tableName, packageId, packageName, dbSpecs, fk, out errorMessage))
+				if (!BuildStubForeignKey(db, tableName, packageId, packageName, dbSpecs, fk, out errorMessage))
 				{
 					return false;
 				}
@@ -158,7 +158,7 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 			return true;
 		}
 
-		internal static bool BuildStubFofeignKey(IConnection db, string tableName, long packageId, string packageName, IDatabaseSpecs dbSpecs,
+		internal static bool BuildStubForeignKey(IConnection db, string tableName, long packageId, string packageName, IDatabaseSpecs dbSpecs,
 			IForeignKeySpecs fk, out string errorMessage)
 		{
 			var fktableSpecs = fk.TableTo;

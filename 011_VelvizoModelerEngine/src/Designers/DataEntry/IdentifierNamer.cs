@@ -70,13 +70,13 @@ namespace Velvizo.ModelerEngine.Designers.DataEntry
         /// </summary>
         private string GetNextId(string requested)
         {
-            int sufix = 0;
+            int suffix = 0;
             string candidate = requested;
 
             while (!IsValidCandidate(candidate))
             {
-                sufix += 1;
-                candidate = requested + sufix.ToString(CultureInfo.InvariantCulture);
+                suffix += 1;
+                candidate = requested + suffix.ToString(CultureInfo.InvariantCulture);
             }
 
             return candidate;

@@ -12,7 +12,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 	/// <summary>
 	/// Implementa el compilador de expresiones de identificador.
 	/// </summary>
-	internal sealed class SingleIndentifierCompiler
+	internal sealed class SingleIdentifierCompiler
 	{
 		private readonly ICompileContext _context;
 		private readonly SingleIdentifier _identifier;
@@ -21,7 +21,7 @@ namespace Velvizo.Execution.Compiling.Compilers
 		/// <summary>
 		/// Constructor del compilador.
 		/// </summary>
-		public SingleIndentifierCompiler(ICompileContext context, SingleIdentifier identifier)
+		public SingleIdentifierCompiler(ICompileContext context, SingleIdentifier identifier)
 		{
 			_context = context;
 			_identifier = identifier;
