@@ -63,16 +63,16 @@ namespace Velvizo.ModelerEngine.Modules
 		private void LoadAll(ITransaction tx)
 		{
 			_recompile = new HashSet<long>();
-			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
-			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
+			long compiledTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
+			long objectId = 0;
+			using (ICursor cursor = tx.Parent.CreateCursor(compiledTableId, 1, 0))
 			{
-				Cr.Specs.AddField(1);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddField(1);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out TOid);
-					_recompile.Add(TOid);
+					cursor.Read(1, out objectId);
+					_recompile.Add(objectId);
 				}
 			}
 		}
@@ -101,42 +101,42 @@ namespace Velvizo.ModelerEngine.Modules
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private List<long> GetModifiedPackages(ITransaction tx)
 		{
-			List<long> Kl = new List<long>();
-			long Pt = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Package);
-			long PId = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Pt, 2, 0))
+			List<long> packageIds = new List<long>();
+			long packageTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Package);
+			long packageId = 0;
+			using (ICursor cursor = tx.Parent.CreateCursor(packageTableId, 2, 0))
 			{
-				Cr.Specs.AddField(1);
-				Cr.Specs.AddCondition(4, CursorConditionOperator.Higher, _lastCompile);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddField(1);
+				cursor.Specs.AddCondition(4, CursorConditionOperator.Higher, _lastCompile);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out PId);
-					Kl.Add(PId);
+					cursor.Read(1, out packageId);
+					packageIds.Add(packageId);
 				}
 			}
-			return Kl;
+			return packageIds;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AddObjectsPackage(ITransaction tx, long packageId)
 		{
-			long ot = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
-			long TOid = 0;
-			int OType = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(ot, 1, 0))
+			long objectTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
+			long objectId = 0;
+			int objectType = 0;
+			using (ICursor cursor = tx.Parent.CreateCursor(objectTableId, 1, 0))
 			{
-				Cr.Specs.AddFieldRange(1, 2);
-				Cr.Specs.AddEqualCondition(3, packageId);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddFieldRange(1, 2);
+				cursor.Specs.AddEqualCondition(3, packageId);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out TOid);
-					Cr.Read(2, out OType);
+					cursor.Read(1, out objectId);
+					cursor.Read(2, out objectType);
 					// Objects of type None are left out, so they never
 					// seed the walk, though they can still be reached as dependents.
-					if (ObjectNeedsRecompile((UserObjectType)OType))
+					if (ObjectNeedsRecompile((UserObjectType)objectType))
 					{
-						AddRecompile(TOid);
+						AddRecompile(objectId);
 					}
 				}
 			}
@@ -158,17 +158,17 @@ namespace Velvizo.ModelerEngine.Modules
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadCompiledAfter(ITransaction tx)
 		{
-			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
-			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
+			long compiledTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
+			long objectId = 0;
+			using (ICursor cursor = tx.Parent.CreateCursor(compiledTableId, 1, 0))
 			{
-				Cr.Specs.AddField(1);
-				Cr.Specs.AddCondition(2, CursorConditionOperator.Higher, _lastCompile);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddField(1);
+				cursor.Specs.AddCondition(2, CursorConditionOperator.Higher, _lastCompile);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out TOid);
-					AddRecompile(TOid);
+					cursor.Read(1, out objectId);
+					AddRecompile(objectId);
 				}
 			}
 		}
@@ -186,18 +186,18 @@ namespace Velvizo.ModelerEngine.Modules
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadCompiledWithErrors(ITransaction tx)
 		{
-			long Ct = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
-			long TOid = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Ct, 1, 0))
+			long compiledTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Compiled);
+			long objectId = 0;
+			using (ICursor cursor = tx.Parent.CreateCursor(compiledTableId, 1, 0))
 			{
-				Cr.Specs.AddField(1);
+				cursor.Specs.AddField(1);
 				// Selects compiled entries flagged with errors, whatever their compile time.
-				Cr.Specs.AddEqualCondition(4, true);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddEqualCondition(4, true);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out TOid);
-					AddRecompile(TOid);
+					cursor.Read(1, out objectId);
+					AddRecompile(objectId);
 				}
 			}
 		}
@@ -221,18 +221,18 @@ namespace Velvizo.ModelerEngine.Modules
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadRecompileDependencies(ITransaction tx, long consumedId)
 		{
-			long Dt = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Dependency);
+			long dependencyTableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Dependency);
 			// Read into an int even though object ids are long elsewhere, so the consuming id is
 			// widened to long when pushed.
 			int consuming = 0;
-			using (ICursor Cr = tx.Parent.CreateCursor(Dt, 1, 0))
+			using (ICursor cursor = tx.Parent.CreateCursor(dependencyTableId, 1, 0))
 			{
-				Cr.Specs.AddField(1);
-				Cr.Specs.AddEqualCondition(2, consumedId);
-				Cr.Open();
-				while (Cr.Next())
+				cursor.Specs.AddField(1);
+				cursor.Specs.AddEqualCondition(2, consumedId);
+				cursor.Open();
+				while (cursor.Next())
 				{
-					Cr.Read(1, out consuming);
+					cursor.Read(1, out consuming);
 					// Pushed with no membership check, so ids already in the set come back off the
 					// stack and are dropped by the check in the caller; this is what stops
 					// dependency cycles from looping forever.
