@@ -8,6 +8,6 @@ namespace Velvizo.Execution.Node
 		/// <summary>
 		/// The first argument names the header to add.
 		/// </summary>
-		void Add(HttpResponseHeader setCookie, string v);
+		void Add(HttpResponseHeader header, string value);
 	}
 }

@@ -71,13 +71,13 @@ namespace  Velvizo.ModelerEngine.Node {
         /// <summary>
         /// Start running service for bucket
         /// </summary>
-        /// <param name="v">Bucket name</param>
-        void Start(string v);
+        /// <param name="bucketName">Bucket name</param>
+        void Start(string bucketName);
 
         /// <summary>
         /// Stop running service for bucket
         /// </summary>
-        /// <param name="v">Bucket name</param>
-        void Stop(string v);
+        /// <param name="bucketName">Bucket name</param>
+        void Stop(string bucketName);
     }
 }

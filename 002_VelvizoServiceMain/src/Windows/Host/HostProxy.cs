@@ -60,8 +60,8 @@ namespace Velvizo.Windows.Host
         public void AddBucket(BaseBucket site) => Call(nameof(AddBucket), null, site);
         public void ModifyBucket(string name, BaseBucket site) => Call(nameof(ModifyBucket), name, site);
         public void DeleteBucket(string name) => Call(nameof(DeleteBucket), name);
-        public void Start(string v) => Call(nameof(Start), v);
-        public void Stop(string v) => Call(nameof(Stop), v);
+        public void Start(string bucketName) => Call(nameof(Start), bucketName);
+        public void Stop(string bucketName) => Call(nameof(Stop), bucketName);
 
         public bool TestConnection(SiteRecord site, out string error)
         {
