@@ -5,8 +5,6 @@ using Velvizo.Extensibility.Interfaces;
 using Velvizo.Extensibility.Operation;
 using Velvizo.Execution.Running;
 
-using mtd = System.Runtime.CompilerServices.MethodImplAttribute;
-using opt = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Velvizo.ModelerEngine.Execution
 {
@@ -23,13 +21,13 @@ namespace Velvizo.ModelerEngine.Execution
 		TreeArray tree;
 
 		public DateTime TimeStamp { 
-			[mtd(opt.NoInlining)] get { return this.timeStamp; }
-			[mtd(opt.NoInlining)] set { this.timeStamp = value; }
+			[MethodImpl(MethodImplOptions.NoInlining)] get { return this.timeStamp; }
+			[MethodImpl(MethodImplOptions.NoInlining)] set { this.timeStamp = value; }
 		}
 
 		public TreeArray Tree { 
-			[mtd(opt.NoInlining)] get { return this.tree; }
-			[mtd(opt.NoInlining)] set { this.tree = value; }
+			[MethodImpl(MethodImplOptions.NoInlining)] get { return this.tree; }
+			[MethodImpl(MethodImplOptions.NoInlining)] set { this.tree = value; }
 		}
 
 		/// <summary>
@@ -37,7 +35,7 @@ namespace Velvizo.ModelerEngine.Execution
 		/// or a marker when the root is null.
 		/// </summary>
 		public string Preview { 
-			[mtd(opt.NoInlining)] 
+			[MethodImpl(MethodImplOptions.NoInlining)] 
 			get {
 				if (this.Tree.RootValue == null)
 				{
@@ -56,7 +54,7 @@ namespace Velvizo.ModelerEngine.Execution
 			}
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DebugReferenceEventArgs(TreeArray tree)
 		{
 			this.Tree = tree;
@@ -64,7 +62,7 @@ namespace Velvizo.ModelerEngine.Execution
 			this.TimeStamp = DateTime.Now;
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string ToString()
 		{
 			StringBuilder builder = new StringBuilder();
@@ -73,7 +71,7 @@ namespace Velvizo.ModelerEngine.Execution
 			return builder.ToString();
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void PrintTimeStamp(StringBuilder builder)
 		{
 			builder.Append(this.TimeStamp.ToShortDateString());
@@ -86,7 +84,7 @@ namespace Velvizo.ModelerEngine.Execution
 		/// Writes one line per node, depth first, each prefixed by its key path joined with "/";
 		/// the root line has an empty path.
 		/// </summary>
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void PrintBranch(StringBuilder builder, ITreeArray tree, string prefix)
 		{
 			builder.Append("- ");

@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Velvizo.Extensibility.Operation;
 
-using mtd = System.Runtime.CompilerServices.MethodImplAttribute;
-using opt = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Velvizo.ModelerEngine.Execution
 {
@@ -17,24 +15,24 @@ namespace Velvizo.ModelerEngine.Execution
 		Cell message;
 
 		public DateTime TimeStamp { 
-			[mtd(opt.NoInlining)] get { return this.timeStamp; }
-			[mtd(opt.NoInlining)] set { this.timeStamp = value; }
+			[MethodImpl(MethodImplOptions.NoInlining)] get { return this.timeStamp; }
+			[MethodImpl(MethodImplOptions.NoInlining)] set { this.timeStamp = value; }
 		}
 
 		public Cell Message { 
-			[mtd(opt.NoInlining)] get { return message; }
-			[mtd(opt.NoInlining)] set { this.message = value; }
+			[MethodImpl(MethodImplOptions.NoInlining)] get { return message; }
+			[MethodImpl(MethodImplOptions.NoInlining)] set { this.message = value; }
 		}
 
 		public string Preview { 
-			[mtd(opt.NoInlining)] 
+			[MethodImpl(MethodImplOptions.NoInlining)] 
 			get {
 				// Same text as the body of ToString, without the timestamp.
 				return this.GetMessage();
 			}
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DebugValueEventArgs(Cell message)
 		{
 			this.Message = message;
@@ -42,7 +40,7 @@ namespace Velvizo.ModelerEngine.Execution
 			this.TimeStamp = DateTime.Now;
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string ToString()
 		{
 			StringBuilder builder = new StringBuilder();
@@ -54,7 +52,7 @@ namespace Velvizo.ModelerEngine.Execution
 			return builder.ToString();
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetMessage()
 		{
 			return Cell.ToLocaleString(this.Message);

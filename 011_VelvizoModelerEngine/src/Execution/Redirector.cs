@@ -5,8 +5,6 @@ using Velvizo.Execution.Server.Front;
 using Velvizo.Execution.Running;
 using Velvizo.Extensibility.Operation;
 
-using mtd = System.Runtime.CompilerServices.MethodImplAttribute;
-using opt = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace  Velvizo.ModelerEngine.Execution
 {
@@ -22,7 +20,7 @@ namespace  Velvizo.ModelerEngine.Execution
 		private readonly int _lenBucket;
 		private IHttpServer _server;
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Redirector(IExecutionNode platform, string bucket, string target)
 		{
 			this._platform = platform;
@@ -34,7 +32,7 @@ namespace  Velvizo.ModelerEngine.Execution
 			this._target = target;
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Launch()
 		{
 			this._server = this._platform.CreateServer(this._bucket);
@@ -42,7 +40,7 @@ namespace  Velvizo.ModelerEngine.Execution
 			_server.RunBackground();
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		 internal void ProcessRequest(object sender, ServerRequestEventArgs e)
 		 {
 			string dst = this.GetRedirection(e.Context.Request.Url);
@@ -52,7 +50,7 @@ namespace  Velvizo.ModelerEngine.Execution
             response.OutputStream.Close();
 		}
 
-		[mtd(opt.NoInlining)]
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal string GetRedirection(Uri source)
 		{
 			var src = source.OriginalString;
@@ -65,24 +63,24 @@ namespace  Velvizo.ModelerEngine.Execution
         /// <summary>
         /// Debug output has no meaning for a redirector and is ignored.
         /// </summary>
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
 		public void DebugReference(TreeArray tree)
 		{
 		}
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
 		public void DebugValue(Cell value)
 		{
 		}
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
 		public void StopExecution()
 		{
 		    // Requires Launch to have run first, since the server is created there.
 		    this._server.Close();
 		}
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
             if (this._server != null) {

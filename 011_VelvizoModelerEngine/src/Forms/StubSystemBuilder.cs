@@ -12,8 +12,7 @@ using Velvizo.ModelerEngine.Commands.Solution;
 using Velvizo.ModelerEngine.Tables;
 using Velvizo.ModelerEngine.Transport;
 
-using mtd = System.Runtime.CompilerServices.MethodImplAttribute;
-using opt = System.Runtime.CompilerServices.MethodImplOptions;
+using System.Runtime.CompilerServices;
 
 namespace Velvizo.ModelerEngine.Forms
 {
@@ -41,7 +40,7 @@ namespace Velvizo.ModelerEngine.Forms
         /// </summary>
         HashSet<long> _dependencies;
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public StubSystemBuilder(Module module, IEnumerable<string> externals, CompiledSystem system, Dictionary<string, long> compiling)
         {
             _module = module;
@@ -50,14 +49,14 @@ namespace Velvizo.ModelerEngine.Forms
             _compiling = compiling;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Process(IConnection db)
         {
             _dependencies = new HashSet<long>();
             foreach (string identifier in _externals) Process(db, identifier);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void Process(IConnection db, string identifier)
         {
             Descriptor globalDescriptor = new Descriptor();
@@ -75,7 +74,7 @@ namespace Velvizo.ModelerEngine.Forms
             }
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         bool SkipObject(Descriptor descriptor, out long objectId)
         {
             // Key example: package "Sales" and module "Orders" give "Sales.Orders", matching the
@@ -84,7 +83,7 @@ namespace Velvizo.ModelerEngine.Forms
             return _compiling.TryGetValue(packageKey, out objectId);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void Process(IConnection db, Descriptor globalDescriptor)
         {
             CompiledPackage package = GetCompiledPackage(db, globalDescriptor.PackageName);
@@ -95,7 +94,7 @@ namespace Velvizo.ModelerEngine.Forms
                 LoadObject(db, package, objectName);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         CompiledPackage GetCompiledPackage(IConnection db, string packageName)
         {
             CompiledPackage package;
@@ -106,7 +105,7 @@ namespace Velvizo.ModelerEngine.Forms
             return package;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         bool AlreadyLoaded(CompiledPackage package, string objectName)
         {
             // Styles are not checked here, so a style already present is read and added again.
@@ -115,7 +114,7 @@ namespace Velvizo.ModelerEngine.Forms
                 package.ImageLibs.ContainsName(objectName);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         CompiledPackage LoadPackage(IConnection db, string packageName)
         {
             long packageTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Package);
@@ -140,7 +139,7 @@ namespace Velvizo.ModelerEngine.Forms
             }
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadObject(IConnection db, CompiledPackage package, string objectName)
         {
             long objectTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
@@ -190,19 +189,19 @@ namespace Velvizo.ModelerEngine.Forms
             }
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddDependency(long objectId)
         {
             _dependencies.Add(objectId);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<long> GetDependencies()
         {
             return _dependencies;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadTableIfNeeded(IConnection db, CompiledPackage package, long tableId, string tableName)
         {
             // Guard by id keeps foreign-key chains, including cycles, from loading a table twice.
@@ -210,7 +209,7 @@ namespace Velvizo.ModelerEngine.Forms
                 LoadTable(db, package, tableId, tableName);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadTable(IConnection db, CompiledPackage package, long tableId, string tableName)
         {
             TableInfo tableInfo = TableInfoReader.ReadTable(db, tableId);
@@ -226,7 +225,7 @@ namespace Velvizo.ModelerEngine.Forms
                 LoadForeignKeyTable(db, key.TableToId);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadForeignKeyTable(IConnection db, long tableToId)
         {
             Descriptor tableDescriptor = GetTableDescriptor(db, tableToId);
@@ -234,7 +233,7 @@ namespace Velvizo.ModelerEngine.Forms
             LoadTableIfNeeded(db, package, tableToId, tableDescriptor.ModuleName);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         Descriptor GetTableDescriptor(IConnection db, long modelTableId)
         {
             // The returned instance includes the package name and the module name
@@ -245,7 +244,7 @@ namespace Velvizo.ModelerEngine.Forms
             return new Descriptor { PackageName = packageName, ModuleName = moduleName };
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadModule(IConnection db, CompiledPackage package,
             long moduleId, string moduleName)
         {
@@ -253,14 +252,14 @@ namespace Velvizo.ModelerEngine.Forms
             package.Modules.Add(moduleId, moduleName, module);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadImageLib(IConnection db, CompiledPackage package, long imageLibId, string imageLibName)
         {
             CompiledImageLib imageLib = ReadCompiledImageLib(db, imageLibId);
             package.ImageLibs.Add(imageLibId, imageLibName, imageLib);
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void LoadStyle(IConnection db, CompiledPackage package, long styleId, string styleName)
         {
             CompiledStyle style = ReadCompiledStyle(db, styleId);
@@ -270,7 +269,7 @@ namespace Velvizo.ModelerEngine.Forms
         /// <summary>
         /// Deserializes a compiled module from its stored binary form.
         /// </summary>
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static CompiledModule ReadCompiledModule(IConnection db, long moduleId)
         {
             byte[] bytes = ReadBytes(db, moduleId);
@@ -279,7 +278,7 @@ namespace Velvizo.ModelerEngine.Forms
             return module;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static CompiledImageLib ReadCompiledImageLib(IConnection db, long imageLibId)
         {
             byte[] bytes = ReadBytes(db, imageLibId);
@@ -288,7 +287,7 @@ namespace Velvizo.ModelerEngine.Forms
             return imageLib;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static CompiledStyle ReadCompiledStyle(IConnection db, long styleId)
         {
             byte[] bytes = ReadBytes(db, styleId);
@@ -297,7 +296,7 @@ namespace Velvizo.ModelerEngine.Forms
             return style;
         }
 
-        [mtd(opt.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         static byte[] ReadBytes(IConnection db, long compileId)
         {
             // Opens the compiled system table and searches for the given object by its Id.

@@ -6,7 +6,7 @@ using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Expressions;
 using Velvizo.Execution.SyntaxTree.Interfaces;
 using System.Collections.Generic;
-using static Velvizo.Execution.VMCore;
+using static System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Velvizo.Execution.SyntaxTree.Statements
 {

@@ -5,7 +5,7 @@ using Velvizo.Execution.Compiling.Deployment.Statements;
 using Velvizo.Execution.Compiling.Main;
 using Velvizo.Execution.Lexing;
 using Velvizo.Execution.SyntaxTree.Interfaces;
-using static Velvizo.Execution.VMCore;
+using static System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Velvizo.Execution.SyntaxTree.Statements
 {
