@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Velvizo.Tests.P009_Execution
 {
-    // Library jobs that reach outside the program (issue 10), each run from compiled source text:
+    // Library jobs that reach outside the program, each run from compiled source text:
     // module Lib's main() runs through Launcher.RunUnitTest and debug() reports the values.
     public class OutsideJobsTests
     {

@@ -25,7 +25,7 @@ using Velvizo.Windows;
 using Velvizo.Windows.Host;
 using Xunit;
 
-namespace Velvizo.Tests.P014_Browser
+namespace Velvizo.Tests.Browser
 {
     /// <summary>Debian's headless chromium, driven over its DevTools websocket (one flat session).</summary>
     public sealed class Chromium : IDisposable
@@ -34,7 +34,7 @@ namespace Velvizo.Tests.P014_Browser
         readonly ClientWebSocket _ws = new ClientWebSocket();
         readonly string _session;
         int _id;
-        public readonly string Profile = Path.Combine(Path.GetTempPath(), "velvizo-p014-" + Guid.NewGuid().ToString("N"));
+        public readonly string Profile = Path.Combine(Path.GetTempPath(), "velvizo-browser-" + Guid.NewGuid().ToString("N"));
 
         public Chromium()
         {
@@ -116,7 +116,7 @@ namespace Velvizo.Tests.P014_Browser
         const string ApiCode = "webservice (\"POST\") add, cookie;\npublic function add(a, b) { return a + b; }\n" +
             "public function cookie() { $Core.setcookie(\"c\", \"v1\"); return $Core.getcookie(\"c\"); }";
         readonly string _db = "vt_" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        readonly string _home = Path.Combine(Path.GetTempPath(), "velvizo-p014-" + Guid.NewGuid().ToString("N"));
+        readonly string _home = Path.Combine(Path.GetTempPath(), "velvizo-browser-" + Guid.NewGuid().ToString("N"));
         readonly string _oldHome = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         readonly VelvizoHost _host;
         public readonly string Url, File;
