@@ -84,8 +84,7 @@ namespace Velvizo.Adapters.PostgreSql
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         NpgsqlCommand BuildLockCommand(NpgsqlConnection cnx, CodeBuilder builder)
         {
-            var cmd = new NpgsqlCommand(builder.ToString(), cnx);
-            return cmd;
+            return new NpgsqlCommand(builder.ToString(), cnx);
         }
 
         /// <summary>

@@ -85,8 +85,7 @@ namespace Velvizo.ModelerEngine.Code {
             type = (UserObjectType)userObjectType;
             // False for a type with no autocomplete entry type, while objectId and type are still
             // set to the row's values.
-            var result = (Commands.Code.BuildAutocompleteList.GetEntryType(type) != AutocompleteEntryType.None);
-            return result;
+            return Commands.Code.BuildAutocompleteList.GetEntryType(type) != AutocompleteEntryType.None;
           } else {
             objectId = 0;
             type = UserObjectType.None;

@@ -63,8 +63,8 @@ namespace Velvizo.ModelerEngine.Solution
 			var objectTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
 			using(var cursor = db.CreateCursor(objectTable, 0, 1))
 			{
-				cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.PackageId);
-				cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.Name);
+				cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.PackageId);
+				cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.Name);
 				cursor.Specs.AddEqualCondition(1, objectId); // Use primary key index.
 				cursor.Open();
 				if(cursor.Next())
@@ -95,14 +95,14 @@ namespace Velvizo.ModelerEngine.Solution
 
 			var values = new Dictionary<int, Cell>
 			{
-				{ (int)SolutionDbBuilder.ObjectFields.ObjectType, (int)objectType },
-				{ (int)SolutionDbBuilder.ObjectFields.PackageId,  packageId },
-				{ (int)SolutionDbBuilder.ObjectFields.FolderId,   folderId },
-				{ (int)SolutionDbBuilder.ObjectFields.Name,       Name },
-				{ (int)SolutionDbBuilder.ObjectFields.CreateTime, modifTime },
-				{ (int)SolutionDbBuilder.ObjectFields.ModifyTime, modifTime },
-				{ (int)SolutionDbBuilder.ObjectFields.Description,Description },
-				{ (int)SolutionDbBuilder.ObjectFields.USName,     Name.ToUpperInvariant() }
+				{ SolutionDbBuilder.ObjectFields.ObjectType, (int)objectType },
+				{ SolutionDbBuilder.ObjectFields.PackageId,  packageId },
+				{ SolutionDbBuilder.ObjectFields.FolderId,   folderId },
+				{ SolutionDbBuilder.ObjectFields.Name,       Name },
+				{ SolutionDbBuilder.ObjectFields.CreateTime, modifTime },
+				{ SolutionDbBuilder.ObjectFields.ModifyTime, modifTime },
+				{ SolutionDbBuilder.ObjectFields.Description,Description },
+				{ SolutionDbBuilder.ObjectFields.USName,     Name.ToUpperInvariant() }
 				// ObjectId comes from an identity column.
 			};
 			var objectTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
@@ -125,7 +125,7 @@ namespace Velvizo.ModelerEngine.Solution
 			var objectTable = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Object);
 			using(var cursor = db.CreateCursor(objectTable, 0, 1))
 			{
-				cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.PackageId);
+				cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.PackageId);
 				cursor.Specs.AddEqualCondition(1, folderId); // Use primary key index.
 				cursor.Open();
 				// Throws when the folder row is missing instead of returning a default package.

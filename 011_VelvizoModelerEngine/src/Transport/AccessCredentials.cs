@@ -105,8 +105,7 @@ namespace Velvizo.ModelerEngine.Transport
         {
             // Compares the decrypted passwords, so two records holding different ciphertexts of
             // the same password count as equal. other must not be null.
-            var equal = Authenticated == other.Authenticated && User == other.User && Password == other.Password;
-            return equal;
+            return Authenticated == other.Authenticated && User == other.User && Password == other.Password;
         }
         public override string ToString()
         {

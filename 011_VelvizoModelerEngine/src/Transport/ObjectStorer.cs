@@ -46,8 +46,7 @@ namespace Velvizo.ModelerEngine.Transport
             const string application = "ModelerEngine_V4.5";
             var folder = Path.Combine(root, company, application);
             CreatePathIfNeeded(folder, create);
-            var path = Path.Combine(folder, key + ".txt");
-            return path;
+            return Path.Combine(folder, key + ".txt");
         }
 
         private static void CreatePathIfNeeded(string folder, bool create)

@@ -145,8 +145,7 @@ namespace Velvizo.Execution.Server.Front {
     async Task<string> DownloadStyle(System.Uri address)
     {
       // A failed request or non-success status throws here and aborts the whole e-mail render.
-      var style = await _client.GetStringAsync(address);
-      return style;
+      return await _client.GetStringAsync(address);
     }
 
     void EmbedStyle(string style)

@@ -188,8 +188,7 @@ namespace Velvizo.ModelerEngine.Commands.Styles
 			builder.AppendLine(body); //And body and end.
 			EndHtml(builder);
 
-			string html = builder.ToString();
-			return html;
+			return builder.ToString();
 		}
 
 		private static void BeginHtml(StringBuilder builder)

@@ -84,7 +84,7 @@ namespace Velvizo.ModelerEngine.Commands.Styles
         {
             var fieldSet = new Dictionary<int, Velvizo.Extensibility.Operation.Cell>
             {
-                { (int)SolutionDbBuilder.StyleFields.ObjectId, objectId },
+                { SolutionDbBuilder.StyleFields.ObjectId, objectId },
             };
 
             var tableId = SolutionDbBuilder.GetTableId(SolutionDbBuilder.TablesEnum.Style);

@@ -71,13 +71,13 @@ namespace Velvizo.ModelerEngine.Commands.Tables
 
         private void InitializeCursor(string term, ICursor cursor)
         {
-            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.ObjectId);
-            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.PackageId);
-            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.Name);
-            cursor.Specs.AddField((int)SolutionDbBuilder.ObjectFields.Description);
+            cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.ObjectId);
+            cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.PackageId);
+            cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.Name);
+            cursor.Specs.AddField(SolutionDbBuilder.ObjectFields.Description);
 
-            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.ObjectFields.PackageId, Request.PackageId);
-            cursor.Specs.AddEqualCondition((int)SolutionDbBuilder.ObjectFields.ObjectType, (int)Velvizo.Execution.Server.Front.UserObjectType.Table);
+            cursor.Specs.AddEqualCondition(SolutionDbBuilder.ObjectFields.PackageId, Request.PackageId);
+            cursor.Specs.AddEqualCondition(SolutionDbBuilder.ObjectFields.ObjectType, (int)Velvizo.Execution.Server.Front.UserObjectType.Table);
             // Field 9 is compared against the upper-cased term with a trailing wildcard, so this
             // is a prefix match; for "cust" the pattern is "CUST%".
             cursor.Specs.AddCondition(9, Velvizo.Database.Operation.CursorConditionOperator.Like, term.ToUpperInvariant() + "%");

@@ -41,8 +41,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Common
 			}
 			else
 			{
-				var result = await executeInternal(context);
-				return result;
+				return await executeInternal(context);
 			}
 		}
 	}

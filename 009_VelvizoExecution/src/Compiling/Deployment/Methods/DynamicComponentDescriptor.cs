@@ -78,8 +78,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Methods
         public async Task<CompiledModule>
         ResolveFormReference(IExecutionContext context)
         {
-            var module = (await ResolveForm(context)).Module;
-            return module;
+            return (await ResolveForm(context)).Module;
         }
 
         /// <summary>

@@ -119,8 +119,7 @@ namespace Velvizo.Standalone.Settings
         {
             // Copies through ObjectSerializer rather than field by field, so the copy gets its own
             // Environment, Credentials and MainForm objects instead of sharing them.
-            var clone = ObjectSerializer.Clone<SiteRecord>(this);
-            return clone;
+            return ObjectSerializer.Clone<SiteRecord>(this);
         }
         /// <summary>
         /// Get a list a pairs where each pair contains the property name and the property value described by the current entity.
