@@ -42,6 +42,16 @@ namespace Velvizo.Tests.P004_PostgreSql
             Assert.True(adapter.CheckDatabase("velvizo_p004"));
             Assert.Throws<PostgresException>(() => adapter.OpenDatabase("velvizo_p004"));
 
+            // The rename refuses while the server lists a session on the database, and the server
+            // ends the pooled sessions a moment after they are closed.
+            adapter.ClearConnectionPool("velvizo_p004");
+            using (var cnx = new NpgsqlConnection(new NpgsqlConnectionStringBuilder { Host = Server, Username = User, Password = Password, Database = "postgres", Pooling = false }.ToString()))
+            using (var sessions = new NpgsqlCommand("select count(*) from pg_stat_activity where datname = 'velvizo_p004'", cnx))
+            {
+                cnx.Open();
+                for (int i = 0; i < 50 && (long)sessions.ExecuteScalar() > 0; i++)
+                    System.Threading.Thread.Sleep(100);
+            }
             adapter.RenameDatabase("velvizo_p004", "velvizo_p004_renamed");
             Assert.False(adapter.CheckDatabase("velvizo_p004"));
             Assert.True(adapter.CheckDatabase("velvizo_p004_renamed"));
