@@ -61,8 +61,6 @@ namespace Velvizo.ModelerEngine.Commands.Code
         private int _processed;
         private int _total;
         private bool _cancelRequest;
-        // Set when the current object's new text was committed.
-        private bool _saved;
 
         /// <summary>
         /// Initializes a new instance.
@@ -152,9 +150,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                 // one match was replaced.
                 if (!_cancelRequest && ReplaceCode(record.SourceCode, out string modified, out int count))
                 {
-                    _saved = false;
-                    ExecuteForm(db, record, modified);
-                    if (!_saved) return;
+                    if (!ExecuteForm(db, record, modified)) return;
                     AggregateCount(count);
                     NotifyDone(record.PackageName, record.Name, count);
                 }
@@ -197,7 +193,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ExecuteForm(IConnection db, FormRecord record, string modified)
+        private bool ExecuteForm(IConnection db, FormRecord record, string modified)
         {
             // Forms are locked by FormId, while the form record itself is loaded by the preview
             // id.
@@ -216,8 +212,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                         // transaction leaves the stored form as it was.
                         tx.Commit();
                     }
-                    _saved = true;
-                    return;
+                    return true;
                 }
                 // When another holder owns the lock, this object is skipped and a failure is
                 // reported; the run continues with the next document.
@@ -226,6 +221,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                     Message = GetErrorMessage(record.PackageName, record.Name)
                 });
             }
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -240,9 +236,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
                 NotifyProgress(record.PackageName, record.ModuleName);
                 if (!_cancelRequest && ReplaceCode(record.TextCode, out string modified, out int count))
                 {
-                    _saved = false;
-                    ExecuteModule(db, record, modified);
-                    if (!_saved) return;
+                    if (!ExecuteModule(db, record, modified)) return;
                     AggregateCount(count);
                     NotifyDone(record.PackageName, record.ModuleName, count);
                 }
@@ -250,7 +244,7 @@ namespace Velvizo.ModelerEngine.Commands.Code
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ExecuteModule(IConnection db, ModuleRecord record, string modified)
+        private bool ExecuteModule(IConnection db, ModuleRecord record, string modified)
         {
             // The lock key is built from the object kind and its id, so a form and a module with
             // the same id get different keys.
@@ -266,14 +260,14 @@ namespace Velvizo.ModelerEngine.Commands.Code
                         CompileCommandHelper.StoreModuleRecord(tx, record.Id, modified);
                         tx.Commit();
                     }
-                    _saved = true;
-                    return;
+                    return true;
                 }
                 ReplaceFail?.Invoke(this, new ReplaceErrorEventArgs
                 {
                     Message = GetErrorMessage(record.PackageName, record.ModuleName)
                 });
             }
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
