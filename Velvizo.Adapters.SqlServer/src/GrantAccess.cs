@@ -198,15 +198,6 @@ namespace Velvizo.Adapters.SqlServer
       _builder.AppendLine("END;");
       }
 
-    private string GetUsertTypeCode()
-      {
-      if (_integrated)
-        {
-        return "I";
-        }
-      return "P";
-      }
-
     private void SetRoles()
       {
       _builder.AppendLine("DECLARE @user sysname;");
