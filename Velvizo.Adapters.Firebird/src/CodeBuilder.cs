@@ -611,9 +611,9 @@ namespace Velvizo.Adapters.Firebird
 			_map.RenameIndex(tableId, indexId, newName);
 		}
 
-        public void RenameForeignKey(long tableId, string newName)
+        public void RenameForeignKey(long tableId, int fkId, string newName)
 		{
-			_map.RenameForeignKey(tableId, newName);
+			_map.RenameForeignKey(tableId, fkId, newName);
 		}
 
         public void ModifyField(long tableId, string tableFullName,

@@ -108,9 +108,7 @@ namespace Velvizo.Adapters.Firebird
         public void RenameForeignKey(int id, string newConstraint)
         {
             _builder.Clear();
-            // Only the table id and new name reach the builder; the foreign key id is used just to
-            // update the cached specs.
-            _builder.RenameForeignKey(TableSpecs.Id, newConstraint);
+            _builder.RenameForeignKey(TableSpecs.Id, id, newConstraint);
             FlushCommand();
             TableSpecs.ForeignKeys[id].Name  = newConstraint;
         }

@@ -613,7 +613,7 @@ namespace Velvizo.Adapters.Firebird
             this._builder.AppendLine(" ORDER BY relationId, pos ;");
         }
 
-        public void RenameForeignKey(long tableIdFrom, string newName)
+        public void RenameForeignKey(long tableIdFrom, int fkId, string newName)
         {
             this._builder.Append("UPDATE ");
             this._builder.Append("relationsmap ");
@@ -623,6 +623,8 @@ namespace Velvizo.Adapters.Firebird
             this._builder.Append("' ");
             this._builder.Append("WHERE tableIdFrom=");
             this._builder.Append(ConvertToSql(tableIdFrom));
+            this._builder.Append(" AND id=");
+            this._builder.Append(ConvertToSql(fkId));
             this._builder.AppendLine("; ");
         }
 

@@ -586,12 +586,12 @@ namespace Velvizo.Adapters.PostgreSql
             _map.RenameIndex(tableId, indexId, newName);
         }
 
-        public void RenameForeignKey(long tableId, string tableFullName, string oldName, string newName)
+        public void RenameForeignKey(long tableId, int fkId, string tableFullName, string oldName, string newName)
         {
             string oldFKName = ForeignKeyName(tableId, oldName);
             string newFKName = ForeignKeyName(tableId, newName);
             _builder.AppendLine(string.Format("alter table {0} rename constraint \"{1}\" to \"{2}\";", tableFullName, oldFKName, newFKName));
-            _map.RenameForeignKey(tableId, newName);
+            _map.RenameForeignKey(tableId, fkId, newName);
         }
 
         private void RenameField(long tableId, int fieldId,

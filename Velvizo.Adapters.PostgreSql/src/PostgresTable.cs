@@ -139,7 +139,7 @@ internal sealed class PostgresTable : ITable
     {
         _builder.Clear();
         _builder.RenameForeignKey(
-            TableSpecs.Id, TableSpecs.FullName,
+            TableSpecs.Id, id, TableSpecs.FullName,
             TableSpecs.ForeignKeys[id].Name,
             newConstraint
         );

@@ -477,15 +477,17 @@ namespace Velvizo.Adapters.PostgreSql
             this._builder.AppendLine(ProtectedStrings.Get(19644));
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void RenameForeignKey(long tableIdFrom, string newName)
+        public void RenameForeignKey(long tableIdFrom, int fkId, string newName)
         {
             this._builder.Append(ProtectedStrings.Get(16724));
             this._builder.Append(ProtectedStrings.Get(17208));
-            // Only the new name and the source table id go into this statement.
+            // Filters on source table and key id, with the key-id filter of RemoveForeignKey.
             this._builder.Append(ProtectedStrings.Get(19714));
             this._builder.Append(EscapeText(newName));
             this._builder.Append(ProtectedStrings.Get(19764));
             this._builder.Append(this.ConvertToSql(tableIdFrom));
+            this._builder.Append(ProtectedStrings.Get(18872));
+            this._builder.Append(this.ConvertToSql(fkId));
             this._builder.AppendLine(ProtectedStrings.Get(90));
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -516,11 +516,11 @@ namespace Velvizo.Adapters.SqlServer {
 			_map.RenameIndex(tableId, indexId, newName);
 		}
 
-		public void RenameForeignKey(long tableId, string oldName, string newName) {
+		public void RenameForeignKey(long tableId, int fkId, string oldName, string newName) {
 			_builder.Append("EXEC sp_rename N'").Append(ForeignKeyName(tableId, oldName))
 				.Append("', N'");
 			_builder.Append(ForeignKeyName(tableId, newName)).AppendLine("', N'OBJECT';");
-			_map.RenameForeignKey(tableId, newName);
+			_map.RenameForeignKey(tableId, fkId, newName);
 		}
 
 		private void SpRenameField(string tableName, string oldName, string newName, 

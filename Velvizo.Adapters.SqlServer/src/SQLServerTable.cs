@@ -112,7 +112,7 @@ namespace Velvizo.Adapters.SqlServer
     public void RenameForeignKey(int id, string newConstraint)
     {
       _builder.Clear();
-      _builder.RenameForeignKey(TableSpecs.Id, TableSpecs.ForeignKeys[id].Name, newConstraint);
+      _builder.RenameForeignKey(TableSpecs.Id, id, TableSpecs.ForeignKeys[id].Name, newConstraint);
       FlushCommand();
       TableSpecs.ForeignKeys[id].Name = newConstraint;
     }

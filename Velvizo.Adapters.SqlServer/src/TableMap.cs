@@ -513,7 +513,7 @@ namespace Velvizo.Adapters.SqlServer
             _builder.AppendLine(" ORDER BY foreignkey,position;");
         }
 
-        public void RenameForeignKey(long tableIdFrom, string newName)
+        public void RenameForeignKey(long tableIdFrom, int fkId, string newName)
         {
             _builder.Append("UPDATE ");
             _builder.Append("ForeignKeys");
@@ -521,6 +521,8 @@ namespace Velvizo.Adapters.SqlServer
             _builder.Append(this.ConvertToSql(newName));
             _builder.Append("' WHERE tableFrom=");
             _builder.Append(this.ConvertToSql(tableIdFrom));
+            _builder.Append(" AND key=");
+            _builder.Append(this.ConvertToSql(fkId));
             _builder.AppendLine(";");
         }
 

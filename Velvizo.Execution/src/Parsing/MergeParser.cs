@@ -79,6 +79,7 @@ namespace Velvizo.Execution.Parsing
 				return;
 			}
 
+			var first = reader.GetToken(0);
 			ParseTools.ParseExpression(reader, ref error, out var expression);
 
 			if (expression is FunctionCall exp)
@@ -87,8 +88,10 @@ namespace Velvizo.Execution.Parsing
 				return;
 			}
 
-			// An expression that is not a function call is rejected by setting the flag only,
-			// without adding a message of its own.
+			// An expression that is not a function call is rejected with a message at its first
+			// token.
+			if (!error)
+				reader.Errors.Add(first, "Expected array, got expression.");
 			error = true;
 			arrayExpression = null;
 		}

@@ -62,8 +62,8 @@ namespace Velvizo.MemoryDB.Storage
             // Dropping first lets a copy replace an existing binary with the same id; without it
             // Add would throw on the duplicate key and the old name would linger in the index.
             DropCompiled(compileId);
-            _binaries.Add(compileId, binaries);
             AddToIndex(binaries);
+            _binaries.Add(compileId, binaries);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -113,8 +113,9 @@ namespace Velvizo.Tests.Browser
             "event add.OnClick(x, y) { grid.addrows(2); }\nevent del.OnClick(x, y) { grid.deleterow(0); }\n" +
             "event fill.OnClick(x, y) { combo.comboadditem(\"k1\", \"One\"); combo.comboadditem(\"k2\", \"Two\"); }\n" +
             "event next.OnClick(x, y) { navigate(link($Other)); }\nevent dl.OnClick(x, y) { out.text = $Core.filelink(\"{file}\"); }";
-        const string ApiCode = "webservice (\"POST\") add, cookie;\npublic function add(a, b) { return a + b; }\n" +
-            "public function cookie() { $Core.setcookie(\"c\", \"v1\"); return $Core.getcookie(\"c\"); }";
+        const string ApiCode = "webservice (\"POST\") add, cookie, kept;\npublic function add(a, b) { return a + b; }\n" +
+            "public function cookie() { $Core.setcookie(\"c\", \"v1&<\"); return $Core.getcookie(\"c\"); }\n" +
+            "public function kept() { return $Core.getcookie(\"c\"); }";
         readonly string _db = "vt_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         readonly string _home = Path.Combine(Path.GetTempPath(), "velvizo-browser-" + Guid.NewGuid().ToString("N"));
         readonly string _oldHome = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
@@ -258,7 +259,8 @@ namespace Velvizo.Tests.Browser
         public void WebServiceAnswersJson()
         {
             Assert.Equal("application/json; charset=utf-8|{\"result\":5}", _b.Eval("fetch('/Main/Api/add.ws', { method: 'POST', body: JSON.stringify({ a: 2, b: 3 }) }).then(r => r.text().then(t => r.headers.get('content-type') + '|' + t.replace(/\\s/g, '')))"));
-            Assert.Equal("{\"result\":\"v1\"}", _b.Eval("fetch('/Main/Api/cookie.ws', { method: 'POST', body: '{}' }).then(r => r.text()).then(t => t.replace(/\\s/g, ''))"));
+            // The cookie's value comes back on a later request as it was set.
+            Assert.Equal("v1&<|v1&<", _b.Eval("fetch('/Main/Api/cookie.ws', { method: 'POST', body: '{}' }).then(r => r.json()).then(j => fetch('/Main/Api/kept.ws', { method: 'POST', body: '{}' }).then(r => r.json()).then(k => j.result + '|' + k.result))"));
             Assert.Equal("405", _b.Eval("fetch('/Main/Api/add.ws').then(r => String(r.status))"));
         }
 

@@ -95,17 +95,28 @@ namespace Velvizo.Tests.P003_Firebird
             target.AddField(20, 4, "Note", DBDataTypes.DBTypeString, 20, 0, false);
             target.AddIndex(20, 2, "ixNote", true);
             target.AddIndexPosition(20, 2, 4, true);
+            target.AddForeignKey(20, 2, "fkPayer", 10);
+            target.AddForeignKeyPosition(20, 2, 2);
             using (IConnection cnx = CreateWithTables(Build().Specs))
             using (ITransaction tx = cnx.BeginTransaction())
             {
                 ITable invoice = tx.GetTable(20);
                 invoice.CreateField(target.Specs.Tables[20].Fields[4]);
                 invoice.CreateIndex(target.Specs.Tables[20].Indexes[2]);
+                invoice.CreateForeignKey(target.Specs.Tables[20].ForeignKeys[2], target.Specs.Tables[10]);
                 tx.RenameTable(20, "Bill");
+                tx.Commit();
+            }
+            // Renaming one of two foreign keys leaves the other's name.
+            using (IConnection cnx = _adapter.OpenDatabase(_name))
+            using (ITransaction tx = cnx.BeginTransaction())
+            {
+                tx.GetTable(20).RenameForeignKey(1, "fkClient");
                 tx.Commit();
             }
             ITableSpecs bill = target.Specs.Tables[20];
             bill.Name = "Bill";
+            bill.ForeignKeys[1].Name = "fkClient";
             IAdapter fresh = FireFactory.CreateAdapter(new WinPlatform());
             using (IConnection cnx = fresh.OpenDatabase(_name))
             {

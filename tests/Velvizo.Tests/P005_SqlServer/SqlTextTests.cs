@@ -78,6 +78,10 @@ namespace Velvizo.Tests.P005_SqlServer
             var drop = new CodeBuilder();
             drop.DropPrimaryKey(Specs().Tables[20]);
             drop.DropForeignKey(20, 1, "Sales.Invoice", "fkCustomer");
+            var rename = new CodeBuilder();
+            rename.RenameForeignKey(20, 1, "fkCustomer", "fkClient");
+            Assert.Contains("N'fk_20_fkCustomer', N'fk_20_fkClient'", rename.ToString());
+            Assert.Contains(" WHERE tableFrom=20 AND key=1;", rename.ToString());
             foreach (string name in new[] { "pk_20", "fk_20_fkCustomer" })
             {
                 Assert.Contains("CONSTRAINT " + name + " ", sql);

@@ -158,6 +158,9 @@ namespace Velvizo.Tests.P009_Execution
                 "The library function '$Core.nosuch' is not known to the compiler. @$Core.nosuch",
                 "Expected 1 parameters. @$Other.twice",
             }, errors.Select(e => e.Description + " @" + e.Token.Text));
+            // A merge of an expression that is not an array is refused with a message.
+            var (_, merge) = Build("procedure main() { merge a = 1; }");
+            Assert.Equal(new[] { "Expected array, got expression. @1" }, merge.Select(e => e.Description + " @" + e.Token.Text));
         }
 
         // Form and element events are stored under the names the runtime and the modeler use.

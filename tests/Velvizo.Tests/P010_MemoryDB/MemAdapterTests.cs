@@ -201,6 +201,10 @@ namespace Velvizo.Tests.P010_MemoryDB
             Assert.True(cnx.FindCompiled(1, "Form1", out long id));
             Assert.Equal(new byte[] { 1, 2, 3 }, cnx.ReadCompiled(id).Bytecode);
             Assert.Single(cnx.ReadAllCompiled());
+            tx = cnx.BeginTransaction();   // another id under a taken name is refused and not kept
+            Assert.ThrowsAny<Exception>(() => tx.CopyCompiled(new BinarySpecs { CompiledId = 6, PackageId = 1, CompiledName = "Form1", CompileType = 2, Bytecode = new byte[0] }));
+            tx.Rollback();
+            Assert.Single(cnx.ReadAllCompiled());
             foreach (var commit in new[] { false, true })
             {
                 tx = cnx.BeginTransaction();

@@ -38,9 +38,8 @@ namespace Velvizo.Execution.Server.Front
 
             builder.Append(cookie.Name);
             builder.Append("=");
-            // The value is HTML attribute encoded, so characters such as '&', '"' or '<' reach the
-            // browser as entities, not as raw bytes.
-            builder.Append(HttpUtility.HtmlAttributeEncode(cookie.Value));
+            // The value goes as it is, so the browser sends back the same text.
+            builder.Append(cookie.Value);
             builder.Append("; ");
 
             // A default Expires has year 1; no expires attribute is written then, so the cookie

@@ -1,4 +1,5 @@
 using Velvizo.Extensibility.Operation;
+using System;
 using System.Collections.Generic;
 
 namespace Velvizo.Execution.Server.VirtualDom
@@ -6,6 +7,7 @@ namespace Velvizo.Execution.Server.VirtualDom
     /// <summary>
     /// An ordered list of cell values tied to a target object and identified by a generated key.
     /// </summary>
+    [Serializable]
     public sealed class ParameterBag
     {
         /// <summary>

@@ -62,7 +62,7 @@ namespace Velvizo.Execution.Compiling.Deployment.Library
             Cookie found = null;
             foreach ( var part in ( headers ?? "" ).Split( ',' ) )
                 if ( part.TrimStart().StartsWith( name + "=" ) )
-                    found = new Cookie( name, System.Web.HttpUtility.HtmlDecode( part.TrimStart().Substring( name.Length + 1 ).Split( ';' )[0] ) );
+                    found = new Cookie( name, part.TrimStart().Substring( name.Length + 1 ).Split( ';' )[0] );
             return found;
         }
 
