@@ -104,14 +104,8 @@ namespace Velvizo.Tests.P003_Firebird
                 invoice.CreateField(target.Specs.Tables[20].Fields[4]);
                 invoice.CreateIndex(target.Specs.Tables[20].Indexes[2]);
                 invoice.CreateForeignKey(target.Specs.Tables[20].ForeignKeys[2], target.Specs.Tables[10]);
+                invoice.RenameForeignKey(1, "fkClient");   // leaves the other key's name
                 tx.RenameTable(20, "Bill");
-                tx.Commit();
-            }
-            // Renaming one of two foreign keys leaves the other's name.
-            using (IConnection cnx = _adapter.OpenDatabase(_name))
-            using (ITransaction tx = cnx.BeginTransaction())
-            {
-                tx.GetTable(20).RenameForeignKey(1, "fkClient");
                 tx.Commit();
             }
             ITableSpecs bill = target.Specs.Tables[20];
